@@ -1,0 +1,27 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Http;
+using Microsoft.JSInterop;
+using peldeTec.Controls;
+using peldeTec.Model;
+using swfDataAccessLib;
+using Microsoft.Extensions.Logging;
+using OfficeOpenXml;
+using RenderTreeBuilder = Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder;
+
+
+namespace peldeTec
+{
+    /// <summary>
+    /// Placeholder page routed at /swfTest that renders a single heading.
+    /// </summary>
+    [Route("/swfTest")]
+    public class SwfTest : ComponentBase
+    {
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            // The markup is fixed text, with no parameters or state.
+            __builder.AddMarkupContent(0, "<h2>Test Page</h2>");
+        }
+    }
+}

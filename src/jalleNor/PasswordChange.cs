@@ -1,0 +1,39 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace jalleNor
+{
+    /// <summary>
+    /// Form model for a password change, checked through data annotations; only NewPassword carries
+    /// a pattern rule.
+    /// </summary>
+    public class PasswordChange
+    {
+        [Required(ErrorMessage = "Give Old PASSWORD"),
+        DataType(DataType.Password),
+        Display(Name = "Current PASSWORD")]
+        public string OldPassword { get; set; }
+
+        /// <summary>
+        /// The pattern needs 4 word characters followed by 6 to 16 more, so at least 10 in all; it
+        /// is not anchored, so any matching run inside a longer value passes.
+        /// </summary>
+        [Required(ErrorMessage = "Give Old PASSWORD"),
+        DataType(DataType.Password),
+        Display(Name = "Current PASSWORD"),
+        RegularExpression(@"([a-z]|[A-Z]|[0-9]|[\w]){4}[a-zA-Z0-9\w]{6,16}", 
+        ErrorMessage = "PASSWORD must be minimum 10 characters. The password must at least contain: one lower-case character, one upper-case chacter, one number, and a special character (ie. +-?=@)")]
+        public string NewPassword { get; set; }
+
+        /// <summary>
+        /// Compare checks this value against NewPassword, so it only passes when both hold the same
+        /// value.
+        /// </summary>
+        [Required(ErrorMessage = "Give Old PASSWORD"),
+        DataType(DataType.Password),
+        Display(Name = "Current PASSWORD"),
+        Compare("NewPassword", ErrorMessage = "Mismatch with new PASSWORD")]
+        public bool ConfirmPasswordSuccess { get; set; }
+
+
+    }
+}
