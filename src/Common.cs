@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
 using peldeTec.Controls;
-using valbemexDataAccessLib.Models;
 using System.Text.Json.Nodes;
 
 namespace peldeTec

@@ -128,13 +128,13 @@ namespace peldeTec
                             for (int r = aRowSize[0][0]; r < aRowSize[0][1]; r++)
                             {
                                 int rNo = loopStartRow + (r - 2);
-                                sheet.Cells[rNo, 2].EntireRow.Height = sheet.Cells[r, 2].EntireRow.Height;
+                                sheet.Row(rNo).Height = sheet.Row(r).Height;
                             }
                             if (PageCounter >= PgBreakAfter)
                             {
                                 // The break is set on the row above the new block, after every
                                 // PgBreakAfter blocks.
-                                sheet.Cells[loopStartRow - 1, 2].EntireRow.PageBreak = true;
+                                sheet.Row(loopStartRow - 1).PageBreak = true;
                                 PageCounter = 1;
                             }
                             else

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.JSInterop;
 using peldeTec.Controls;
 using peldeTec.Model;
-using swfDataAccessLib;
 using Microsoft.Extensions.Logging;
 using OfficeOpenXml;
 using RenderTreeBuilder = Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder;

@@ -6,7 +6,7 @@ namespace peldeTec
     /// <summary>
     /// Stores string values in browser local storage as base64 with a fixed prefix.
     /// </summary>
-    public class SwfWebJS : ISwfWebJS
+    public class SwfWebJS : IValbemexWebJS
     {
         private readonly IJSRuntime _jsRuntime;
 

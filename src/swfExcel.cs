@@ -4,7 +4,6 @@ using System.Text;
 
 using OfficeOpenXml;
 using peldeTec.Model;
-using swfDataAccessLib;
 using System.IO;
 using OfficeOpenXml.Style;
 using System.Collections.Generic;
@@ -61,7 +60,6 @@ namespace peldeTec
             // A list created here is never seen by the caller, so rows are only visible when a
             // non-null list is passed in.
             if (aList == null) { aList = new List<T>(); }
-            ExcelPackage.License.SetNonCommercialPersonal("Freedom");
             using (var excelPackage = new ExcelPackage(file))
             {
                 if (excelPackage.Workbook.Worksheets.Count < 1) { return; }
@@ -168,7 +166,6 @@ namespace peldeTec
             }
             if (_xlSettingsDET == null || _xlSettingsDET.Count < 1) { return; }
             if (aList == null) { aList = new List<T>(); }
-            ExcelPackage.License.SetNonCommercialPersonal("Freedom");
                     using (var excelPackage = new ExcelPackage())
                 {
                     ExcelWorksheet worksheet_SET = null;

@@ -5,8 +5,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using peldeTec.Components;
-using valbemexDAL;
-using DAL = valbemexDAL;
 
 namespace peldeTec.Controls
 {

@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Localization;
 using Blazored.Toast.Services;
 using Blazored.Toast.Configuration;
-using peldeTec.Services;
-using peldeTec.Controls.Internal;
 using Microsoft.JSInterop;
 using System.Reflection;
 using peldeTec.Model;
@@ -317,7 +315,7 @@ namespace peldeTec.Controls
                 // Passing File.Size as the limit lifts the default maximum read size, so a file of
                 // any size is buffered in memory.
                 await e.File.OpenReadStream(e.File.Size).CopyToAsync(ms);
-                valbemexExcel _valbemexX2 = new valbemexExcel(_db, "");
+                swfExcel _valbemexX2 = new swfExcel(_db, "");
                 // The third argument is passed as 1 to the importer.
                 await _valbemexX2.ImportData_xlsx(ms, xls_Data, 1, colSettings);
                 if (lHasCombo)

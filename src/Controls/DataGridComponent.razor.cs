@@ -2,8 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using peldeTec.Models.DataFactory.Attributes;
-using peldeTec.Models.DataFactory.Entities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

@@ -14,7 +14,7 @@ namespace peldeTec.Controls
     /// empty, each row is itself the value: items are cast to TValue and values to TItem through
     /// object, so the two types must match at run time.
     /// </summary>
-    public class SwfCombo<TValue, TItem> : SwfBase, iSwfControl
+    public class SwfCombo<TValue, TItem> : ValbemexBase, iValbemexControl
     {
         /// <summary>
         /// Highlight for the row that equals the current Value.

@@ -102,7 +102,7 @@ namespace peldeTec.Controls
                 builder.AddAttribute(22, "class", "page-item");
                 builder.OpenElement(23, "div");
                 builder.AddAttribute(24, "class", "text-primary");
-                builder.OpenComponent<SwfLoading>(25);
+                builder.OpenComponent<ValbemexLoading>(25);
                 builder.AddComponentParameter(26, "LoadingText", (string)localizer["Please Wait..."]);
                 builder.CloseComponent();
                 builder.CloseElement();

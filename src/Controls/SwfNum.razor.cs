@@ -13,7 +13,7 @@ namespace peldeTec.Controls;
 /// switches to a raw number input while focused. TValue is handled as decimal, int, short or byte
 /// by type name; any other type is stored as the raw string.
 /// </summary>
-public class SwfNum<TValue> : SwfBase, iSwfControl
+public class SwfNum<TValue> : ValbemexBase, iValbemexControl
 {
     private TValue _value;
     /// <summary>

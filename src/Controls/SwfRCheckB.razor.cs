@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace peldeTec.Controls
 {
-    public partial class SwfRCheckB : SwfBase
+    public partial class SwfRCheckB : ValbemexBase
     {
         /// <summary>
         /// The list of items to display in the check box group.
@@ -146,6 +146,11 @@ namespace peldeTec.Controls
             // An entry written as "n|label" yields n through toInteger; a plain entry yields its
             // position plus one, so the third entry gives 3.
             return (byte)(Txt.Length == 1 ? (index + 1) : Txt[0].toInteger());
+        }
+        private string GetText(int index)
+        {
+            string[] Txt = Values[index].Split('|');
+            return Txt[Txt.Length - 1];
         }
     }
 }

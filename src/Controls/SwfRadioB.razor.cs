@@ -7,7 +7,7 @@ using System.Linq.Expressions;
 
 namespace peldeTec.Controls;
 
-public partial class SwfRadioB : SwfBase
+public partial class SwfRadioB : ValbemexBase
 {
     /// <summary>
     /// Selected option as a small number; 0 means nothing is selected, because option values start
@@ -234,6 +234,11 @@ public partial class SwfRadioB : SwfBase
     {
         string[] varr = Values[index].Split('|');
         return (byte)((varr.Length == 1) ? index + 1 : AllExtension.toInteger(varr[0]));
+    }
+    private string GetText(int index)
+    {
+        string[] varr = Values[index].Split('|');
+        return varr[varr.Length - 1];
     }
     [Parameter]
     public byte Value

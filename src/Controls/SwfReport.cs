@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using swfDataAccessLib;
 
 namespace peldeTec.Controls
 {
@@ -91,7 +90,7 @@ namespace peldeTec.Controls
             {
                 builder.OpenElement(23, "div");
                 builder.AddAttribute(24, "style", "width:230px; z-index:1");
-                builder.OpenComponent<SwfLoading>(25);
+                builder.OpenComponent<ValbemexLoading>(25);
                 builder.AddComponentParameter(26, "LoadingText", (string)localizer["Please Wait..."]);
                 builder.CloseComponent();
                 builder.CloseElement();

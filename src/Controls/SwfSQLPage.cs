@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using swfDataAccessLib;
 
 namespace peldeTec.Controls
 {

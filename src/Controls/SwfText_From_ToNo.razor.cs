@@ -11,7 +11,7 @@ namespace peldeTec.Controls
     /// Renders a text prefix plus a from–to number range. Each of the three inputs reports edits to
     /// the parent through its own callback pair.
     /// </summary>
-    public class SwfText_From_ToNo : SwfBase
+    public class SwfText_From_ToNo : ValbemexBase
     {
         [Parameter]
         public EventCallback<ChangeEventArgs> onChangeText { get; set; }

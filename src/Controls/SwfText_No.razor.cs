@@ -10,7 +10,7 @@ namespace peldeTec.Controls
     /// <summary>
     /// A text prefix plus one number, with a required check that runs when the page is saved.
     /// </summary>
-    public class SwfText_No : SwfBase, iSwfControl
+    public class SwfText_No : ValbemexBase, iValbemexControl
     {
         [Inject]
         private IStringLocalizer<Resource> localizer { get; set; }

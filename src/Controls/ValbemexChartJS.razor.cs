@@ -296,7 +296,7 @@ namespace peldeTec.Controls
             // through onModelClosed.
             if (chartZoom)
             {
-                __builder.OpenComponent<ValbemexModelDialog>(62);
+                __builder.OpenComponent<SwfModelDialog>(62);
                 __builder.AddComponentParameter(63, "Title", Title);
                 // A small negative offset for the dialog's Left and Top, paired with the size
                 // taken from the browser dimensions.

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using peldeTec.Resources;
-using jalleNorLib.UtilsClass;
 using System.Reflection;
 
 namespace peldeTec.Controls
@@ -82,7 +81,7 @@ namespace peldeTec.Controls
             // The dropdown renders only while open and only when ComboSettings is given.
             if (lShowCombo && (ComboSettings != null))
             {
-                __builder.OpenComponent<ValbemexModelDialog>(34);
+                __builder.OpenComponent<SwfModelDialog>(34);
                 __builder.AddComponentParameter(35, "Title", "");
                 __builder.AddComponentParameter(36, "Left", listLeft);
                 __builder.AddComponentParameter(37, "Top", listTop);

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
 using peldeTec.Resources;
-using jalleNorLib.UtilsClass;
 
 namespace peldeTec.Controls
 {

@@ -5,8 +5,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
 using Blazored.Toast.Services;
 using Blazored.Toast.Configuration;
-using peldeTec.Controls.Internal;
-using peldeTec.Services;
 using Microsoft.JSInterop;
 using Microsoft.VisualBasic.FileIO;
 

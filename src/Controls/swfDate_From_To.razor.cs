@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace peldeTec.Controls
 {
-    public class SwfDate_From_To : SwfBase
+    public class SwfDate_From_To : ValbemexBase
     {
         #region Properties
 

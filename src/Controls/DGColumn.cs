@@ -1,0 +1,6 @@
+namespace peldeTec.Controls
+{
+    public class DGColumn
+    {
+    }
+}
