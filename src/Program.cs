@@ -1,4 +1,5 @@
 using Blazored.Toast;
+using DataAccessLib;
 using Microsoft.Extensions.FileProviders;
 using peldeTec;
 using peldeTec.Components;
@@ -10,6 +11,8 @@ builder.Services.AddRazorComponents()
     .AddInteractiveServerComponents();
 builder.Services.AddBlazoredToast();
 builder.Services.AddLocalization();
+builder.Services.AddScoped<ISqlDataAccess, SqlDataAccess>();
+builder.Services.AddScoped<ISqlDB, SqlDB>();
 builder.Services.AddScoped<IValbemexWebJS, SwfWebJS>();
 builder.Services.AddScoped<BrowserService>();
 

@@ -1,21 +1,40 @@
 using Blazored.Toast;
+using DataAccessLib;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using peldeTec;
 
 namespace peldeTec.Tests
 {
     /// <summary>
-    /// A bUnit context with the services that Program.cs registers.
+    /// A bUnit context with the services that Program.cs registers, the data layer on a SQLite
+    /// file of its own made from schema.sql.
     /// </summary>
     public abstract class AppContext : BunitContext
     {
+        protected readonly string DbFile = Path.Combine(Path.GetTempPath(), "peldeTec-" + Guid.NewGuid().ToString("N") + ".db");
+
         protected AppContext()
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
+            var config = new ConfigurationBuilder()
+                .AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:peldeTec"] = "Data Source=" + DbFile + ";Pooling=False" })
+                .Build();
+            Services.AddSingleton<IConfiguration>(config);
             Services.AddBlazoredToast();
             Services.AddLocalization();
+            Services.AddScoped<ISqlDataAccess, SqlDataAccess>();
+            Services.AddScoped<ISqlDB, SqlDB>();
             Services.AddScoped<IValbemexWebJS, SwfWebJS>();
             Services.AddScoped<BrowserService>();
+        }
+
+        protected ISqlDB Db => Services.GetRequiredService<ISqlDB>();
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            File.Delete(DbFile);
         }
     }
 }
