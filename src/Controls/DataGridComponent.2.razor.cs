@@ -61,7 +61,6 @@ namespace peldeTec.Controls
         private string[] cellStyle = new string[0];
         private string[] valueStyle = new string[0];
         private List<string> updateColumns { get; set; } = new List<string>();
-        public TItem editingRow = default!;                    // The item currently being edited
         private AEDVStatus colSetStatus = AEDVStatus.Add;
         private List<string> gridControls { get; set; } = new List<string>();
 
@@ -83,7 +82,6 @@ namespace peldeTec.Controls
         private DG_COL_SET dgColSetOld = new DG_COL_SET();
         private List<DG_COL_SET_DET> dgColSetDet = new List<DG_COL_SET_DET>();
         private List<DG_COL_SET_DET> dgColSetDetOld = new List<DG_COL_SET_DET>();
-        private bool dgColSetExist = false;
         private DGColumn _currColumn = new DGColumn();
         private string lockEditColumn = "";
 
@@ -466,9 +464,7 @@ namespace peldeTec.Controls
                 }
                 AEDVStatus nEntSts = AEDVStatus.Add;
                 if (dgColSetExist) nEntSts = AEDVStatus.Edit;
-                // This call is not awaited, so the identity read below can run before the header
-                // insert finishes.
-                _db.UpdateAutoAsync("@YEAR.[DG_COL_SET]", nEntSts, dgColSet, dgColSetOld);
+                await _db.UpdateAutoAsync("@YEAR.[DG_COL_SET]", nEntSts, dgColSet, dgColSetOld);
                 if (dgColSet.ID < 1)
                 {
                     // A new header's id is read back so the detail rows can point to it.
@@ -485,6 +481,7 @@ namespace peldeTec.Controls
                 }
                 _db.UpdateAutoAsync("@YEAR.[DG_COL_SET_DET]", nEntSts, dgColSetDet, dgColSetDetOld);
                 tSrv.ShowSuccess(localizer["Columns {0} Successfully.", nEntSts.ToString()]);
+                ColumnsChanges();
             }
             lColumSetup = false;
         }

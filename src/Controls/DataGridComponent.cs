@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
+using peldeTec.Model;
 
 namespace peldeTec.Controls;
 
@@ -80,6 +81,10 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
     [Parameter]
     public EventCallback afterRowChecked {get;set;}
     [Parameter] public EventCallback<sColumnEventArg> beforeRowChecked { get; set; }
+    /// <summary>
+    /// Null means no row is currently in edit mode; it is public so markup and callers outside
+    /// this class can read or set it.
+    /// </summary>
     public TItem editingRow;
     [Parameter] public bool editMode { get; set; } = false;
     [Parameter] public bool deleteMode { get; set; } = false;
@@ -124,16 +129,17 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
             urlPage = navManager.Uri.Replace(navManager.BaseUri, "");
             if (GridPaging != null && GridPaging.PageSize > 1)
             {
-                // Rebuilds GVStatus from GridPaging.UserCan whenever the two differ. AllowAdd is
-                // assigned rather than OR-ed, so it resets whatever flags were set before it.
+                // Rebuilds GVStatus from GridPaging.UserCan whenever the two differ.
                 if (GridPaging.UserCan != GVStatus)
                 { GVStatus = GridViewStatus.None; }
                 if ((GridPaging.UserCan & GridViewStatus.AllowAdd) == GridViewStatus.AllowAdd)
-                { GVStatus = GridViewStatus.AllowAdd; }
+                { GVStatus |= GridViewStatus.AllowAdd; }
                 if ((GridPaging.UserCan & GridViewStatus.AllowEdit) == GridViewStatus.AllowEdit)
                 { GVStatus |= GridViewStatus.AllowEdit; }
                 if ((GridPaging.UserCan & GridViewStatus.AllowDelete) == GridViewStatus.AllowDelete)
                 { GVStatus |= GridViewStatus.AllowDelete; }
+                if ((GridPaging.UserCan & GridViewStatus.AllowPaging) == GridViewStatus.AllowPaging)
+                { GVStatus |= GridViewStatus.AllowPaging; }
             }
             StateHasChanged();
         }
@@ -197,12 +203,13 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
                     Caption = dgColSet.CAPTION;
                     Searching = dgColSet.ALLOW_SEARCH;
                     ColumnsFilter = dgColSet.ALLOW_FILTER;
-                    Height = dgColSet.HEIGHT;
+                    Height = dgColSet.HEIGHT.toString();
                     Width = dgColSet.WIDTH;
                     HeaderTopColor = dgColSet.HEAD_TOP_CLR;
                     HeaderBottomColor = dgColSet.HEAD_BOT_CLR;
                     HeaderFontColor = dgColSet.HEAD_FONT;
                     OrderColumns = dgColSet.ORD_COLUMNS;
+                    ColumnsChanges();
                 }
                 else
                 {

@@ -15,46 +15,6 @@ namespace peldeTec.Controls
 {
     public partial class DataGridComponent<TItem>: ValbemexBase, iValbemexControl
     {
-        [Parameter] public List<TItem>? DataItems { get; set; }
-        [Parameter] public DGPaging? GridPaging { get; set; }
-        [Parameter] public bool ColumnsFilter { get; set; }
-        [Parameter] public List<DGColumn> Columns { get; set; }
-        [Parameter] public gridValues<TItem> GridValues { get; set; }
-        [Parameter] public EventCallback<sRowEventArg> onAddClick { get; set; }
-        [Parameter] public EventCallback<sColumnEventArg> CellValidated { get; set; }
-        [Parameter] public EventCallback<sRowEventArg> onEditClick { get; set; }
-        [Parameter] public EventCallback<sRowEventArg> onDeleteClick { get; set; }
-        [Parameter] public EventCallback<sRowEventArg> onOkClick { get; set; }
-        [Parameter] public EventCallback<sRowEventArg> onCancelClick { get; set; }
-        [Parameter] public EventCallback<sRowEventArg> onRowClick { get; set; }
-        [Parameter] public EventCallback<sCellEventArg<TItem>> onCellContentClick { get; set; }
-        [Parameter] public GridViewStatus GVStatus { get; set; }
-        [Parameter] public rowEditAt EditAt { get; set; }
-        [Parameter] public int CurrentPageNo { get; set; }
-
-        public TItem editingRow;
-        public bool editMode { get; set; }
-        public bool deleteMode { get; set; }
-        public bool isCellValid = false;
-        /// <summary>
-        /// Without paging everything sits on one page.
-        /// </summary>
-        public int MaxPageNo { get { return GridPaging == null ? 1 : GridPaging.MaxPageNo(_dataItems.Count); } }
-        public new bool Required { get; set; }
-      
-        private TItem lastEditingRow;
-        private List<TItem>? _dataItems;
-        private List<TItem>? _allDataItems;
-        private DGColumn CurrentColumn { get; set; }
-        private int nRowId;
-        private Dictionary<string, PropertyInfo> aPropInfo = new Dictionary<string, PropertyInfo>();
-        private string currCtrl = "";
-        private string lockEditColumn = "";
-
-        [Inject] private Blazored.Toast.Services.IToastService tSrv { get; set; }
-        [Inject] private IJSRuntime _js { get; set; }
-        [Inject] private IStringLocalizer<Resource> localizer { get; set; }
-
         public bool IsVisible(TItem row)
         {
             if (string.IsNullOrEmpty(Filter) && !ColumnsFilter) return true;
@@ -112,7 +72,7 @@ namespace peldeTec.Controls
                             lstData = _allDataItems.FindAll(x => oSrc.Exists(s => propVal.GetValue(s).equals(aPropInfo[col.Name].GetValue(x))));
                         }
                     }
-                    if (_dataItems.Count != lstData.Count) _dataItems = lstData;
+                    _dataItems = lstData;
                     // The first column that yields any rows wins, and later columns are not tried.
                     if (lstData != null && lstData.Count > 0) break;
                 }
@@ -143,8 +103,7 @@ namespace peldeTec.Controls
                         }
                     }
                 }
-                // The visible list is replaced only when the count changed.
-                if (_dataItems.Count != lstData.Count) _dataItems = lstData;
+                _dataItems = lstData;
             }
             if (GridPaging != null)
             {

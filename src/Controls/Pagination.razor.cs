@@ -214,7 +214,7 @@ public class Pagination<TItem> : ComponentBase
                                 builder.CloseElement();
                                 builder.CloseElement();
                                 builder.CloseElement();
-                                builder.AddMarkupContent(70, "<li class=\"page-item m-lg-auto\"><label class=\"col-form-label col-form-label-sm\">[start] of [items] items </label></li>");
+                                builder.AddMarkupContent(70, "<li class=\"page-item m-lg-auto\"><label class=\"col-form-label col-form-label-sm\">" + (Paging.NumOfItemsToSkip(CurrentPageNo) + 1) + " of " + DataItems.Count + " items </label></li>");
                                 builder.AddMarkupContent(71, "<li class=\"page-item\"><a class=\"page-link\" href=\"#\" area-lable=\"Refresh\" title=\"Refresh the page\"><span><i class=\"bi bi-arrow-clockwise\"></i></span></a></li>");
                             }
                         }

@@ -17,12 +17,8 @@ using System.Text.Json;
 namespace peldeTec.Controls;
 
 /// <summary>
-/// Concrete grid type. Its empty BuildRenderTree overrides the base one, so this type renders no
-/// markup of its own.
+/// Concrete grid type; it draws the grid it derives from.
 /// </summary>
 public class ValbemexDataGrid<TItem> : DataGridComponent<TItem>
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
-    {
-    }
 }

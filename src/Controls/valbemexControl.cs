@@ -45,6 +45,7 @@ namespace peldeTec.Controls
         AllowSortGroupSearch = 112,
         AllowPrint = 128,
         AllowExport = 256,
+        ReadOnly = None,
     }
 
     public enum SortDirection
@@ -79,9 +80,16 @@ namespace peldeTec.Controls
 
     public enum GridPage
     { None, Top, Bottom };
+    /// <summary>
+    /// PopByButtons: the row's buttons start edit or delete mode and raise the events, and the
+    /// page edits the row in a form of its own.
+    /// </summary>
     public enum rowEditAt
-    { None, InLine, TopLine };
+    { None, InLine, TopLine, PopByButtons };
+    /// <summary>
+    /// Disable draws no selection column at all; None keeps the column empty.
+    /// </summary>
     public enum rowSelection
-    { None, Single, Multiple, MultipleDisable };
+    { None, Single, Multiple, MultipleDisable, Disable };
 
 }

@@ -13,7 +13,7 @@ namespace DataAccessLib
     {
         private static readonly SemaphoreSlim _idLock = new SemaphoreSlim(1, 1);
         private static readonly Dictionary<string, int> _reservedIds = new Dictionary<string, int>();
-        private static readonly HashSet<string> _prepared = new HashSet<string>();
+        private static readonly object _schemaLock = new object();
 
         private readonly string _connectionString;
         private SqliteConnection _connection;
@@ -155,9 +155,9 @@ namespace DataAccessLib
         {
             var conn = new SqliteConnection(_connectionString);
             conn.Open();
-            lock (_prepared)
+            lock (_schemaLock)
             {
-                if (_prepared.Add(_connectionString) && conn.ExecuteScalar<long>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'") == 0)
+                if (conn.ExecuteScalar<long>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'") == 0)
                 {
                     conn.Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
                 }

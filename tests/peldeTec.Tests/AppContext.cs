@@ -17,6 +17,7 @@ namespace peldeTec.Tests
         protected AppContext()
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
+            JSInterop.Setup<int[]>("getBrowserDimension").SetResult(new[] { 900, 1200 });
             var config = new ConfigurationBuilder()
                 .AddInMemoryCollection(new Dictionary<string, string> { ["ConnectionStrings:peldeTec"] = "Data Source=" + DbFile + ";Pooling=False" })
                 .Build();

@@ -26,3 +26,52 @@ function setFocus(id, next) {
     el.focus();
     if (el.select) el.select();
 }
+
+// The id of the focused element, "" when none.
+function getActiveElement() {
+    var el = document.activeElement;
+    return el && el.id ? el.id : "";
+}
+
+// Focuses the grid's input for the column colName (a header cell may carry the same id).
+function setGridControlFocus(colName) {
+    var list = Array.from(document.querySelectorAll('[id="' + colName + '"]'))
+        .filter(function (e) { return /^(INPUT|SELECT|TEXTAREA|BUTTON)$/.test(e.tagName) && !e.disabled; });
+    if (list.length < 1) throw new Error("No control for " + colName);
+    list[0].focus();
+    if (list[0].select) list[0].select();
+}
+
+// Opens the drop-down list of a combo, or closes it when it is open, and focuses its search box.
+function openCombo(name) {
+    var el = document.getElementById(name + "_dd");
+    if (!el) return;
+    el.classList.toggle("show");
+    var search = document.getElementById("txtSearch_" + name + "_dd");
+    if (search && el.classList.contains("show")) search.focus();
+}
+
+function closeCombo(name) {
+    var el = document.getElementById(name + "_dd");
+    if (el) el.classList.remove("show");
+}
+
+// The first n columns of the grid's table stay in place while it scrolls sideways.
+function setFreezeColumn(gridName, n) {
+    var table = document.getElementById(gridName);
+    if (!table) return;
+    Array.from(table.rows).forEach(function (row) {
+        var left = 0;
+        Array.from(row.cells).slice(0, n).forEach(function (cell) {
+            cell.style.position = "sticky";
+            cell.style.left = left + "px";
+            cell.style.zIndex = 2;
+            cell.style.backgroundColor = cell.style.backgroundColor || "white";
+            left += cell.offsetWidth;
+        });
+    });
+}
+
+function getBrowserDimension() {
+    return [window.innerHeight, window.innerWidth];
+}
