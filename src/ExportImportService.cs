@@ -135,10 +135,10 @@ namespace peldeTec
             foreach (var rowData in tableData.Rows)
             {
                 int col = 1;
-                // Each cell takes the next column even when an earlier cell spans, so a ColSpan
-                // above 1 overlaps the cells after it, and a row span overlaps later rows.
+                // Each cell takes the next column that no earlier span covers.
                 foreach (CellData cell in rowData)
                 {
+                    while (ws.Cells[row, col].Merge) col++;
                     ws.Cells[row, col].Value = cell.Value;
 
                     // handle spans
@@ -148,7 +148,7 @@ namespace peldeTec
                         ws.Cells[row, col, row + (int)cell.RowSpan - 1, col + (int)cell.ColSpan - 1].Merge = true;
                     }
 
-                    col++;
+                    col += (int)cell.ColSpan;
                 }
                 row++;
             }

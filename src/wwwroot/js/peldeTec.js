@@ -75,3 +75,39 @@ function setFreezeColumn(gridName, n) {
 function getBrowserDimension() {
     return [window.innerHeight, window.innerWidth];
 }
+
+// The grid's table as shown: the text of each column's header cells, and of each data row, leaving
+// out the columns that have no header text (selection, buttons).
+function getTableData(gridName) {
+    var table = document.getElementById(gridName);
+    if (!table) return { headers: [], rows: [] };
+    var headers = [];
+    Array.from(table.tHead ? table.tHead.rows : []).forEach(function (row, r) {
+        var c = 0;
+        Array.from(row.cells).forEach(function (cell) {
+            while (headers[c] && headers[c].rows > r) c++;
+            for (var i = 0; i < cell.colSpan; i++, c++) {
+                var h = headers[c] || (headers[c] = { text: "", rows: 0 });
+                h.text = (h.text + " " + cell.innerText.trim()).trim();
+                h.rows = r + cell.rowSpan;
+            }
+        });
+    });
+    var keep = headers.map(function (h, i) { return h.text ? i : -1; }).filter(function (i) { return i >= 0; });
+    var rows = Array.from(table.tBodies[0] ? table.tBodies[0].rows : [])
+        .filter(function (row) { return row.classList.contains("clickable"); })
+        .map(function (row) { return keep.map(function (i) { return row.cells[i] ? row.cells[i].innerText.trim() : ""; }); });
+    return { headers: keep.map(function (i) { return headers[i].text; }), rows: rows };
+}
+
+// Saves the base64 content as a file of this name and type.
+function downloadFile(fileName, mime, base64) {
+    var bytes = Uint8Array.from(atob(base64), function (c) { return c.charCodeAt(0); });
+    var link = document.createElement("a");
+    link.href = URL.createObjectURL(new Blob([bytes], { type: mime }));
+    link.download = fileName;
+    document.body.appendChild(link);
+    link.click();
+    link.remove();
+    setTimeout(function () { URL.revokeObjectURL(link.href); }, 1000);
+}
