@@ -40,7 +40,7 @@ public class ExportInExcel
                 foreach (var prop in props) {
                     var cVal = prop.GetValue(aRows[r]).toString();
                     if (xlSetupDet == null) {
-                        worksheet.Cells[nRow, nCol].Value = cVal;
+                        worksheet.Cells[nRow, nCol + Array.IndexOf(props, prop)].Value = cVal;
                     }
                     else {
                         var xlSetupCol = xlSetupDet.Find(x => x.COL_NAME.equals(prop.Name));

@@ -145,6 +145,8 @@ namespace peldeTec
 
                         for (int colLoopCnt = 0; colLoopCnt < aColSize.Count; colLoopCnt++)
                         {
+                            // A $COPY block repeats the first one and takes no record of its own.
+                            if (sheet.Cells[1, aColSize[colLoopCnt][0]].Value.toString().Equals("$COPY")) break;
                             if (sheet.Cells[1, aColSize[colLoopCnt][0]].Value != null && sheet.Cells[1, aColSize[colLoopCnt][0]].Value.toString().Equals("$NEXT"))
                             {
                                 SheetCOPY.Cells[2, 2, aRowSize[0][1] + 1, aColSize[0][1]].Copy(sheet.Cells[loopStartRow, aColSize[colLoopCnt][0], loopStartRow + maxRow + 1, aColSize[colLoopCnt][1] * (colLoopCnt + 1) - 1]);
@@ -156,6 +158,8 @@ namespace peldeTec
 
                                 for (int r = loopStartRow; r <= (loopStartRow + aRowSize[0][1]); r++)
                                 {
+                                    // A $SKIP row left over after the group has ended stays blank.
+                                    bool blankRow = bNextRecord && sheet.Cells[r, 1].Value.toString().Equals("$SKIP");
                                     // A $SKIP row takes the next record. exclI looks ahead by one
                                     // to see whether the key changes, in which case the group ends
                                     // after this row.
@@ -229,7 +233,7 @@ namespace peldeTec
 
                                                         if (pRes != null)
                                                         {
-                                                            cText = cText.Replace(cFld, pRes.GetValue(oDataRow).toString());
+                                                            cText = cText.Replace(cFld, blankRow ? "" : pRes.GetValue(oDataRow).toString());
                                                         }
                                                         else
                                                         {
@@ -283,7 +287,7 @@ namespace peldeTec
                                     {
                                         if (sheet.Cells[1, aColSize[ncols][0]].Value.toString().Equals("$COPY"))
                                         {
-                                            sheet.Cells[loopStartRow, 2, loopStartRow + maxRow, aColSize[ncols][1]]
+                                            sheet.Cells[loopStartRow, 2, loopStartRow + maxRow, aColSize[0][1]]
                                                 .Copy(sheet.Cells[loopStartRow, aColSize[ncols][0], loopStartRow + maxRow, aColSize[ncols][1] * (ncols + 1) - 1]);
                                         }
                                     }

@@ -39,6 +39,7 @@ public class PrintDoc
             // is finally drawn never has this value.
             _pdfTable.HorizontalAlignment = 00;
             _opdfWriter = PdfWriter.GetInstance(_doc, _ms);
+            if (_pSrc.PrintPageNo || _pSrc.PrintGenerateDate) _opdfWriter.PageEvent = new docFooter();
             _doc.Open();
 
             _maxColumn = _pSrc.Columns.Count;
@@ -89,8 +90,8 @@ public class PrintDoc
 
         private void ReportBody()
         {
-            // This font is set here but cells use their own FontStyle, so a null cell font falls
-            // back to the library default.
+            // This font is set here but cells use their own FontStyle; a cell with none takes the
+            // source's Font.
             _fontStyle = FontFactory.GetFont("Tahoma", 14, Font.BOLD);
 
             // Starts at _rowNo, so a second call on the same instance skips rows already written.
@@ -112,7 +113,7 @@ public class PrintDoc
                         
                     } else
                     {
-                        _pdfCell = new PdfPCell(new Phrase(c.Value, c.FontStyle)) {
+                        _pdfCell = new PdfPCell(new Phrase(c.Value, c.FontStyle ?? _pSrc.Font)) {
                                                        Colspan = c.ColSpan,
                                                            Rowspan = c.RowSpan,
                                                       HorizontalAlignment = (int)c.HAlignment,

@@ -102,12 +102,62 @@ function getTableData(gridName) {
 
 // Saves the base64 content as a file of this name and type.
 function downloadFile(fileName, mime, base64) {
-    var bytes = Uint8Array.from(atob(base64), function (c) { return c.charCodeAt(0); });
     var link = document.createElement("a");
-    link.href = URL.createObjectURL(new Blob([bytes], { type: mime }));
+    link.href = URL.createObjectURL(new Blob([base64Bytes(base64)], { type: mime }));
     link.download = fileName;
     document.body.appendChild(link);
     link.click();
     link.remove();
     setTimeout(function () { URL.revokeObjectURL(link.href); }, 1000);
+}
+
+function base64Bytes(base64) {
+    return Uint8Array.from(atob(base64), function (c) { return c.charCodeAt(0); });
+}
+
+// Saves a file made on the server: a PDF, or any other file by its name.
+function DownloadPDF(fileName, base64) {
+    downloadFile(fileName, /\.pdf$/i.test(fileName) ? "application/pdf" : "application/octet-stream", base64);
+}
+
+// Saves a filled Excel workbook for the user to open and print.
+function excelForPrint(fileName, base64) {
+    downloadFile(fileName, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", base64);
+}
+
+// Prints in a hidden frame, which loads url or, when html is given, that page.
+function printFrame(url, html) {
+    var frame = document.createElement("iframe");
+    frame.style.display = "none";
+    frame.onload = function () {
+        frame.contentWindow.focus();
+        frame.contentWindow.print();
+        setTimeout(function () { frame.remove(); }, 60000);
+    };
+    if (html) frame.srcdoc = html; else frame.src = url;
+    document.body.appendChild(frame);
+}
+
+// Opens the PDF in the browser's print dialog.
+function PrintPDF(fileName, base64) {
+    printFrame(URL.createObjectURL(new Blob([base64Bytes(base64)], { type: "application/pdf" })));
+}
+
+// Saves the table as shown (the report's table when no grid is named) as a file that Excel opens.
+function exceller(gridName) {
+    var table = document.getElementById(gridName || "rptGrid");
+    if (!table) return;
+    var html = '<html><head><meta charset="utf-8"></head><body>' + table.outerHTML + '</body></html>';
+    downloadFile((gridName || "rptGrid") + ".xls", "application/vnd.ms-excel", btoa(unescape(encodeURIComponent(html))));
+}
+
+// Prints the table as shown, under the title lines t0, t1, t2 and over the footer text, each when
+// asked for.
+function printData(gridName, t0, t1, t2, footer, printHeader, printFooter) {
+    var table = document.getElementById(gridName);
+    if (!table) return;
+    var head = printHeader === false ? "" : [t0, t1, t2].filter(Boolean).map(function (t) { return "<h4>" + t + "</h4>"; }).join("");
+    var foot = printFooter === false || !footer ? "" : "<p>" + footer + "</p>";
+    printFrame(null, '<html><head><title>' + (t0 || gridName) + '</title><link rel="stylesheet" href="' + location.origin +
+        '/lib/bootstrap/dist/css/bootstrap.min.css"></head><body>' + head + table.outerHTML + foot + '</body></html>');
 }
