@@ -60,7 +60,7 @@ namespace peldeTec.Controls
             __builder.AddAttribute(21, "tabindex", TabIndex);
             __builder.AddAttribute(22, "value", Text);
             __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(23, "onblur", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.FocusEventArgs>(this, onLeave));
-            __builder.AddAttribute(24, "@ondoubleclick", new Action(OnCmbClick));
+            __builder.AddAttribute(24, "ondblclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OnCmbClick));
             __builder.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(25, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, OnChange));
             __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(26, "onkeyup", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(this, OnKeyPress));
             __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(27, "onkeydown", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.KeyboardEventArgs>(this, onKeyDown));
@@ -117,6 +117,7 @@ namespace peldeTec.Controls
                                 __builder2.OpenElement(58, "tr");
                                 __builder2.AddAttribute(59, "class", "clickable");
                                 __builder2.AddAttribute(60, "style", "border-style:solid;");
+                                __builder2.AddAttribute(67, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => PickRow(row)));
                                 __builder2.OpenElement(61, "td");
                                 __builder2.AddAttribute(62, "width", (ComboSettings.Width - 22).ToString() + "px");
                                 __builder2.AddAttribute(63, "valign", "middle");
@@ -229,10 +230,9 @@ namespace peldeTec.Controls
                     return;
 
                 _item = value;
-                string lvalue = "";
-                string ldesc = "";
-                ValueChanged.InvokeAsync(lvalue);
-                TextChanged.InvokeAsync(ldesc);
+                GetProperties();
+                Value = AllExtension.toString(_item == null ? null : aPropInfo[ComboSettings.ValueMember].GetValue(_item));
+                Text = AllExtension.toString(_item == null ? null : aPropInfo[ComboSettings.TextMember].GetValue(_item));
                 ItemChanged.InvokeAsync(_item);
             }
         }
@@ -339,6 +339,15 @@ namespace peldeTec.Controls
         private void OnCmbClick()
         {
             lShowCombo = !lShowCombo;
+        }
+
+        /// <summary>
+        /// A row picked from the list becomes Item, and so Value and Text, and the list closes.
+        /// </summary>
+        private void PickRow(object row)
+        {
+            Item = row;
+            lShowCombo = false;
         }
 
         private void PageStatusChange(object obj, EventArgs args)

@@ -140,9 +140,8 @@ namespace peldeTec.Controls
             }
             set
             {
-                // A null current value never short-circuits, so assigning null while already null
-                // still raises the callbacks.
-                if (_value != null && _value.Equals(value))
+                // An unchanged value, null included, raises no callbacks.
+                if (EqualityComparer<TValue>.Default.Equals(_value, value))
                 {
                     return;
                 }

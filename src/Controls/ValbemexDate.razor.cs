@@ -23,11 +23,14 @@ namespace peldeTec.Controls
         [Parameter] public EventCallback<DateTime> ValueChanged { get; set; }
         [Parameter] public EventCallback<DateTime> DateChanged { get; set; }
         [Parameter] public DateTime MinDate { get; set; }
-        [Parameter] public DateTime MaxDate { get; set; }
+        [Parameter] public DateTime MaxDate { get; set; } = DateTime.MaxValue;
 
         private CultureInfo provider = CultureInfo.InvariantCulture;
         private DateTime _value;
-        private string _format { get; set; }
+        /// <summary>
+        /// A date-type input reads and writes yyyy-MM-dd whatever Format says.
+        /// </summary>
+        private string _format => Type == inputType.date ? "yyyy-MM-dd" : Format;
 
         /// <summary>
         /// Sequence numbers are fixed constants so the renderer can diff by position. The caption

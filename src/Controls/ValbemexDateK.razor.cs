@@ -24,6 +24,7 @@ namespace peldeTec.Controls
         private bool ShowMenu;
         private string MenuXpx, MenuYpx;
         private string day, month, year;
+        private DateTime? _shownValue;
         private ElementReference HiddenDateInput;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -137,10 +138,14 @@ namespace peldeTec.Controls
 
         protected override void OnParametersSet()
         {
-            // A null Value leaves DateText as it was.
-            if (Value.HasValue)
+            // A null Value leaves DateText as it was; a new bound date fills the three boxes.
+            if (Value.HasValue && Value != _shownValue)
             {
                 DateText = Value.Value.ToString("dd/MM/yyyy");
+                day = Value.Value.ToString("dd");
+                month = Value.Value.ToString("MM");
+                year = Value.Value.ToString("yyyy");
+                _shownValue = Value;
             }
         }
 
@@ -221,19 +226,15 @@ namespace peldeTec.Controls
                 {
                     month = DateTime.Now.Month.ToString("00");
                 }
-                if(year.toInteger() < 1901)
+                if(year.isEmpty())
                 {
                     year = DateTime.Now.Year.ToString();
                 }
-                if (year.toString().Length>0 && day.toInteger() > 0 && month.toInteger()>0)
+                else if(year.toString().Length < 4)
                 {
-                    year = DateTime.Now.Year.ToString();
-                }
-                else if(year.toString().Length > 0 && year.toString().Length < 4 && 
-                        day.toInteger() > 0 && month.toInteger()>0)
-                {
+                    // A short year takes the current century: 26 becomes 2026.
                     string CY = DateTime.Now.Year.ToString();
-                    year = CY.Substring(0, year.Length - CY.Length);
+                    year = CY.Substring(0, CY.Length - year.Length) + year;
                 }
 
                 await ValidateDate();

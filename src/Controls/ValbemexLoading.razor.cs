@@ -31,12 +31,14 @@ namespace peldeTec.Controls
 
         protected override Task OnAfterRenderAsync(bool firstRender)
         {
-            // Checked only on the first render, so later renders never replace the label here.
+            // Checked only on the first render, so later renders never replace the label here; the
+            // default label needs one more render to show.
             if (firstRender && LoadingText.isEmpty())
             {
                 // IStringLocalizer returns the key itself when Resource has no entry, so the
                 // English text serves as the fallback.
                 LoadingText = localizer["Loading..."];
+                StateHasChanged();
             }
 
             return base.OnAfterRenderAsync(firstRender);

@@ -32,8 +32,8 @@ namespace peldeTec.Controls
             builder.AddAttribute(11, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, onKeyDown));
             // The value, binder and SetUpdatesAttributeName together act like @bind on the select.
             // A choice arrives as the option's value string, not as the original item.
-            builder.AddAttribute(12, "value", BindConverter.FormatValue<object>(CmbValue));
-            builder.AddAttribute(13, "onchange", EventCallback.Factory.CreateBinder<object>(this, selected => CmbValue = selected, CmbValue));
+            builder.AddAttribute(12, "value", BindConverter.FormatValue(AllExtension.toString(CmbValue)));
+            builder.AddAttribute(13, "onchange", EventCallback.Factory.CreateBinder<string>(this, selected => CmbValue = selected, AllExtension.toString(CmbValue)));
             builder.SetUpdatesAttributeName("value");
             if (DataSource != null)
             {
@@ -154,17 +154,17 @@ namespace peldeTec.Controls
                     Paging.FormControlsObjs.Add(Name, this);
                     Paging.PageStatusChanged -= new System.EventHandler(this.PageStatusChange); // 이미 등록된 이벤트면 제거
                     Paging.PageStatusChanged += new System.EventHandler(this.PageStatusChange); // Paging Page에서 조회/저장, 취소 시 반응
-
-                    // Properties come from the first item's type only, so all items must share
-                    // that type. A null or empty DataSource leaves the cache empty.
-                    var firstItem = DataSource?.FirstOrDefault();
-                    if (firstItem != null)
+                }
+                // Properties come from the first item's type only, so all items must share
+                // that type. A null or empty DataSource leaves the cache empty.
+                var firstItem = DataSource?.FirstOrDefault();
+                if (firstItem != null)
+                {
+                    foreach(PropertyInfo p in firstItem.GetType().GetProperties())
                     {
-                        foreach(PropertyInfo p in firstItem.GetType().GetProperties())
-                        {
-                            aPropInfo.Add(p.Name, p);
-                        }
+                        aPropInfo.Add(p.Name, p);
                     }
+                    StateHasChanged();
                 }
             }
             return base.OnAfterRenderAsync(firstRender);
@@ -196,14 +196,11 @@ namespace peldeTec.Controls
             get { return _cmbvalue; }
             set
             {
-                // While the current value is null, any assignment goes through and raises the
-                // callbacks. Example: null to "A" fires; "A" to "A" returns here.
-                if (_cmbvalue != null )
+                // An unchanged value returns here, null included. Example: null to "A" fires; "A" to
+                // "A" returns here.
+                if (Equals(_cmbvalue, value))
                 {
-                    if (_cmbvalue.Equals(value))
-                    {
-                        return;
-                    }
+                    return;
                 }
                 _cmbvalue = value;
 

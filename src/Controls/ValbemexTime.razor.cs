@@ -106,7 +106,7 @@ namespace peldeTec.Controls
 
         [Parameter] public TimeSpan MinTime { get; set; } = new(0, 0, 0);
         [Parameter] public TimeSpan MaxTime { get; set; } = new(23, 59, 59);
-        private string _format { get; set; } = "HH:mm:ss";
+        private string _format { get; set; } = @"hh\:mm\:ss";
 
         [Parameter]
         public TimeSpan Value

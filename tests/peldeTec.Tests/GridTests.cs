@@ -26,6 +26,8 @@ namespace peldeTec.Tests
 
         private void RenderExample() => page = Render<Example>();
 
+        private IRenderedComponent<ValbemexDataGrid<Sale>> GridCut => page.FindComponent<ValbemexDataGrid<Sale>>();
+
         [Fact]
         public void ShowsHeaderRowsFormatsAlignmentAndFooterTotals()
         {
@@ -66,7 +68,7 @@ namespace peldeTec.Tests
             page.Find("#PRICE_Fltr").Input("<5");
             Assert.Equal(new[] { "Item 1" }, Names());
             page.Find("#PRICE_Fltr").Input("!2.50");
-            Assert.Equal(3, page.Find("#ptxtTotPg").GetAttribute("value").toInteger());
+            Assert.Equal(3, GridCut.Find("#ptxtTotPg").GetAttribute("value").toInteger());
             page.Find("#PRICE_Fltr").Input("");
             page.Find("#SOLD_ON_Fltr").Input(">2026-01-10");
             Assert.Equal(new[] { "Item 11", "Item 12" }, Names());
@@ -76,14 +78,14 @@ namespace peldeTec.Tests
         public void PagerMovesBetweenPagesAndStaysAfterTheFirstRender()
         {
             RenderExample();
-            page.WaitForAssertion(() => Assert.NotNull(page.Find("#pbtnFirst")));
-            page.Find("#pbtnFirst").Click();
+            page.WaitForAssertion(() => Assert.NotNull(GridCut.Find("#pbtnFirst")));
+            GridCut.Find("#pbtnFirst").Click();
             Assert.Equal(new[] { "Item 1", "Item 2", "Item 3", "Item 4", "Item 5" }, Names());
-            page.Find("#pbtnNext").Click();
+            GridCut.Find("#pbtnNext").Click();
             Assert.Equal(new[] { "Item 6", "Item 7", "Item 8", "Item 9", "Item 10" }, Names());
-            page.Find("#pbtnLast").Click();
+            GridCut.Find("#pbtnLast").Click();
             Assert.Equal(new[] { "Item 11", "Item 12" }, Names());
-            page.Find("#pbtnPrev").Click();
+            GridCut.Find("#pbtnPrev").Click();
             Assert.Equal("Item 6", Names()[0]);
         }
 
@@ -91,11 +93,11 @@ namespace peldeTec.Tests
         public void HeaderClickSortsBothWays()
         {
             RenderExample();
-            page.Find("#pbtnFirst").Click();
+            GridCut.Find("#pbtnFirst").Click();
             page.FindAll("th.sort-th").First(th => th.TextContent.Contains("Price")).Click();
             Assert.Equal("Item 1", Names()[0]);
             page.FindAll("th.sort-th").First(th => th.TextContent.Contains("Price")).Click();
-            page.Find("#pbtnFirst").Click();
+            GridCut.Find("#pbtnFirst").Click();
             Assert.Equal("Item 12", Names()[0]);
         }
 
@@ -103,8 +105,8 @@ namespace peldeTec.Tests
         public void GroupRowsHeadEachCategoryWithItsTotals()
         {
             RenderExample();
-            page.Find("#pbtnFirst").Click();
-            page.Find("#pbtnNext").Click();
+            GridCut.Find("#pbtnFirst").Click();
+            GridCut.Find("#pbtnNext").Click();
             var rows = page.FindAll("#grdSales > tbody > tr").Select(r => r.TextContent.Trim()).Where(t => t.Length > 0).ToList();
             Assert.Equal("Category 1", rows[0]);
             Assert.Contains("52.50", rows[2]);

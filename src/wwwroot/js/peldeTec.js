@@ -161,3 +161,10 @@ function printData(gridName, t0, t1, t2, footer, printHeader, printFooter) {
     printFrame(null, '<html><head><title>' + (t0 || gridName) + '</title><link rel="stylesheet" href="' + location.origin +
         '/lib/bootstrap/dist/css/bootstrap.min.css"></head><body>' + head + table.outerHTML + foot + '</body></html>');
 }
+
+// Opens the date picker of a hidden date input; a disabled input can't open one, so it is enabled
+// first.
+function clickForDatePicker(el) {
+    el.disabled = false;
+    if (el.showPicker) el.showPicker(); else el.click();
+}
