@@ -66,10 +66,11 @@ namespace peldeTec.Controls
             get { return _values; }
             set         {
                 // Compares list references. Only a new list instance rebuilds SelectedItems;
-                // adding to the same list leaves the chips as they were. The rebuild relies on
-                // propValue and DataSource being set already.
+                // adding to the same list leaves the chips as they were. Before propValue and
+                // DataSource are set, the first render builds them instead.
                 if (_values != value)
                 {_values = value; 
+                    if (DataSource == null || propValue == null) { return; }
                     List<TItem> oitm = DataSource.FindAll(m => _values.Contains((TValue)propValue.GetValue(m)));
                         SelectedItems.Clear();
                         if (oitm != null && oitm.Count > 0)
@@ -426,7 +427,7 @@ namespace peldeTec.Controls
                 builder.OpenElement(108, "tr");
                 builder.AddAttribute(109, "class", "clickable");
                 builder.AddAttribute(110, "style", "cursor:pointer;" + (isCurrent ? SelectedRowStyle : ""));
-                builder.AddAttribute(111, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => onRowClick(Value != null && !Value.Equals(item), item)));
+                builder.AddAttribute(111, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => onRowClick(!SelectedItems.Contains(item), item)));
                 if (Multiselection)
                 {
                     builder.OpenElement(112, "td");
@@ -437,6 +438,7 @@ namespace peldeTec.Controls
                     builder.AddAttribute(116, "type", "checkbox");
                     builder.AddAttribute(117, "checked", SelectedItems.Contains(item));
                     builder.AddAttribute(118, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetSelection((bool)e.Value, item)));
+                    builder.AddEventStopPropagationAttribute(151, "onclick", true);
                     builder.CloseElement();
                     builder.CloseElement();
                 }
@@ -462,7 +464,7 @@ namespace peldeTec.Controls
                 builder.OpenElement(121, "tr");
                 builder.AddAttribute(122, "class", "clickable cmbDiv");
                 builder.AddAttribute(123, "style", "cursor:pointer;" + (isCurrent ? SelectedRowStyle : ""));
-                builder.AddAttribute(124, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => onRowClick(Value != null && !Value.Equals(item), item)));
+                builder.AddAttribute(124, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => onRowClick(!SelectedItems.Contains(item), item)));
                 if (Multiselection)
                 {
                     builder.OpenElement(125, "td");
@@ -472,6 +474,7 @@ namespace peldeTec.Controls
                     builder.AddAttribute(129, "type", "checkbox");
                     builder.AddAttribute(130, "checked", Values.Contains((TValue)itemValue));
                     builder.AddAttribute(131, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetSelection((bool)e.Value, item)));
+                    builder.AddEventStopPropagationAttribute(152, "onclick", true);
                     builder.CloseElement();
                     builder.CloseElement();
                 }

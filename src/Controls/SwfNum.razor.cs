@@ -121,7 +121,7 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
     public decimal MaxValue { get; set; }
 
     [Parameter]
-    public int MaxLength { get; set; }
+    public int MaxLength { get; set; } = 15;
 
     /// <summary>
     /// Display text for the input; starts at "0" so the first focus and leave have something to

@@ -121,8 +121,9 @@ namespace peldeTec.Controls
         private void SetValue(byte index)
         {
             List<byte> tVa = new List<byte>();
-            // Stored numbers are one-based: the first box toggles 1, the tenth toggles 10.
-            byte tVt = (byte)(index + 1);
+            // The stored number is the box's own value: "7|Seven" toggles 7, a plain "Seven" its
+            // position plus one.
+            byte tVt = GetValue(index);
             tVa.AddRange(Value);
             if (tVa.Contains(tVt)) { tVa.Remove(tVt); } else { tVa.Add(tVt); }
             Value = tVa.ToArray();

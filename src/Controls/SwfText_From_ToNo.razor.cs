@@ -70,7 +70,7 @@ namespace peldeTec.Controls
             }
 
             builder.OpenElement(15, "input");
-            builder.AddAttribute(16, "id", Name);
+            builder.AddAttribute(16, "id", realName);
             builder.AddAttribute(17, "style", _Style[1]);
             builder.AddAttribute(18, "type", "text");
             builder.AddAttribute(19, "class", "form-control swf-control");
@@ -95,7 +95,7 @@ namespace peldeTec.Controls
             builder.AddMarkupContent(31, "\r\n        ");
 
             builder.OpenElement(32, "input");
-            builder.AddAttribute(33, "id", Name + "2");
+            builder.AddAttribute(33, "id", realName + "2");
             builder.AddAttribute(34, "style", _Style[2]);
             builder.AddAttribute(35, "type", "number");
             builder.AddAttribute(36, "class", "form-control swf-control");
@@ -121,7 +121,7 @@ namespace peldeTec.Controls
             builder.AddMarkupContent(53, "\r\n        ");
 
             builder.OpenElement(54, "input");
-            builder.AddAttribute(55, "id", Name + "3");
+            builder.AddAttribute(55, "id", realName + "3");
             builder.AddAttribute(56, "style", _Style[4]);
             builder.AddAttribute(57, "type", "number");
             builder.AddAttribute(58, "class", "form-control swf-control");

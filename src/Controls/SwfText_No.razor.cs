@@ -56,7 +56,7 @@ namespace peldeTec.Controls
             }
 
             builder.OpenElement(14, "input");
-            builder.AddAttribute(15, "id", Name);
+            builder.AddAttribute(15, "id", realName);
             builder.AddAttribute(16, "style", _Style[1]);
             builder.AddAttribute(17, "type", "text");
             builder.AddAttribute(18, "class", "form-control swf-control ml-1");
@@ -74,7 +74,7 @@ namespace peldeTec.Controls
             builder.AddMarkupContent(29, "\r\n        ");
 
             builder.OpenElement(30, "input");
-            builder.AddAttribute(31, "id", Name + "2");
+            builder.AddAttribute(31, "id", realName + "2");
             // A required, enabled control gets a lightsalmon border on the number box. It is
             // appended after _Style[2] with a ";" separator, so it comes last in the style.
             builder.AddAttribute(32, "style", _Style[2] + ";" + (Required && !Disabled ? "border-color:lightsalmon;" : ""));

@@ -103,7 +103,7 @@ namespace peldeTec.Controls
                     FormControls.Add(Name);
                     // A control of this exact type name takes two places in the order, Name and
                     // Name + "2".
-                    if (this.GetType().Name.Equals("ValbemexText_No"))
+                    if (this.GetType().Name.Equals("SwfText_No"))
                     {
                         FormControls.Add(Name + "2");
                     }

@@ -81,7 +81,7 @@ namespace peldeTec.Controls
             builder.AddMarkupContent(32, "\r\n        ");
 
             builder.OpenElement(33, "input");
-            builder.AddAttribute(34, "id", Name);
+            builder.AddAttribute(34, "id", Name + "2");
             builder.AddAttribute(35, "style", _Style[3] + ";font-size:medium;");
             builder.AddAttribute(36, "type", Type.ToString());
             builder.AddAttribute(37, "class", "form-control swf-control " + CssClass + " " + (AllExtension.isEmpty(ErrorMessage) ? "" : "border-danger"));
@@ -130,7 +130,11 @@ namespace peldeTec.Controls
         {
             if (firstRender)
             {
-                ToCaption = localizer["To"];
+                if (ToCaption.isEmpty())
+                {
+                    ToCaption = localizer["To"];
+                    StateHasChanged();
+                }
 
                 if(AllExtension.isEmpty(Value) && !AllExtension.isEmpty(DefaultValue))
                 {

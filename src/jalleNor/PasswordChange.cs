@@ -32,7 +32,7 @@ namespace jalleNor
         DataType(DataType.Password),
         Display(Name = "Current PASSWORD"),
         Compare("NewPassword", ErrorMessage = "Mismatch with new PASSWORD")]
-        public bool ConfirmPasswordSuccess { get; set; }
+        public string ConfirmPasswordSuccess { get; set; }
 
 
     }

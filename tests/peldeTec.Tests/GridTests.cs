@@ -57,7 +57,7 @@ namespace peldeTec.Tests
         public void ColumnFiltersStackAndUseTheirOperators()
         {
             RenderExample();
-            page.Find("div.table-responsive").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "q", CtrlKey = true });
+            GridCut.Find("div.table-responsive").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "q", CtrlKey = true });
             page.Find("#PRICE_Fltr").Input(">26");
             Assert.Equal(new[] { "Item 11", "Item 12" }, Names());
             page.Find("#NAME_Fltr").Input("12");

@@ -1,0 +1,164 @@
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
+using peldeTec.Controls;
+using peldeTec.Pages;
+using City = peldeTec.Pages.Example.City;
+using Person = peldeTec.Pages.Example.Person;
+
+namespace peldeTec.Tests
+{
+    /// <summary>
+    /// The Swf inputs as the example page places them.
+    /// </summary>
+    public class SwfTests : AppContext
+    {
+        private readonly IRenderedComponent<Example> page;
+
+        public SwfTests() => page = Render<Example>();
+
+        private Person Person => (Person)typeof(Example).GetField("person", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page.Instance);
+
+        private static readonly List<City> Cities = new() { new() { ID = 1, NAME = "Lisbon" }, new() { ID = 2, NAME = "Lima" }, new() { ID = 3, NAME = "Oslo" }, new() { ID = 4, NAME = "Rome" } };
+
+        [Fact]
+        public void ComboOpensNarrowsAndPicksOneRow()
+        {
+            Assert.Equal("Pick a city", page.Find("#cmbHome").TextContent.Trim());
+            page.Find("#cmbHome").Click(new MouseEventArgs { PageX = 1 });
+            Assert.Equal("cmbHome", JSInterop.Invocations["openCombo"].Last().Arguments[0]);
+            page.Find("#txtSearch_cmbHome_dd").Input("os");
+            Assert.Equal(3, Person.HOME);
+            page.Find("#txtSearch_cmbHome_dd").Input("");
+            page.FindAll("#cmbHome_dd tr.cmbDiv").First(r => r.TextContent.Contains("Lima")).Click();
+            Assert.Equal(2, Person.HOME);
+            Assert.Contains("Lima", page.Find("#cmbHome").TextContent);
+            Assert.Equal("cmbHome", JSInterop.Invocations["closeCombo"].Last().Arguments[0]);
+        }
+
+        [Fact]
+        public void MultiselectionTogglesByRowOrCheckboxAndCountsBeyondItsLimit()
+        {
+            var combo = Render<SwfCombo<int, City>>(p => p.Add(x => x.Name, "cmb").Add(x => x.Multiselection, true)
+                .Add(x => x.Values, new List<int> { 4 }).Add(x => x.DataSource, Cities).Add(x => x.FieldValue, "ID").Add(x => x.FieldText, "NAME")
+                .Add(x => x.MaxDisplyaItem, (short)2));
+            Assert.Contains("Rome", combo.Find("#cmb").TextContent);
+            combo.FindAll("#cmb_dd tr.cmbDiv").First(r => r.TextContent.Contains("Lima")).Click();
+            combo.Find("#opt_3").Change(true);
+            Assert.Equal(new[] { 4, 2, 3 }, combo.Instance.Values);
+            Assert.Equal("3", combo.Find("#cmb .badge").TextContent.Trim());
+            combo.FindAll("#cmb_dd tr.cmbDiv").First(r => r.TextContent.Contains("Lima")).Click();
+            Assert.Equal(new[] { 4, 3 }, combo.Instance.Values);
+            combo.Find("#btnInverse").Click();
+            Assert.Equal(new[] { 1, 2 }, combo.Instance.Values.OrderBy(v => v));
+            combo.Find("#chkSelectAllCmbItem").Change(true);
+            Assert.Equal(4, combo.Instance.Values.Count);
+            combo.Find("#chkSelectAllCmbItem").Change(false);
+            Assert.Empty(combo.Instance.Values);
+        }
+
+        [Fact]
+        public void NumberShowsItsFormatWhenBlurredAndTheRawValueWhileFocused()
+        {
+            Assert.Equal("1,234.50", page.Find("#numSalary").GetAttribute("value"));
+            page.Find("#numSalary").Focus();
+            Assert.Equal("number", page.Find("#numSalary").GetAttribute("type"));
+            Assert.Equal("1234.50", page.Find("#numSalary").GetAttribute("value"));
+            page.Find("#numSalary").KeyUp(new KeyboardEventArgs { Key = "5" });
+            page.Find("#numSalary").Change("2500.755");
+            page.Find("#numSalary").Blur();
+            Assert.Equal(2500.76m, Person.SALARY);
+            Assert.Equal("2,500.76", page.Find("#numSalary").GetAttribute("value"));
+            Assert.Equal(new[] { "18", "120" }, new[] { page.Find("#numAge").GetAttribute("min"), page.Find("#numAge").GetAttribute("max") });
+            page.Find("#numAge").Focus();
+            page.Find("#numAge").KeyUp(new KeyboardEventArgs { Key = "4" });
+            page.Find("#numAge").Change("42");
+            Assert.Equal(42, Person.AGE);
+
+            byte value = 0;
+            var small = Render<SwfNum<byte>>(p => p.Add(x => x.ValueChanged, (byte b) => value = b));
+            small.Find("input").Focus();
+            small.Find("input").KeyUp(new KeyboardEventArgs { Key = "9" });
+            small.Find("input").Change("300");
+            Assert.Equal(0, value);
+            small.Find("input").Change("200");
+            Assert.Equal(200, value);
+        }
+
+        [Fact]
+        public void CheckboxesStoreTheirOwnNumbers()
+        {
+            Assert.Equal(new[] { "Mon", "Tue", "Sun" }, page.FindAll("#chkDays label, label[for^=chkDays_]").Select(l => l.TextContent.Trim()).Where(t => t.Length > 0).Distinct());
+            page.Find("#chkDays_2").Click();
+            Assert.Equal(new byte[] { 7 }, Person.DAYS);
+            Assert.True(page.Find("#chkDays_2").HasAttribute("checked"));
+            page.Find("#chkDays_0").Click();
+            page.Find("#chkDays_2").Click();
+            Assert.Equal(new byte[] { 1 }, Person.DAYS);
+        }
+
+        [Fact]
+        public void RadioStoresTheChosenNumberAndNoneIsZero()
+        {
+            Assert.Equal(0, Person.SHIFT);
+            Assert.Empty(page.FindAll("input[type=radio][name=rdoShift]:checked, #rdoShift_0[checked], #rdoShift_1[checked]"));
+            page.Find("#rdoShift_1").Click();
+            Assert.Equal(2, Person.SHIFT);
+            Assert.Equal("Night", page.Find("#rdoShift_1").GetAttribute("value"));
+        }
+
+        [Fact]
+        public void TextAndNumberKeepTheirIdsAndMoveFocusBetweenTheBoxes()
+        {
+            page.Find("#txtInvoice2").Focus();
+            Assert.NotNull(page.Find("#txtInvoice"));
+            Assert.NotNull(page.Find("#txtInvoice2"));
+            page.Find("#txtInvoice2").Change("77");
+            Assert.Equal(77, Person.INV_NO);
+            page.Find("#txtInvoice").Focus();
+            page.Find("#txtInvoice").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+            Assert.Equal("txtInvoice2", JSInterop.Invocations["setFocus"].Last().Arguments[0]);
+
+            page.Find("#txtRange3").Focus();
+            page.Find("#txtRange").Change("A");
+            page.Find("#txtRange2").Change("5");
+            page.Find("#txtRange3").Change("9");
+            Assert.Equal("A 5-9", $"{Person.RANGE_PREFIX} {Person.RANGE_FROM}-{Person.RANGE_TO}");
+        }
+
+        [Fact]
+        public void DateRangeHasTwoInputsAndKeepsAGivenToCaption()
+        {
+            Assert.Contains("To", page.Find("#dtPeriod").ParentElement.TextContent);
+            page.Find("#dtPeriod2").Change("2026-06-30");
+            Assert.Equal(new DateTime(2026, 6, 30), Person.TO);
+            var range = Render<SwfDate_From_To>(p => p.Add(x => x.Name, "r").Add(x => x.ToCaption, "Until"));
+            Assert.Contains("Until", range.Markup);
+            Assert.DoesNotContain(">To<", range.Markup);
+        }
+
+        [Fact]
+        public void ProgressBarShowsOnlyWhileRunning()
+        {
+            Assert.Empty(Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 0)).FindAll(".progress"));
+            Assert.Empty(Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 100)).FindAll(".progress"));
+            Assert.Equal("width: 40%;", Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 40)).Find(".progress-bar").GetAttribute("style"));
+        }
+
+        [Fact]
+        public void PasswordChangeValidatesItsRules()
+        {
+            page.FindAll("form").Last().Submit();
+            Assert.Contains("Give Old PASSWORD", page.Find(".validation-errors").TextContent);
+            page.Find("#pwOld").Change("old");
+            page.Find("#pwNew").Change("short");
+            page.Find("#pwConfirm").Change("other");
+            page.FindAll("form").Last().Submit();
+            Assert.Contains("PASSWORD must be minimum 10 characters", page.Find(".validation-errors").TextContent);
+            Assert.Contains("Mismatch with new PASSWORD", page.Find(".validation-errors").TextContent);
+            page.Find("#pwNew").Change("Abcdef12345");
+            page.Find("#pwConfirm").Change("Abcdef12345");
+            page.FindAll("form").Last().Submit();
+            Assert.Contains("Password changed", page.Markup);
+        }
+    }
+}
