@@ -86,7 +86,7 @@ namespace peldeTec.Controls
 
         private void ToggleDropdown()
         {
-            ShowDropdown = true;
+            ShowDropdown = !ShowDropdown;
         }
 
         private void FilterItems(ChangeEventArgs e)

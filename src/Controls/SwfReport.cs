@@ -167,6 +167,7 @@ namespace peldeTec.Controls
                     }
                 }
             }
+            StateHasChanged();
             base.OnInitialized();
         }
 

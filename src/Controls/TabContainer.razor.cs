@@ -38,7 +38,7 @@ namespace peldeTec.Controls
             {
                 content.OpenElement(3, "div");
                 content.AddAttribute(4, "class", "valbemex-tab-container");
-                content.AddAttribute(5, "style", Height);
+                content.AddAttribute(5, "style", "height:" + Height);
                 content.OpenElement(6, "ul");
                 content.AddAttribute(7, "class", "nav nav-tabs valbemex-tabs");
                 content.AddAttribute(8, "role", "tablist");
@@ -62,6 +62,7 @@ namespace peldeTec.Controls
                         content.AddAttribute(17, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => OnKeyDown(e, tab)));
                         content.AddAttribute(18, "tabindex", "0");
                         content.AddAttribute(19, "disabled", tab.Disabled);
+                        content.AddAttribute(23, "id", tab.Id);
                         if (!string.IsNullOrWhiteSpace(tab.IconCss))
                         {
                             content.OpenElement(20, "i");
@@ -76,7 +77,7 @@ namespace peldeTec.Controls
                 content.CloseElement();
                 content.OpenElement(24, "div");
                 content.AddAttribute(25, "class", "tab-pane-wrapper");
-                content.AddAttribute(26, "style", Height);
+                content.AddAttribute(26, "style", "height:" + Height);
                 if (ActiveTab != null)
                 {
                     content.AddContent(27, ActiveTab.ChildContent);
@@ -105,6 +106,8 @@ namespace peldeTec.Controls
                 {
                     ActiveTab = tab;
                 }
+                // The strip is drawn before the tabs register, so it is drawn again.
+                StateHasChanged();
             }
         }
 

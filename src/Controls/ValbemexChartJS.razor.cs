@@ -188,7 +188,7 @@ namespace peldeTec.Controls
             // The chart area is the total Height minus the table's share. For example, Height 400
             // and TableHeight 100 give a 300 canvas.
             __builder.AddAttribute(17, "height", (Height - TableHeight));
-            __builder.AddAttribute(18, "style", "width:100%;max-width:" + Width + "px;height:100%;max-height:" + ((Height - TableHeight).ToString()) + "px;padding:2px;margin:auto;");
+            __builder.AddAttribute(18, "style", "width:100%;max-width:" + Width + ";height:100%;max-height:" + ((Height - TableHeight).ToString()) + "px;padding:2px;margin:auto;");
             __builder.CloseElement();
 
             __builder.CloseElement();
@@ -322,7 +322,7 @@ namespace peldeTec.Controls
                     __builder2.AddAttribute(78, "id", Name + "Zoom");
                     // The zoom canvas leaves room for the table plus 50. For example, a screen
                     // height of 875 and TableHeight 100 give 725.
-                    __builder2.AddAttribute(79, "height", (screenHeight - (TableHeight + 50)) + "px;");
+                    __builder2.AddAttribute(79, "height", (screenHeight - (TableHeight + 50)).ToString());
                     __builder2.AddAttribute(80, "style", "width:100%;height:100%;max-height:" + ((screenHeight - (TableHeight + 50)).ToString()) + "px;padding:2px;margin:auto;");
                     __builder2.CloseElement();
 

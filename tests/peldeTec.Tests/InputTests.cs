@@ -117,12 +117,13 @@ namespace peldeTec.Tests
         {
             page.Find("#cmbCity").KeyUp(new KeyboardEventArgs { Key = "l" });
             page.Find("#cmbCity").KeyUp(new KeyboardEventArgs { Key = "i" });
-            var rows = page.FindAll(".modal-body tr.clickable");
+            var combo = page.FindComponents<ValbemexComboList>().First(c => c.Instance.Name == "cmbCity");
+            var rows = combo.FindAll(".modal-body tr.clickable");
             Assert.Equal(new[] { "Lisbon", "Lima" }, rows.Select(r => r.TextContent.Trim()));
             rows[1].Click();
             Assert.Equal("2", Person.CITY);
             Assert.Equal("Lima", Person.CITY_TEXT);
-            Assert.Empty(page.FindAll(".modal-body"));
+            Assert.Empty(combo.FindAll(".modal-body"));
             Assert.Equal("Lima", page.Find("#cmbCity").GetAttribute("value"));
         }
 

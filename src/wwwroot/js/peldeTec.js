@@ -168,3 +168,40 @@ function clickForDatePicker(el) {
     el.disabled = false;
     if (el.showPicker) el.showPicker(); else el.click();
 }
+
+// Draws a Chart.js chart in the canvas, replacing the chart it held before.
+function drawChart(canvasId, type, title, labels, datasets, showLegend) {
+    var canvas = document.getElementById(canvasId);
+    if (!canvas) return;
+    var old = Chart.getChart(canvas);
+    if (old) old.destroy();
+    new Chart(canvas, {
+        type: type,
+        data: { labels: labels, datasets: datasets },
+        options: { plugins: { title: { display: !!title, text: title }, legend: { display: showLegend } } }
+    });
+}
+
+// A chart of several series: ds.labels and ds.datasets.
+function ViewChart(canvasId, type, title, ds, showLegend, noTable) {
+    drawChart(canvasId, type, title, ds.labels, ds.datasets, showLegend);
+}
+
+// A chart of one series: ds.xValues, ds.yValues and ds.barColors.
+function valbemexViewChart(canvasId, type, title, ds, showLegend, noTable) {
+    drawChart(canvasId, type, title, ds.xValues, [{ label: title, data: ds.yValues, backgroundColor: ds.barColors }], showLegend);
+}
+
+window.valbemexTabs = {
+    focusTabById: function (id) {
+        var el = document.getElementById(id);
+        if (el) el.focus();
+    }
+};
+
+// Sends the window's size to the BrowserService now and after every resize.
+function registerBrowserService(service) {
+    var send = function () { service.invokeMethodAsync("SetBrowserDimensions", window.innerWidth, window.innerHeight); };
+    window.addEventListener("resize", send);
+    send();
+}
