@@ -14,7 +14,13 @@ namespace peldeTec.Tests
 
         public InputTests() => page = Render<Example>();
 
-        private Person Person => (Person)typeof(Example).GetField("person", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page.Instance);
+        private Person Person => PersonOf(page);
+
+        /// <summary>
+        /// The model that the example page binds its inputs to.
+        /// </summary>
+        internal static Person PersonOf(IRenderedComponent<Example> page) =>
+            (Person)typeof(Example).GetField("person", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page.Instance);
 
         private string Errors => string.Join("|", page.FindAll("small.text-danger").Select(e => e.TextContent));
 

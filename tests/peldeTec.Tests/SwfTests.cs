@@ -16,7 +16,7 @@ namespace peldeTec.Tests
 
         public SwfTests() => page = Render<Example>();
 
-        private Person Person => (Person)typeof(Example).GetField("person", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page.Instance);
+        private Person Person => InputTests.PersonOf(page);
 
         private static readonly List<City> Cities = new() { new() { ID = 1, NAME = "Lisbon" }, new() { ID = 2, NAME = "Lima" }, new() { ID = 3, NAME = "Oslo" }, new() { ID = 4, NAME = "Rome" } };
 
