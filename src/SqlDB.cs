@@ -176,6 +176,7 @@ public class SqlDB : ISqlDB
         string errMsg = "";
         try {
             string cSql = m_sbSqlQry.ToString().Trim();
+            if (Reverse) cSql = string.Join(Environment.NewLine, cSql.Split(Environment.NewLine).Reverse());
             if (cSql.isEmpty() == false) {
                 _db.BeginTransaction();
                 await Task.Delay(100);
@@ -253,7 +254,7 @@ public class SqlDB : ISqlDB
 
         if (row != null) {
             for (int r = 0; r < row.Count; r++) {
-                if (Status != AEDVStatus.Delete && old_row != null && old_row.Count > r) {
+                if (Status != AEDVStatus.Delete && old_row != null) {
                     object old_rowItem = null;
 
                     if (pkItem.Name.Equals(keyName) == true) {

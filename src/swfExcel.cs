@@ -91,6 +91,7 @@ namespace peldeTec
                         colConversion.Add(item, setting);
                     }
                 }
+                if (colConversion.Count < 1) { return; }
 
                 for (int nRow = 2; nRow <= lastRow_SET; nRow++)
                 {

@@ -27,6 +27,15 @@ namespace peldeTec.Controls
         }
         public AEDVStatus PageLastStatus { get; private set; } = AEDVStatus.View;
 
+        /// <summary>
+        /// Raises UpdatePageNo with the page number as sender, so that the pager shows the page
+        /// that its grid moved to.
+        /// </summary>
+        public void SetPageNo(int pageNo)
+        {
+            UpdatePageNo?.Invoke(pageNo, EventArgs.Empty);
+        }
+
         public GridViewStatus UserCan { get; set; }
         /// <summary>
         /// 1 pages a form record by record; more pages a grid.

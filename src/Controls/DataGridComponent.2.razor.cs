@@ -271,6 +271,10 @@ namespace peldeTec.Controls
 
         public async Task ExportToPdf()
         {
+            lExl_Prnt = true;
+            StateHasChanged();
+            await Task.Delay(5);
+            CloseModel();
             string cTitle = Title;
             if (AllExtension.isEmpty(cTitle)) cTitle = Caption;
             if (AllExtension.isEmpty(cTitle)) cTitle = Name;
@@ -287,6 +291,8 @@ namespace peldeTec.Controls
             "downloadFile",
                 cTitle.Replace(" ", "_") + ".pdf",
                 "application/pdf", dataStr);
+            lExl_Prnt = false;
+            StateHasChanged();
         }
 
         private async void ExcelImportClick(InputFileChangeEventArgs e)
@@ -479,9 +485,9 @@ namespace peldeTec.Controls
                         col.DG_COL_SET_ID = dgColSet.ID;
                     }
                 }
-                _db.UpdateAutoAsync("@YEAR.[DG_COL_SET_DET]", nEntSts, dgColSetDet, dgColSetDetOld);
+                await _db.UpdateAutoAsync("@YEAR.[DG_COL_SET_DET]", nEntSts, dgColSetDet, dgColSetDetOld);
                 tSrv.ShowSuccess(localizer["Columns {0} Successfully.", nEntSts.ToString()]);
-                ColumnsChanges();
+                GetColumnSettings();
             }
             lColumSetup = false;
         }
@@ -499,8 +505,9 @@ namespace peldeTec.Controls
                     string pages = urlPage + "." + Name;
                     string sqlStr = "DELETE FROM @YEAR.[DG_COL_SET_DET] WHERE DG_COL_SET_ID IN (SELECT X.ID FROM @YEAR.[DG_COL_SET] X WHERE X.GRID_NAME = " + AllExtension.toSql(pages, "C", true) + "); ";
                     sqlStr += " DELETE FROM @YEAR.[DG_COL_SET] WHERE GRID_NAME = " + AllExtension.toSql(pages, "C", true) + ";";
-                    _db.UpdateSqlAsync(sqlStr);
+                    await _db.UpdateSqlAsync(sqlStr);
                     tSrv.ShowError("Done");
+                    GetColumnSettings();
                 }
             }
         }

@@ -34,6 +34,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
                 // Lands on the last page for the current row count, so replacing the data (for
                 // example after adding a row) shows its tail rather than the previous page.
                 CurrentPageNo = GridPaging.MaxPageNo(_dataItems.Count);
+                GridPaging.SetPageNo(CurrentPageNo);
             }
 
             StateHasChanged();
@@ -182,8 +183,8 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
             {
                 string cSql = "SELECT TOP 1 * FROM @YEAR.DG_COL_SET WHERE GRID_NAME = @GRID_NAME";
                 dgColSet = await _db.ExecScalerAsync<DG_COL_SET>(cSql, new { GRID_NAME = cGridName });
-                // Saved captions and visibility apply only to columns whose Name matches COL_NAME;
-                // saved rows for unknown columns are ignored.
+                // Saved settings apply only to columns whose Name matches COL_NAME; saved rows for
+                // unknown columns are ignored.
                 if (dgColSet != null && dgColSet.GRID_NAME == cGridName)
                 {
                     dgColSetDet = await _db.GetDataAsync<DG_COL_SET_DET>($"SELECT * FROM @YEAR.[DG_COL_SET_DET] WHERE DG_COL_SET_ID = {dgColSet.ID}");
@@ -194,6 +195,13 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
                         {
                             col.Caption = AllExtension.toString(row.CAPTION);
                             col.Visible = AllExtension.toBoolean(row.VISIBLE);
+                            col.Width = AllExtension.toString(row.WIDTH);
+                            col.Format = AllExtension.toString(row.FORMAT);
+                            col.AllowEdit = row.ALLOW_EDIT;
+                            col.FooterText = row.FOOTER_TEXT;
+                            col.CellAlignment = (CellAlignment)row.CELL_ALIGN;
+                            col.SubValue = AllExtension.toString(row.SUB_VALUE);
+                            col.Index = row.COL_INDEX;
                         }
                     }
                     // Keeps copies of the loaded settings, so later edits can be compared with
@@ -637,7 +645,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
             _propInfo.SetValue(editingRow, d);
         }
         else if (type.Equals(typeof(decimal)) || type.Equals(typeof(decimal?)) || type.Equals(typeof(double)) || type.Equals(typeof(double?)) || type.Equals(typeof(float)) || type.Equals(typeof(float?)))
-            _propInfo.SetValue(editingRow, AllExtension.toDecimal(value));
+            _propInfo.SetValue(editingRow, Convert.ChangeType(AllExtension.toDecimal(value), Nullable.GetUnderlyingType(type) ?? type));
         else if (type.Equals(typeof(bool)) || type.Equals(typeof(bool?)))
             _propInfo.SetValue(editingRow, AllExtension.toBoolean(value));
     }

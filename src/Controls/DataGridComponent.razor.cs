@@ -49,15 +49,14 @@ namespace peldeTec.Controls
         {
             if (e != null && column == null && Columns.Count > 0)
             {
-                var lstData = _allDataItems;
+                var lstData = new List<TItem>();
                 foreach (var col in Columns)
                 {
                     if (!col.Visible || !aPropInfo.ContainsKey(col.Name)) continue;
                     if (col.DataSource == null || col.DisplayMember.toString().Length < 1)
                     {
-                        // Each column searches the full list again, so the result comes from one
-                        // column only, not an intersection of columns.
-                        lstData = _allDataItems.FindAll(x => GetFilterState(aPropInfo[col.Name].GetValue(x).toString(), e.Value.toString(), col.InputType));
+                        // Each column searches the full list; a row shows when any column matches.
+                        lstData.AddRange(_allDataItems.FindAll(x => GetFilterState(aPropInfo[col.Name].GetValue(x).toString(), e.Value.toString(), col.InputType)));
                     }
                     else if (col.DataSource != null)
                     {
@@ -69,13 +68,11 @@ namespace peldeTec.Controls
                             // then keep rows whose stored value equals a matching item's value
                             // member.
                             var oSrc = rows.FindAll(x => propText.GetValue(x).contains(e.Value, ','));
-                            lstData = _allDataItems.FindAll(x => oSrc.Exists(s => propVal.GetValue(s).equals(aPropInfo[col.Name].GetValue(x))));
+                            lstData.AddRange(_allDataItems.FindAll(x => oSrc.Exists(s => propVal.GetValue(s).equals(aPropInfo[col.Name].GetValue(x)))));
                         }
                     }
-                    _dataItems = lstData;
-                    // The first column that yields any rows wins, and later columns are not tried.
-                    if (lstData != null && lstData.Count > 0) break;
                 }
+                _dataItems = _allDataItems.FindAll(lstData.Contains);
             }
             else
             {
@@ -109,6 +106,7 @@ namespace peldeTec.Controls
             {
                 // After filtering, the view jumps to the last page the filtered count allows.
                 CurrentPageNo = GridPaging.MaxPageNo(_dataItems.Count);
+                GridPaging.SetPageNo(CurrentPageNo);
                 StateHasChanged();
             }
         }
@@ -153,7 +151,7 @@ namespace peldeTec.Controls
         {
             // The check never blocks; it only sets ErrorMessage, which is cleared when the rows
             // pass.
-            if (MinRowRequire > _dataItems.Count || IsEmptyRow(_dataItems[0]))
+            if (MinRowRequire > _dataItems.Count || (_dataItems.Count > 0 && IsEmptyRow(_dataItems[0])))
             {
                 ErrorMessage = $"{localizer["Min. {0} Row(s) required in Details!", MinRowRequire]}";
             }

@@ -196,12 +196,12 @@ public class Pagination<TItem> : ComponentBase
                                 builder.AddAttribute(58, "class", "form-control rounded-start");
                                 builder.AddAttribute(59, "aria-label", "Text input with dropdown button");
                                 builder.AddAttribute(60, "value", BindConverter.FormatValue(Paging.PageSize));
-                                builder.AddAttribute(61, "onchange", EventCallback.Factory.CreateBinder<int>(this, value => Paging.PageSize = value, Paging.PageSize));
+                                builder.AddAttribute(61, "onchange", EventCallback.Factory.CreateBinder<string>(this, PageSizeSelect, Paging.PageSize.ToString()));
                                 builder.SetUpdatesAttributeName("value");
                                 builder.CloseElement();
                                 builder.OpenElement(62, "div");
                                 builder.AddAttribute(63, "class", "input-group-append");
-                                builder.AddMarkupContent(64, "<button class=\"btn btn-outline-secondary dropdown-toggle\" type=\"button\" data-toggle=\"dropdown\" aria-haspopup=\"true\" aria-expanded=\"false\"></button>");
+                                builder.AddMarkupContent(64, "<button class=\"btn btn-outline-secondary dropdown-toggle\" type=\"button\" data-bs-toggle=\"dropdown\" aria-haspopup=\"true\" aria-expanded=\"false\"></button>");
                                 builder.OpenElement(65, "div");
                                 builder.AddAttribute(66, "class", "dropdown-menu dropdown-menu-right");
                                 foreach (var size in new[] { "5", "10", "20", "50" })
@@ -309,7 +309,7 @@ public class Pagination<TItem> : ComponentBase
             builder.OpenRegion(sequence);
             builder.OpenElement(0, "a");
             builder.AddAttribute(1, "class", "dropdown-item");
-            builder.AddAttribute(2, "onselect", EventCallback.Factory.Create<System.EventArgs>(this, PageSizeSelect));
+            builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PageSizeSelect(text)));
             builder.AddContent(3, text);
             builder.CloseElement();
             builder.CloseRegion();
@@ -340,7 +340,7 @@ public class Pagination<TItem> : ComponentBase
                 if(currPageNo != value)
                 {
                     currPageNo = value;
-                    onPageChange.InvokeAsync(new int[2] { currPageNo, MaxPageNo });
+                    onPageChange.InvokeAsync(new int[2] { CurrentPageNo, MaxPageNo });
                 }
             }
         }
@@ -512,9 +512,11 @@ public class Pagination<TItem> : ComponentBase
             return;
         }
         
-        private void PageSizeSelect(System.EventArgs e)
+        private void PageSizeSelect(string size)
         {
-
+            Paging.PageSize = size == "All" ? DataItems.Count : size.toInteger();
+            currPageNo = 0;
+            GoToLastPage();
         }
         public void GoToFirstPage()
         {

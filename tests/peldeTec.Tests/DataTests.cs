@@ -19,8 +19,8 @@ namespace peldeTec.Tests
             var page = Render<SwfSQLPage>();
             Assert.Equal("Value is : (2)", Execute(page, "SELECT 1+1"));
             Assert.Equal("(1 row(s) affected)", Execute(page, "INSERT INTO M_MENU(MENU_NAME) VALUES('Sales')"));
-            Assert.Equal("(1 row(s) affected)", Execute(page, "UPDATE M_MENU SET MENU_NAME = 'Stock'"));
-            Assert.Equal("(1 row(s) affected)", Execute(page, "SELECT * FROM M_MENU"));
+            Assert.Equal("(1 row(s) affected)", Execute(page, "UPDATE M_MENU SET MENU_NAME = 'Stock' WHERE ID = 2"));
+            Assert.Equal("(2 row(s) affected)", Execute(page, "SELECT * FROM M_MENU"));
             Assert.StartsWith("Error: ", Execute(page, "SELEC 1"));
             Assert.Contains("color:red", page.Find("label").GetAttribute("style"));
             Assert.Equal("Enter Valid Query!!", Execute(page, " "));
@@ -35,14 +35,14 @@ namespace peldeTec.Tests
         public async Task QueriesReadWhatUpdatesWrite()
         {
             await Db.UpdateSqlAsync("INSERT INTO M_MENU(MENU_NAME) VALUES(@a); INSERT INTO M_MENU(MENU_NAME) VALUES(@b);", new { a = "Sales", b = "Stock" });
-            Assert.Equal(2, Db.Query("SELECT * FROM M_MENU").Count());
-            Assert.Equal("Stock", Db.ExecScaler<string>("SELECT MENU_NAME FROM M_MENU WHERE ID = 2"));
-            Assert.Equal(2, await Db.ExecScalerAsync<int>("SELECT COUNT(*) FROM M_MENU"));
+            Assert.Equal(3, Db.Query("SELECT * FROM M_MENU").Count());
+            Assert.Equal("Stock", Db.ExecScaler<string>("SELECT MENU_NAME FROM M_MENU WHERE ID = 3"));
+            Assert.Equal(3, await Db.ExecScalerAsync<int>("SELECT COUNT(*) FROM M_MENU"));
             var rows = await Db.GetDataAsync<M_XL_SETTING>("SELECT ID, MENU_NAME AS XL_SETTING_NAME FROM M_MENU ORDER BY ID");
-            Assert.Equal(new[] { "Sales", "Stock" }, rows.Select(r => r.XL_SETTING_NAME));
+            Assert.Equal(new[] { "Example", "Sales", "Stock" }, rows.Select(r => r.XL_SETTING_NAME));
             var multi = await Db.GetDataMultiAsync<string, long>("SELECT MENU_NAME FROM M_MENU; SELECT COUNT(*) FROM M_MENU;");
-            Assert.Equal(new[] { "Sales", "Stock" }, (List<string>)multi[0]);
-            Assert.Equal(2L, ((List<long>)multi[1])[0]);
+            Assert.Equal(new[] { "Example", "Sales", "Stock" }, (List<string>)multi[0]);
+            Assert.Equal(3L, ((List<long>)multi[1])[0]);
         }
 
         [Fact]
@@ -74,6 +74,12 @@ namespace peldeTec.Tests
             await Db.UpdateAutoAsync("M_XL_SETTING", AEDVStatus.Edit, rows, old);
             var now = await Db.GetXL_Settings("");
             Assert.Equal(new[] { "A:CHANGED", "C:T" }, now.OrderBy(x => x.XL_SETTING_NAME).Select(x => x.XL_SETTING_NAME + ":" + x.TABLE_NAME));
+
+            rows = Db.CopyClass(now);
+            rows.Insert(0, Setting(0, "D"));
+            rows[2].TABLE_NAME = "LAST";
+            await Db.UpdateAutoAsync("M_XL_SETTING", AEDVStatus.Edit, rows, now);
+            Assert.Equal(new[] { "A:CHANGED", "C:LAST", "D:T" }, (await Db.GetXL_Settings("")).OrderBy(x => x.XL_SETTING_NAME).Select(x => x.XL_SETTING_NAME + ":" + x.TABLE_NAME));
         }
 
         [Fact]
@@ -97,15 +103,21 @@ namespace peldeTec.Tests
             Db.AddSql("INSERT INTO M_MENU(MENU_NAME) VALUES('Sales');");
             Db.AddSql("INSERT INTO M_MENU(MENU_NAME) VALUES('Stock');");
             Assert.Equal("", await Db.End());
-            Assert.Equal(2, Db.ExecScaler<int>("SELECT COUNT(*) FROM M_MENU"));
+            Assert.Equal(3, Db.ExecScaler<int>("SELECT COUNT(*) FROM M_MENU"));
 
             Db.Beging();
             Db.AddSql("DELETE FROM M_MENU;");
             Db.AddSql("INSERT INTO NO_SUCH_TABLE VALUES(1);");
             string error = await Db.End();
             Assert.Contains("NO_SUCH_TABLE", error);
-            Assert.Equal(2, Db.ExecScaler<int>("SELECT COUNT(*) FROM M_MENU"));
+            Assert.Equal(3, Db.ExecScaler<int>("SELECT COUNT(*) FROM M_MENU"));
             Assert.Equal("SqlService.End", Db.ExecScaler<string>("SELECT PAGE_INFO FROM @YEAR.Z_ERROR_INFO WHERE ID = IDENT_CURRENT('@YEAR.Z_ERROR_INFO')"));
+
+            Db.Beging();
+            Db.AddSql("INSERT INTO M_MENU(MENU_NAME) VALUES('Parts');");
+            Db.AddSql("DELETE FROM M_MENU;");
+            Assert.Equal("", await Db.End(true));
+            Assert.Equal("Parts", Db.ExecScaler<string>("SELECT MENU_NAME FROM M_MENU"));
         }
 
         [Fact]
@@ -113,9 +125,9 @@ namespace peldeTec.Tests
         {
             await Db.UpdateSqlAsync("INSERT INTO M_MENU(MENU_NAME) VALUES('a'), ('b'), ('c')");
             var ids = await Task.WhenAll(Db.GetNewIDAsync("M_MENU", "ID", 2), Db.GetNewIDAsync("M_MENU", "ID", 2));
-            Assert.Equal(new[] { 4, 6 }, ids.OrderBy(x => x));
-            Assert.Equal(3, await Db.GetMaxNoAsync("M_MENU", "ID"));
-            Assert.Equal(2, await Db.GetMaxNoAsync("M_MENU", "ID", "MENU_NAME < 'c'"));
+            Assert.Equal(new[] { 5, 7 }, ids.OrderBy(x => x));
+            Assert.Equal(4, await Db.GetMaxNoAsync("M_MENU", "ID"));
+            Assert.Equal(3, await Db.GetMaxNoAsync("M_MENU", "ID", "MENU_NAME < 'c'"));
             Assert.Equal(0, await Db.GetMaxNoAsync("M_MENU", "ID", "MENU_NAME = 'z'"));
             Assert.InRange(await Db.GetServerDateTime(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
@@ -143,12 +155,12 @@ namespace peldeTec.Tests
         {
             await Db.UpdateSqlAsync("INSERT INTO @YEAR.M_USER_RIGHTS VALUES(7, 1, '1', '0', '1', '1', '0', '1', '0');" +
                 "INSERT INTO M_MENU(MENU_NAME) VALUES('@YEAR.x')");
-            Assert.Equal("x", Db.ExecScaler<string>("SELECT MENU_NAME FROM M_MENU"));
+            Assert.Equal("x", Db.ExecScaler<string>("SELECT MENU_NAME FROM M_MENU WHERE ID = 2"));
             Assert.Equal("1011010", Db.ExecScaler<string>("SELECT RTRIM(CAN_ADD) + RTRIM(CAN_EDIT) + RTRIM(CAN_DELETE) + RTRIM(CAN_PRINT) + RTRIM(CAN_VIEW) + RTRIM(CAN_OPT1) + RTRIM(CAN_OPT2) FROM @YEAR.M_USER_RIGHTS WHERE USER_ID = 7"));
             Assert.Equal(5, Db.ExecScaler<int>("SELECT ISNULL(NULL, 5)"));
             Assert.NotEqual(0, Db.ExecScaler<int>("SELECT ISNULL(OBJECT_ID('@YEAR.M_MENU'),0)"));
             Assert.Equal(0, Db.ExecScaler<int>("SELECT ISNULL(OBJECT_ID('@YEAR.NO_TABLE'),0)"));
-            Assert.Equal(1, Db.ExecScaler<int>("SELECT IDENT_CURRENT('@YEAR.[M_MENU]')"));
+            Assert.Equal(2, Db.ExecScaler<int>("SELECT IDENT_CURRENT('@YEAR.[M_MENU]')"));
             Assert.Single(Db.Query("SELECT TOP 1 * FROM M_MENU UNION ALL SELECT * FROM M_MENU"));
         }
     }

@@ -79,14 +79,18 @@ namespace peldeTec.Tests
         }
 
         [Fact]
-        public void GridPdfExportDownloadsTheRowsAsShown()
+        public void GridPdfExportDrawsEveryRowAndDownloadsThem()
         {
-            JSInterop.Setup<TableData>("getTableData", "grdSales")
-                .SetResult(new TableData { Headers = new() { "No", "Item" }, Rows = new() { new() { "11", "Item 11" } } });
+            var tableData = JSInterop.Setup<TableData>("getTableData", "grdSales");
             var page = Render<Example>();
             page.Find("#grdSales i.bi-three-dots-vertical").Click();
             page.FindAll("button").First(b => b.TextContent.Contains("PDF Export")).Click();
+            page.WaitForAssertion(() => Assert.Equal(12, page.FindAll("#grdSales > tbody > tr.clickable").Count));
+            Assert.Contains("Y", page.FindAll("#grdSales > tbody > tr.clickable")[1].TextContent);
+            tableData.SetResult(new TableData { Headers = new() { "No", "Item" }, Rows = new() { new() { "11", "Item 11" } } });
             page.WaitForState(() => JSInterop.Invocations["downloadFile"].Count > 0);
+            Assert.Equal(2, page.FindAll("#grdSales > tbody > tr.clickable").Count);
+            Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent.Contains("PDF Export"));
             var download = JSInterop.Invocations["downloadFile"][0];
             Assert.Equal("Sales.pdf", download.Arguments[0]);
             Assert.Equal("application/pdf", download.Arguments[1]);

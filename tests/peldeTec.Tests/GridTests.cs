@@ -51,6 +51,8 @@ namespace peldeTec.Tests
             Assert.Equal(new[] { "Item 2" }, Names());
             page.Find("input.search-input").Input("Item 3");
             Assert.Equal(new[] { "Item 3" }, Names());
+            page.Find("input.search-input").Input("10");
+            Assert.Equal(new[] { "Item 4", "Item 10" }, Names());
         }
 
         [Fact]
@@ -87,6 +89,32 @@ namespace peldeTec.Tests
             Assert.Equal(new[] { "Item 11", "Item 12" }, Names());
             GridCut.Find("#pbtnPrev").Click();
             Assert.Equal("Item 6", Names()[0]);
+        }
+
+        [Fact]
+        public void GridPagerStaysInRangeAndFollowsTheGridsOwnMoves()
+        {
+            RenderExample();
+            GridCut.Find("#ptxtCurrPgNo").Change("99");
+            Assert.Equal(new[] { "Item 11", "Item 12" }, Names());
+            for (int i = 0; i < 2; i++)
+            {
+                page.FindAll("#grdSales button[title='Delete Row']").Last().Click();
+                page.FindAll("#grdSales button").First(b => b.QuerySelector(".bi-check-square-fill") != null).Click();
+            }
+            Assert.Equal(new[] { "Item 6", "Item 7", "Item 8", "Item 9", "Item 10" }, Names());
+            GridCut.Find("#pbtnFirst").Click();
+            page.Find("input.search-input").Input("Item 1");
+            page.Find("input.search-input").Input("");
+            Assert.Equal("2", GridCut.Find("#ptxtCurrPgNo").GetAttribute("value"));
+        }
+
+        [Fact]
+        public void FreezeButtonFreezesTheGridsFirstColumns()
+        {
+            RenderExample();
+            page.Find("#btnFreeze").Click();
+            Assert.Equal(new object[] { "grdSales", (short)2 }, JSInterop.Invocations["setFreezeColumn"].Single().Arguments);
         }
 
         [Fact]
@@ -150,6 +178,30 @@ namespace peldeTec.Tests
             Assert.Equal(new[] { "add", "cell NAME", "ok", "edit", "cell PRICE", "ok", "delete", "ok" }, events);
         }
 
+        public class Measure
+        {
+            public int ID { get; set; }
+            public double LENGTH { get; set; }
+            public float WEIGHT { get; set; }
+        }
+
+        [Fact]
+        public void EditedNumberCellsTakeThePropertysType()
+        {
+            var items = new List<Measure> { new Measure { ID = 1 } };
+            var grid = Render<ValbemexDataGrid<Measure>>(p => p.Add(x => x.DataItems, items)
+                .Add(x => x.GVStatus, GridViewStatus.AllowAddEditDeleteView).Add(x => x.EditAt, rowEditAt.InLine)
+                .Add(x => x.Columns, new List<DGColumn> { new() { Name = "LENGTH", InputType = inputType.number }, new() { Name = "WEIGHT", InputType = inputType.number } }));
+            grid.Find("button[title='Edit Row']").Click();
+            grid.Find("tbody input#LENGTH").Focus();
+            grid.Find("tbody input#LENGTH").Change("2.5");
+            grid.Find("tbody input#WEIGHT").Focus();
+            grid.Find("tbody input#WEIGHT").Change("1.5");
+            grid.Find("button[title='Save Row']").Click();
+            Assert.Equal(2.5, items[0].LENGTH);
+            Assert.Equal(1.5f, items[0].WEIGHT);
+        }
+
         [Fact]
         public void AddingAnotherRowNeedsTheRequiredColumns()
         {
@@ -176,6 +228,9 @@ namespace peldeTec.Tests
             Assert.Equal("Min. 2 Row(s) required in Details!", grid.Instance.ErrorMessage);
             grid.Render(p => p.Add(x => x.DataItems, new List<Sale> { new Sale { NAME = "a" }, new Sale { NAME = "b" } }));
             grid.InvokeAsync(() => grid.Instance.CheckValidation());
+            Assert.Equal("", grid.Instance.ErrorMessage);
+            grid.Render(p => p.Add(x => x.DataItems, new List<Sale>()).Add(x => x.MinRowRequire, 0));
+            grid.InvokeAsync(() => grid.Instance.CheckValidation()).Wait();
             Assert.Equal("", grid.Instance.ErrorMessage);
         }
 
@@ -205,23 +260,38 @@ namespace peldeTec.Tests
             JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
             RenderExample();
             page.WaitForAssertion(() => Assert.Equal(1, Db.ExecScaler<int>("SELECT ISNULL(OBJECT_ID('DG_COL_SET'),0)")));
-            page.Find("#grdSales i.bi-three-dots-vertical").Click();
-            page.FindAll("button").First(b => b.TextContent.Contains("Column's Settings")).Click();
+            OpenColumnSettings();
             page.Find("#txtCSCAPTNAME").Change("Product");
             page.Find("#cbxCSSHOWPAID").Change(false);
+            page.Find("#numCSWIDTHPRICE").Change("120");
+            page.Find("#numCSFRMTPRICE").Change("N1");
             page.Find("button[aria-label='Ok']").Click();
             page.WaitForAssertion(() => Assert.Equal("Product", Db.ExecScaler<string>("SELECT CAPTION FROM DG_COL_SET_DET WHERE COL_NAME = 'NAME'")));
             Assert.Equal(".grdSales", Db.ExecScaler<string>("SELECT GRID_NAME FROM DG_COL_SET"));
+            OpenColumnSettings();
+            page.Find("#txtCSCAPTNAME").Change("Stock");
+            page.Find("button[aria-label='Ok']").Click();
+            page.WaitForAssertion(() => Assert.Equal("Stock", Db.ExecScaler<string>("SELECT GROUP_CONCAT(CAPTION) FROM DG_COL_SET_DET WHERE COL_NAME = 'NAME'")));
 
             RenderExample();
-            page.WaitForAssertion(() => Assert.Contains("Product", page.Find("#grdSales thead").TextContent));
+            page.WaitForAssertion(() => Assert.Contains("Stock", page.Find("#grdSales thead").TextContent));
             Assert.DoesNotContain("Paid", page.Find("#grdSales thead").TextContent);
+            Assert.Equal("11 Item 11 27.5 2026-01-11 Paint", Rows()[0]);
 
-            page.Find("#grdSales i.bi-three-dots-vertical").Click();
-            page.FindAll("button").First(b => b.TextContent.Contains("Column's Settings")).Click();
+            OpenColumnSettings();
+            Assert.Equal("120", page.Find("#numCSWIDTHPRICE").GetAttribute("value"));
             page.Find("button[title='Reset']").Click();
             page.WaitForAssertion(() => Assert.Equal(0, Db.ExecScaler<int>("SELECT COUNT(*) FROM DG_COL_SET")));
             Assert.Equal(0, Db.ExecScaler<int>("SELECT COUNT(*) FROM DG_COL_SET_DET"));
+            page.Find("#txtCSCAPTNAME").Change("Goods");
+            page.Find("button[aria-label='Ok']").Click();
+            page.WaitForAssertion(() => Assert.Equal("Goods", Db.ExecScaler<string>("SELECT CAPTION FROM DG_COL_SET_DET WHERE COL_NAME = 'NAME'")));
+        }
+
+        private void OpenColumnSettings()
+        {
+            page.Find("#grdSales i.bi-three-dots-vertical").Click();
+            page.FindAll("button").First(b => b.TextContent.Contains("Column's Settings")).Click();
         }
 
         [Fact]
@@ -298,14 +368,32 @@ namespace peldeTec.Tests
         }
 
         [Fact]
-        public void RoleAboveTwoTakesTheRightsFromTheDatabase()
+        public void TypedPagesStayInRangeAndThePageSizeIsPicked()
         {
-            Db.UpdateSqlAsync("INSERT INTO M_MENU(MENU_NAME) VALUES('Sales'); INSERT INTO M_USER_RIGHTS VALUES(5, 1, '0', '1', '0', '0', '1', '0', '0');").Wait();
+            var paging = new DGPaging { PageSize = 1 };
+            int record = 0;
+            var pager = Render<Pagination<Sale>>(p => p.Add(x => x.DataItems, Sales()).Add(x => x.Paging, paging).Add(x => x.ShowInfo, true)
+                .Add(x => x.onPageChange, (int[] pg) => record = pg[0]));
+            pager.Find("#ptxtCurrPgNo").Change("99");
+            Assert.Equal(3, record);
+            pager.Find("#pbtnFirst").Click();
+            pager.Find("#ptxtCurrPgNo").Change("0");
+            Assert.Equal(3, record);
+            Assert.Equal("dropdown", pager.Find("button.dropdown-toggle").GetAttribute("data-bs-toggle"));
+            pager.FindAll("a.dropdown-item").First(a => a.TextContent == "All").Click();
+            Assert.Equal((3, 1), (paging.PageSize, record));
+            pager.Find("input.rounded-start").Change("2");
+            Assert.Equal((2, 2), (paging.PageSize, record));
+        }
+
+        [Fact]
+        public void RoleAboveTwoTakesTheExamplePagersRightsFromTheDatabase()
+        {
+            Db.UpdateSqlAsync("INSERT INTO M_USER_RIGHTS VALUES(5, 1, '0', '1', '0', '0', '1', '0', '0');").Wait();
             JSInterop.Setup<string>("localStorage.getItem", "ROLL_ID").SetResult(System.Text.Json.JsonSerializer.Serialize(Common.StringEncode("3")));
             JSInterop.Setup<string>("localStorage.getItem", "USER_ID").SetResult(System.Text.Json.JsonSerializer.Serialize(Common.StringEncode("5")));
-            var paging = new DGPaging { PageSize = 1, PageName = "Sales" };
-            var pager = Render<Pagination<Sale>>(p => p.Add(x => x.DataItems, Sales()).Add(x => x.Paging, paging));
-            pager.WaitForAssertion(() => Assert.Equal(GridViewStatus.AllowEdit | GridViewStatus.AllowPaging, paging.UserCan));
+            var pager = Render<Example>().FindComponents<Pagination<Sale>>().Last();
+            pager.WaitForAssertion(() => Assert.Equal(GridViewStatus.AllowEdit | GridViewStatus.AllowPaging, pager.Instance.Paging.UserCan));
             Assert.Empty(pager.FindAll("#pbtnAdd"));
             Assert.NotEmpty(pager.FindAll("#pbtnEdit"));
         }

@@ -178,7 +178,7 @@ namespace peldeTec.Tests
         }
 
         [Fact]
-        public void PagedInputsAreReadOnlyUntilEditAndTheLastMovesToSave()
+        public void PagedInputsAreReadOnlyUntilEditAndSaveKeepsTheRecord()
         {
             var pager = page.FindComponents<Pagination<Person>>().Single();
             Assert.True(page.Find("#pgName").HasAttribute("disabled"));
@@ -190,6 +190,11 @@ namespace peldeTec.Tests
             page.Find("#pgMember").KeyDown(new KeyboardEventArgs { Key = "ArrowDown" });
             page.Find("#pgCity").KeyDown(new KeyboardEventArgs { Key = "Enter" });
             Assert.Contains("pbtnSave,True", JSInterop.Invocations["setFocus"].Select(i => string.Join(",", i.Arguments)));
+            page.Find("#pgName").Change("Cy");
+            pager.Find("#pbtnSave").Click();
+            Assert.True(page.Find("#pgName").HasAttribute("disabled"));
+            Assert.Equal("Cy", page.Find("#pgName").GetAttribute("value"));
+            Assert.NotEmpty(pager.FindAll("#pbtnEdit"));
         }
     }
 }

@@ -79,10 +79,12 @@ namespace peldeTec.Tests
         }
 
         [Fact]
-        public async Task WithoutAMappingNothingIsImported()
+        public async Task WithoutAMappingOrAMatchingHeaderNothingIsImported()
         {
             var rows = new List<Row>();
             await new swfExcel(Db, "Missing").ImportData_xlsx(Workbook(new object[] { "Name" }, new object[] { "Saw" }), rows);
+            Assert.Empty(rows);
+            await new swfExcel(Db, "").ImportData_xlsx(Workbook(new object[] { "Foo", "Bar" }, new object[] { "Saw", 3 }), rows, 1, Mapping());
             Assert.Empty(rows);
         }
 
