@@ -92,12 +92,11 @@ namespace peldeTec
             int months = endDate.Month - startDate.Month;
             int days = endDate.Day - startDate.Day;
 
-            // Borrows a month counted by the start month's length: Jan 31 to Mar 1 gives 1 month,
-            // 1 day.
+            // The days run from the start date moved on by the whole years and months: Jan 15 to
+            // Mar 10 gives 1 month, 23 days.
             if (days < 0)
             {
                 months--;
-                days += DateTime.DaysInMonth(startDate.Year, startDate.Month);
             }
 
             if (months < 0)
@@ -105,6 +104,7 @@ namespace peldeTec
                 years--;
                 months += 12;
             }
+            days = (endDate.Date - startDate.Date.AddYears(years).AddMonths(months)).Days;
             string YearResult = years > 0 ? $"{years} Year{(years > 1 ? "s" : "")}, " : "";
             string MonthResult = months > 0 ? $"{months} Month{(months > 1 ? "s" : "")}, " : "";
             string DayResult = days > 0 ? $"{days} Day{(days > 1 ? "s" : "")}" : "";

@@ -184,7 +184,7 @@ namespace peldeTec.Controls
                         {
                             PageNotFound = "Swift : Sorry, there's nothing at this address.";
                         }
-                        else
+                        else if (!PageNotFound.StartsWith("Invalid User"))
                         {
                             PageNotFound = "";
                         }

@@ -213,12 +213,14 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
     }
     /// <summary>
     /// Parses the edited text back into TValue after removing separators, then reformats it for
-    /// display. A text the Parse call cannot read (including an empty string) throws here, because
-    /// unlike OnChange this method has no catch.
+    /// display. A text the Parse call cannot read (a "C" or "P" display, or an empty string) is
+    /// swallowed as in OnChange, which leaves Value as it was.
     /// </summary>
     private void OnLeave()
     {
         //Value
+        try
+        {
         if (typeof(TValue).Name.ToString().Equals("Decimal"))
             Value = (TValue)(object)decimal.Parse(AllExtension.toString(bindValue.Replace(",", "")));
         else if (typeof(TValue).Name.ToString().Equals("Int32"))
@@ -229,6 +231,10 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
             Value = (TValue)(object)byte.Parse(AllExtension.toString(bindValue.Replace(",", "")));
         else
             Value = (TValue)(object)AllExtension.toString(bindValue);
+        }
+        catch (Exception)
+        {
+        }
         // Format Value
         if (!AllExtension.isEmpty(Format))
             bindValue = AllExtension.toDecimal(_value).ToString(Format);

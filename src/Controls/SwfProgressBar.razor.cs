@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 namespace peldeTec.Controls;
 
 /// <summary>
-/// Striped animated bar shown only while work is running; Width is not used by the rendering below.
+/// Striped animated bar shown only while work is running, Width wide.
 /// </summary>
 public class SwfProgressBar : ComponentBase
 {
@@ -23,6 +23,7 @@ public class SwfProgressBar : ComponentBase
         {
             __builder.OpenElement(0, "div");
             __builder.AddAttribute(1, "class", "progress");
+            __builder.AddAttribute(1, "style", "width: " + Width + ";");
             __builder.OpenElement(2, "div");
             __builder.AddAttribute(3, "class", "progress-bar progress-bar-striped progress-bar-animated");
             __builder.AddAttribute(4, "role", "progressbar");

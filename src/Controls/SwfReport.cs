@@ -161,7 +161,7 @@ namespace peldeTec.Controls
                     {
                         PageNotFound = "Swift : Sorry, there's nothing at this address.";
                     }
-                    else
+                    else if (!PageNotFound.StartsWith("Invalid User"))
                     {
                         PageNotFound = "";
                     }
@@ -223,8 +223,15 @@ namespace peldeTec.Controls
             catch (Exception) { }
         }
 
-        private void PDFExport()
+        private async void PDFExport()
         {
+            try
+            {
+                var tableData = await js.InvokeAsync<ExportImportService.TableData>("getTableData", "rptGrid");
+                byte[] pdfBytes = ExportImportService.ExportToPdf(ReportTitle, tableData);
+                await js.InvokeVoidAsync("downloadFile", ReportTitle.Replace(" ", "_") + ".pdf", "application/pdf", Convert.ToBase64String(pdfBytes));
+            }
+            catch (Exception) { }
         }
     }
 }

@@ -73,7 +73,7 @@ namespace peldeTec.Controls
                 var sqlData = cSql.Trim().ToUpper();
                 if (sqlData.StartsWith("SELECT"))
                 {
-                    if (!(sqlData.Contains(" FROM ")))
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(sqlData, @"\sFROM\s"))
                     {
                         IDictionary<string, object> xVal = (IDictionary<string, object>)_db.ExecScaler<object>(cSql, null, CommandType.Text);
                         cMsg = "Value is : (" + AllExtension.toString(xVal.FirstOrDefault().Value) + ")";

@@ -80,13 +80,15 @@ namespace peldeTec.Controls
 
         protected override Task OnParametersSetAsync()
         {
-            // FormControls is taken from Paging only when none was passed in. The Cancel handler
-            // is therefore attached only on the run where that adoption happens.
+            // FormControls is taken from Paging only when none was passed in. The page-status
+            // handler, which redraws the control, is therefore attached only on the run where that
+            // adoption happens.
             if (FormControls == null && Paging != null)
             {
                 FormControls = Paging.FormControls;
                 Paging.PageStatusChanged += (object? o, EventArgs? e) => 
                 {       
+                    StateHasChanged();
                     if(Paging.PageStatus == AEDVStatus.Cancel)
                     {
                         // A cancelled page clears any shown validation message.
@@ -101,11 +103,15 @@ namespace peldeTec.Controls
                 if (!FormControls.Contains(Name))
                 {
                     FormControls.Add(Name);
-                    // A control of this exact type name takes two places in the order, Name and
-                    // Name + "2".
-                    if (this.GetType().Name.Equals("SwfText_No"))
+                    // SwfText_No takes two places in the order, Name and Name + "2";
+                    // SwfText_From_ToNo three, up to Name + "3".
+                    if (this.GetType().Name.Equals("SwfText_No") || this.GetType().Name.Equals("SwfText_From_ToNo"))
                     {
                         FormControls.Add(Name + "2");
+                    }
+                    if (this.GetType().Name.Equals("SwfText_From_ToNo"))
+                    {
+                        FormControls.Add(Name + "3");
                     }
                 }
             }

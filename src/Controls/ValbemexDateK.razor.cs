@@ -32,7 +32,7 @@ namespace peldeTec.Controls
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "input-group mb-1");
             builder.AddAttribute(2, "style", "width:max-content");
-            builder.AddAttribute(3, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, ValidateDate));
+            builder.AddAttribute(3, "onfocusout", EventCallback.Factory.Create<FocusEventArgs>(this, ValidateDate));
             if (Caption.Length > 0)
             {
                 builder.OpenElement(4, "span");
@@ -47,7 +47,7 @@ namespace peldeTec.Controls
             builder.AddAttribute(11, "style", "width: 135px;vertical-align: middle;");
 
             builder.OpenElement(12, "input");
-            builder.AddAttribute(13, "id", "eDay");
+            builder.AddAttribute(13, "id", Name);
             builder.AddAttribute(14, "type", "number");
             builder.AddAttribute(15, "class", "custom-input p-0");
             builder.AddAttribute(16, "style", "width: 20px;text-align:center;");
@@ -291,10 +291,10 @@ namespace peldeTec.Controls
             }
             else
             {
-                // On failure Value becomes DateTime.MinValue and the boxes are blanked.
-                // ValueChanged is not raised on this path.
-                Value = DateTime.MinValue;
+                // On failure (Clear) Value becomes null and the boxes are blanked.
+                Value = null;
                 day = month=year = "";
+                await ValueChanged.InvokeAsync(Value);
             }
         }
     }

@@ -84,9 +84,9 @@ namespace peldeTec.Controls
             // entryMode is set. The search, print and help buttons disappear during entry.
             builder.AddAttribute(15, "hidden", entryMode);
             // The href must match the offcanvas id further down. Bootstrap's data attributes open
-            // the panel without any C# handler.
-            builder.AddMarkupContent(16, "<li class=\"nav-item\"><button class=\"btn mx-1 ValbemexFrmBtn\" accesskey=\"q\" data-bs-toggle=\"offcanvas\" href=\"#offcanvasExample\" aria-controls=\"offcanvasExample\"><i class=\"bi bi-search\" style=\"font-size: 1.3rem; color: white\"></i></button></li>\r\n                        ");
-            builder.AddMarkupContent(17, "<li class=\"nav-item\"><button class=\"btn mx-1 ValbemexFrmBtn\" accesskey=\"p\"><i class=\"bi bi-printer\" style=\"font-size: 1.3rem; color: white\"></i></button></li>\r\n                        ");
+            // the panel; the click is also raised as onSearchClick.
+            AddToolButton(builder, 16, "q", onSearchClick, "<i class=\"bi bi-search\" style=\"font-size: 1.3rem; color: white\"></i>", true);
+            AddToolButton(builder, 17, "p", onPrintClick, "<i class=\"bi bi-printer\" style=\"font-size: 1.3rem; color: white\"></i>", false);
             builder.AddMarkupContent(18, "<li class=\"nav-item\"><button class=\"btn mx-1 ValbemexFrmBtn\"><i class=\"bi bi-question-lg\" style=\"font-size: 1.3rem; color: white\"></i></button></li>");
             builder.CloseElement();
             builder.CloseElement();
@@ -296,12 +296,33 @@ namespace peldeTec.Controls
             // as table, h3 and .modal-content therefore affect every matching element on the page.
             // With several frames on one page, their .estilo widths override one another.
             builder.OpenElement(156, "style");
-            builder.AddMarkupContent(157, "\r\n    .h70 {\r\n        height: 70%;\r\n    }\r\n\r\n    .modal-content {\r\n        width: max-content;\r\n    }\r\n\r\n    .control-sidebar {\r\n        width: 50% !important;\r\n    }\r\n\r\n\r\n    h3 {\r\n        font-family: 'Verdana', 'Geneva', 'Tahoma', 'sans-serif';\r\n        font-size: 1.2em;\r\n    }\r\n\r\n    .ValbemexFrmBtn {\r\n        text-shadow: -2px 2px 4px black;\r\n        line-height: 18px;\r\n        padding: 4px;\r\n        margin: 3px;\r\n        border: solid;\r\n        border-color: white;\r\n        border-width: 2px;\r\n        border-radius: 25px;\r\n    }\r\n\r\n    .offcanvas.offcanvas-bottom {\r\n        height: 50% !important;\r\n        background-color: lightgray;\r\n    }\r\n\r\n    .estilo {\r\n        width: ");
+            builder.AddMarkupContent(157, "\r\n    .h70 {\r\n        height: 70%;\r\n    }\r\n\r\n    .modal-content {\r\n        width: max-content;\r\n    }\r\n\r\n    .control-sidebar {\r\n        width: 50% !important;\r\n    }\r\n\r\n\r\n    h3 {\r\n        font-family: 'Verdana', 'Geneva', 'Tahoma', 'sans-serif';\r\n        font-size: 1.2em;\r\n    }\r\n\r\n    .offcanvas.offcanvas-bottom {\r\n        height: 50% !important;\r\n        background-color: lightgray;\r\n    }\r\n\r\n    .estilo {\r\n        width: ");
             // Width becomes the width of every .estilo element, which covers both the toolbar
             // wrapper and the content box. Pass a CSS length such as "100%" or "800px".
             builder.AddContent(158, Width);
-            builder.AddMarkupContent(159, ";\r\n        border-width: 2px;\r\n        border-style: solid;\r\n        border-top: none;\r\n        border-color: dodgerblue;\r\n    }\r\n\r\n    .fadeBorder {\r\n        border-left: solid 2px dodgerblue;\r\n        border-right: solid 2px dodgerblue;\r\n        border-bottom: solid 2px dodgerblue;\r\n        border-top: none;\r\n    }\r\n\r\n    .fadein {\r\n        height: 0px;\r\n        transition: height;\r\n        transition-delay: 100ms;\r\n        transition-duration: 800ms;\r\n        border-bottom: none;\r\n    }\r\n\r\n    .fadeout {\r\n        height: 68px;\r\n        transition: height;\r\n        transition-delay: 100ms;\r\n        transition-duration: 1000ms;\r\n        border-bottom: solid 2px dodgerblue;\r\n    }\r\n\r\n    .round-border {\r\n        border: solid 1px dodgerblue;\r\n        border-top-left-radius: 10px;\r\n        border-top-right-radius: 10px;\r\n    }\r\n\r\n    .StartRow {\r\n        display: flex;\r\n        flex-direction: row;\r\n        align-items: center;\r\n        justify-content: start;\r\n    }\r\n\r\n    .CenterCol {\r\n        display: flex;\r\n        flex-direction: column;\r\n        align-items: center;\r\n        justify-content: center;\r\n    }\r\n\r\n    .CenterRow {\r\n        display: flex;\r\n        flex-direction: row;\r\n        align-items: center;\r\n        justify-content: space-around;\r\n    }\r\n\r\n    table {\r\n        margin-bottom: 0px !important;\r\n    }\r\n\r\n    .InvBanner {\r\n        height: 30px;\r\n        color: white;\r\n        margin: 5px;\r\n    }\r\n");
+            builder.AddMarkupContent(159, ";\r\n    }\r\n\r\n    .fadeBorder {\r\n        border-left: solid 2px dodgerblue;\r\n        border-right: solid 2px dodgerblue;\r\n        border-bottom: solid 2px dodgerblue;\r\n        border-top: none;\r\n    }\r\n\r\n    .fadein {\r\n        height: 0px;\r\n        transition: height;\r\n        transition-delay: 100ms;\r\n        transition-duration: 800ms;\r\n        border-bottom: none;\r\n    }\r\n\r\n    .fadeout {\r\n        height: 68px;\r\n        transition: height;\r\n        transition-delay: 100ms;\r\n        transition-duration: 1000ms;\r\n        border-bottom: solid 2px dodgerblue;\r\n    }\r\n\r\n    .StartRow {\r\n        display: flex;\r\n        flex-direction: row;\r\n        align-items: center;\r\n        justify-content: start;\r\n    }\r\n\r\n    .CenterRow {\r\n        display: flex;\r\n        flex-direction: row;\r\n        align-items: center;\r\n        justify-content: space-around;\r\n    }\r\n\r\n    table {\r\n        margin-bottom: 0px !important;\r\n    }\r\n\r\n");
             builder.CloseElement();
+        }
+
+        private void AddToolButton(RenderTreeBuilder builder, int sequence, string accessKey, EventCallback onClick, string icon, bool opensSearch)
+        {
+            builder.OpenRegion(sequence);
+            builder.OpenElement(0, "li");
+            builder.AddAttribute(1, "class", "nav-item");
+            builder.OpenElement(2, "button");
+            builder.AddAttribute(3, "class", "btn mx-1 ValbemexFrmBtn");
+            builder.AddAttribute(4, "accesskey", accessKey);
+            if (opensSearch)
+            {
+                builder.AddAttribute(5, "data-bs-toggle", "offcanvas");
+                builder.AddAttribute(6, "href", "#offcanvasExample");
+                builder.AddAttribute(7, "aria-controls", "offcanvasExample");
+            }
+            builder.AddAttribute(8, "onclick", onClick);
+            builder.AddMarkupContent(9, icon);
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.CloseRegion();
         }
         #endregion
 

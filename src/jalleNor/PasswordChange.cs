@@ -14,13 +14,13 @@ namespace jalleNor
         public string OldPassword { get; set; }
 
         /// <summary>
-        /// The pattern needs 4 word characters followed by 6 to 16 more, so at least 10 in all; it
-        /// is not anchored, so any matching run inside a longer value passes.
+        /// The pattern needs at least 10 characters with a lower-case, an upper-case, a number and
+        /// a special character among them.
         /// </summary>
-        [Required(ErrorMessage = "Give Old PASSWORD"),
+        [Required(ErrorMessage = "Give New PASSWORD"),
         DataType(DataType.Password),
-        Display(Name = "Current PASSWORD"),
-        RegularExpression(@"([a-z]|[A-Z]|[0-9]|[\w]){4}[a-zA-Z0-9\w]{6,16}", 
+        Display(Name = "New PASSWORD"),
+        RegularExpression(@"(?=.*[a-z])(?=.*[A-Z])(?=.*[0-9])(?=.*[^a-zA-Z0-9]).{10,}", 
         ErrorMessage = "PASSWORD must be minimum 10 characters. The password must at least contain: one lower-case character, one upper-case chacter, one number, and a special character (ie. +-?=@)")]
         public string NewPassword { get; set; }
 
@@ -28,9 +28,9 @@ namespace jalleNor
         /// Compare checks this value against NewPassword, so it only passes when both hold the same
         /// value.
         /// </summary>
-        [Required(ErrorMessage = "Give Old PASSWORD"),
+        [Required(ErrorMessage = "Give Confirm PASSWORD"),
         DataType(DataType.Password),
-        Display(Name = "Current PASSWORD"),
+        Display(Name = "Confirm PASSWORD"),
         Compare("NewPassword", ErrorMessage = "Mismatch with new PASSWORD")]
         public string ConfirmPasswordSuccess { get; set; }
 

@@ -21,6 +21,7 @@ namespace peldeTec.Tests
             Assert.Equal("(1 row(s) affected)", Execute(page, "INSERT INTO M_MENU(MENU_NAME) VALUES('Sales')"));
             Assert.Equal("(1 row(s) affected)", Execute(page, "UPDATE M_MENU SET MENU_NAME = 'Stock' WHERE ID = 2"));
             Assert.Equal("(2 row(s) affected)", Execute(page, "SELECT * FROM M_MENU"));
+            Assert.Equal("(2 row(s) affected)", Execute(page, "SELECT ID\nFROM M_MENU"));
             Assert.StartsWith("Error: ", Execute(page, "SELEC 1"));
             Assert.Contains("color:red", page.Find("label").GetAttribute("style"));
             Assert.Equal("Enter Valid Query!!", Execute(page, " "));

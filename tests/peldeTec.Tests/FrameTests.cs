@@ -52,10 +52,17 @@ namespace peldeTec.Tests
             Assert.Contains("Orders", form.Markup);
             Assert.NotNull(form.Find("#pg"));
             Assert.NotNull(form.Find("#offcanvasExample"));
+
+            SignedIn("abc", "/");
+            form = Render<SwfForm>(p => p.Add(x => x.ChildContent, "<p id='body'>body</p>"));
+            var report = Render<SwfReport>(p => p.Add(x => x.ReportArea, "<p id='rpt'>report</p>"));
+            form.WaitForAssertion(() => Assert.Contains("Invalid User : Please Login Application.", form.Markup));
+            report.WaitForAssertion(() => Assert.Contains("Invalid User : Please Login Application.", report.Markup));
+            Assert.Empty(report.FindAll("#rpt"));
         }
 
         [Fact]
-        public void ReportTogglesItsFilterAndHandsItsTableToPrintAndExcel()
+        public void ReportTogglesItsFilterAndHandsItsTableToPrintExcelAndPdf()
         {
             SignedIn("5", "/");
             var events = new List<string>();
@@ -67,6 +74,11 @@ namespace peldeTec.Tests
             Assert.True(report.Find("#flt").ParentElement.HasAttribute("hidden"));
             report.Find("button[title=Print]").Click();
             report.Find("button[title='Excel Export']").Click();
+            JSInterop.Setup<ExportImportService.TableData>("getTableData", "rptGrid")
+                .SetResult(new ExportImportService.TableData { Headers = new() { "Item" }, Rows = new() { new() { "Saw" } } });
+            report.Find("button[title='PDF Export']").Click();
+            report.WaitForAssertion(() => Assert.Equal("Sales.pdf", JSInterop.Invocations["downloadFile"].Single().Arguments[0]));
+            Assert.Equal("application/pdf", JSInterop.Invocations["downloadFile"].Single().Arguments[1]);
             report.Find("button[title=Refresh]").Click();
             Assert.Equal(new[] { "print", "export", "load" }, events);
             Assert.Equal(new object[] { "rptGrid", "Sales", "by item", "", "End", true, true }, JSInterop.Invocations["printData"].Single().Arguments);
@@ -81,13 +93,17 @@ namespace peldeTec.Tests
             List<string> closed = null;
             var form = Render<ValbemexFormNew>(p => p.Add(x => x.onAddClick, () => events.Add("add")).Add(x => x.onSaveClick, () => events.Add("save"))
                 .Add(x => x.onDeleteClick, () => events.Add("delete")).Add(x => x.onCancelClick, () => events.Add("cancel"))
+                .Add(x => x.onPrintClick, () => events.Add("print")).Add(x => x.onSearchClick, () => events.Add("search"))
                 .Add(x => x.ListOfValues, picked).Add(x => x.onSearchClosed, (List<string> v) => closed = v.ToList()));
             form.Find("button[accesskey=a]").Click();
             Assert.True(form.Find("button[accesskey=a]").ParentElement.ParentElement.HasAttribute("hidden"));
             form.FindAll("button").First(b => b.InnerHtml.Contains("bi-check-lg")).Click();
             form.Find("button[accesskey=d]").Click();
             form.FindAll("button").First(b => b.InnerHtml.Contains("bi-x-lg")).Click();
-            Assert.Equal(new[] { "add", "save", "delete", "cancel" }, events);
+            form.Find("button[accesskey=p]").Click();
+            form.Find("button[accesskey=q]").Click();
+            Assert.Equal(new[] { "add", "save", "delete", "cancel", "print", "search" }, events);
+            Assert.Equal("offcanvas", form.Find("button[accesskey=q]").GetAttribute("data-bs-toggle"));
             form.Find("#exampleModal button[accesskey=s]").Click();
             Assert.Equal(new[] { "7" }, closed);
             form.Find("#exampleModal button[accesskey=c]").Click();

@@ -84,8 +84,11 @@ namespace peldeTec.Tests
         [Fact]
         public void DateBoxesShowTheBoundDateAndCompleteAShortYear()
         {
-            Assert.Equal(new[] { "15", "03", "2024" }, new[] { "#eDay", "#eMnth", "#eYear" }.Select(id => page.Find(id).GetAttribute("value")));
-            page.Find("#eDay").Input("5");
+            Assert.Equal(new[] { "15", "03", "2024" }, new[] { "#dtJoined", "#eMnth", "#eYear" }.Select(id => page.Find(id).GetAttribute("value")));
+            page.Find("#dtJoined").Input("20");
+            page.Find("#dtJoined").FocusOut();
+            Assert.Equal(new DateTime(2024, 3, 20), Person.JOINED);
+            page.Find("#dtJoined").Input("5");
             page.Find("#eMnth").Input("06");
             page.Find("#eYear").Input("25");
             page.Find("#eYear").KeyUp(new KeyboardEventArgs { Key = "Enter" });
@@ -94,7 +97,10 @@ namespace peldeTec.Tests
             Assert.Single(JSInterop.Invocations["clickForDatePicker"]);
             page.Find("#hiddenDate").Change("2023-11-30");
             Assert.Equal(new DateTime(2023, 11, 30), Person.JOINED);
-            Assert.Equal("30", page.Find("#eDay").GetAttribute("value"));
+            Assert.Equal("30", page.Find("#dtJoined").GetAttribute("value"));
+            page.Find("#hiddenDate").Change("");
+            Assert.Null(Person.JOINED);
+            Assert.Equal("", page.Find("#dtJoined").GetAttribute("value"));
         }
 
         [Fact]
@@ -184,6 +190,8 @@ namespace peldeTec.Tests
             Assert.True(page.Find("#pgName").HasAttribute("disabled"));
             pager.Find("#pbtnEdit").Click();
             Assert.False(page.Find("#pgName").HasAttribute("disabled"));
+            Assert.False(page.Find("#pgBirth").HasAttribute("disabled"));
+            Assert.False(page.Find("#pgMember").HasAttribute("disabled"));
             page.Find("#pgName").Change("");
             pager.Find("#pbtnSave").Click();
             Assert.Equal("Name is required!", Errors);
@@ -193,6 +201,7 @@ namespace peldeTec.Tests
             page.Find("#pgName").Change("Cy");
             pager.Find("#pbtnSave").Click();
             Assert.True(page.Find("#pgName").HasAttribute("disabled"));
+            Assert.True(page.Find("#pgBirth").HasAttribute("disabled"));
             Assert.Equal("Cy", page.Find("#pgName").GetAttribute("value"));
             Assert.NotEmpty(pager.FindAll("#pbtnEdit"));
         }

@@ -132,6 +132,8 @@ namespace peldeTec.Tests
         {
             Assert.Equal("2 Years, 3 Months, 5 Days", Common.GetTenureText(new DateTime(2020, 1, 10), new DateTime(2022, 4, 15)));
             Assert.Equal("1 Month, 1 Day", Common.GetTenureText(new DateTime(2024, 1, 31), new DateTime(2024, 3, 1)));
+            Assert.Equal("1 Month, 23 Days", Common.GetTenureText(new DateTime(2023, 1, 15), new DateTime(2023, 3, 10)));
+            Assert.Equal("1 Month, 30 Days", Common.GetTenureText(new DateTime(2023, 2, 28), new DateTime(2023, 4, 27)));
             Assert.Equal("", Common.GetTenureText(new DateTime(2024, 1, 1), new DateTime(2024, 1, 1)));
             Assert.Throws<ArgumentException>(() => Common.GetTenureText(new DateTime(2024, 2, 1), new DateTime(2024, 1, 1)));
             Assert.Equal(0, Common.GetMonthsBetween(new DateTime(2024, 1, 31), new DateTime(2024, 2, 28)));

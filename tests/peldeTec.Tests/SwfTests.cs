@@ -82,6 +82,20 @@ namespace peldeTec.Tests
             Assert.Equal(0, value);
             small.Find("input").Change("200");
             Assert.Equal(200, value);
+
+            decimal price = 0;
+            var currency = Render<SwfNum<decimal>>(p => p.Add(x => x.Format, "C").Add(x => x.ValueChanged, (decimal d) => price = d));
+            currency.Find("input").Focus();
+            currency.Find("input").KeyUp(new KeyboardEventArgs { Key = "2" });
+            currency.Find("input").Change("12");
+            currency.Find("input").Blur();
+            Assert.Equal(12m, price);
+            var count = Render<SwfNum<int>>(p => p.Add(x => x.Format, "#,###"));
+            count.Find("input").Focus();
+            count.Find("input").KeyUp(new KeyboardEventArgs { Key = "0" });
+            count.Find("input").Change("0");
+            count.Find("input").Blur();
+            Assert.Equal("text", count.Find("input").GetAttribute("type"));
         }
 
         [Fact]
@@ -117,6 +131,12 @@ namespace peldeTec.Tests
             page.Find("#txtInvoice").Focus();
             page.Find("#txtInvoice").KeyDown(new KeyboardEventArgs { Key = "Enter" });
             Assert.Equal("txtInvoice2", JSInterop.Invocations["setFocus"].Last().Arguments[0]);
+            page.Find("#txtRange2").Focus();
+            page.Find("#txtRange2").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+            Assert.Equal("txtRange3", JSInterop.Invocations["setFocus"].Last().Arguments[0]);
+            page.Find("#txtRange3").Focus();
+            page.Find("#txtRange3").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+            Assert.Equal("dtPeriod", JSInterop.Invocations["setFocus"].Last().Arguments[0]);
 
             page.Find("#txtRange3").Focus();
             page.Find("#txtRange").Change("A");
@@ -141,22 +161,27 @@ namespace peldeTec.Tests
         {
             Assert.Empty(Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 0)).FindAll(".progress"));
             Assert.Empty(Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 100)).FindAll(".progress"));
-            Assert.Equal("width: 40%;", Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 40)).Find(".progress-bar").GetAttribute("style"));
+            var bar = Render<SwfProgressBar>(p => p.Add(x => x.Percentage, 40).Add(x => x.Width, "50%"));
+            Assert.Equal("width: 40%;", bar.Find(".progress-bar").GetAttribute("style"));
+            Assert.Equal("width: 50%;", bar.Find(".progress").GetAttribute("style"));
         }
 
         [Fact]
         public void PasswordChangeValidatesItsRules()
         {
             page.FindAll("form").Last().Submit();
-            Assert.Contains("Give Old PASSWORD", page.Find(".validation-errors").TextContent);
+            Assert.Equal(new[] { "Give Old PASSWORD", "Give New PASSWORD", "Give Confirm PASSWORD" }, page.FindAll(".validation-errors li").Select(li => li.TextContent));
             page.Find("#pwOld").Change("old");
             page.Find("#pwNew").Change("short");
             page.Find("#pwConfirm").Change("other");
             page.FindAll("form").Last().Submit();
             Assert.Contains("PASSWORD must be minimum 10 characters", page.Find(".validation-errors").TextContent);
             Assert.Contains("Mismatch with new PASSWORD", page.Find(".validation-errors").TextContent);
-            page.Find("#pwNew").Change("Abcdef12345");
-            page.Find("#pwConfirm").Change("Abcdef12345");
+            page.Find("#pwNew").Change("aaaaaaaaaa");
+            page.FindAll("form").Last().Submit();
+            Assert.Contains("PASSWORD must be minimum 10 characters", page.Find(".validation-errors").TextContent);
+            page.Find("#pwNew").Change("Abcdef12+x");
+            page.Find("#pwConfirm").Change("Abcdef12+x");
             page.FindAll("form").Last().Submit();
             Assert.Contains("Password changed", page.Markup);
         }

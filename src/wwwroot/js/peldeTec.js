@@ -77,12 +77,16 @@ function getBrowserDimension() {
 }
 
 // The grid's table as shown: the text of each column's header cells, and of each data row, leaving
-// out the columns that have no header text (selection, buttons).
+// out the columns that have no header text (selection, buttons). A plain table without a thead
+// (a report's) takes its rows of header cells as the header and its other rows as data.
 function getTableData(gridName) {
     var table = document.getElementById(gridName);
     if (!table) return { headers: [], rows: [] };
+    var tableRows = Array.from(table.rows);
+    var headRows = table.tHead ? Array.from(table.tHead.rows) : tableRows.filter(function (row) { return !row.querySelector("td"); });
+    var grid = table.querySelector("tr.clickable") !== null;
     var headers = [];
-    Array.from(table.tHead ? table.tHead.rows : []).forEach(function (row, r) {
+    headRows.forEach(function (row, r) {
         var c = 0;
         Array.from(row.cells).forEach(function (cell) {
             while (headers[c] && headers[c].rows > r) c++;
@@ -94,8 +98,8 @@ function getTableData(gridName) {
         });
     });
     var keep = headers.map(function (h, i) { return h.text ? i : -1; }).filter(function (i) { return i >= 0; });
-    var rows = Array.from(table.tBodies[0] ? table.tBodies[0].rows : [])
-        .filter(function (row) { return row.classList.contains("clickable"); })
+    var rows = tableRows
+        .filter(function (row) { return grid ? row.classList.contains("clickable") : headRows.indexOf(row) < 0; })
         .map(function (row) { return keep.map(function (i) { return row.cells[i] ? row.cells[i].innerText.trim() : ""; }); });
     return { headers: keep.map(function (i) { return headers[i].text; }), rows: rows };
 }
