@@ -27,11 +27,21 @@ namespace peldeTec
             _db = db;
             this._XL_SETTING_NAME = XL_SETTING_NAME;
         }
+        /// <summary>
+        /// Reads the file into aList through ImportData_csv for a .csv file, otherwise through
+        /// ImportData_xlsx, with the mapping of the setting name given to the constructor.
+        /// </summary>
         public async Task ImportData<T>(string fileName, List<T> aList)
         {
+            using var file = File.OpenRead(fileName);
+            if (Path.GetExtension(fileName).Equals(".csv", StringComparison.OrdinalIgnoreCase))
+                await ImportData_csv(file, aList);
+            else
+                await ImportData_xlsx(file, aList);
         }
         /// <summary>
-        /// Maps the first worksheet of an xlsx stream into new T instances, one per row from row 2.
+        /// Maps the first worksheet of an xlsx stream into new T instances, one per row after the
+        /// header rows (headers are read from row 1).
         /// The mapping comes from the named setting when a name is set, otherwise from colSettings.
         /// With no mapping, or a workbook with no sheets, it returns without adding rows.
         /// </summary>
@@ -44,8 +54,7 @@ namespace peldeTec
                 {
                     _xlSettings = res[0];
                     _xlSettingsDET = await _db.GetXL_SettingDet(_xlSettings.ID);
-                    // The stored header row count replaces the argument, but this method still
-                    // reads headers from row 1 and data from row 2 whatever the value.
+                    // The stored header row count replaces the argument.
                     nTotRowOfHeader = res[0].HEADER_ROW;
 
                 }
@@ -93,7 +102,7 @@ namespace peldeTec
                 }
                 if (colConversion.Count < 1) { return; }
 
-                for (int nRow = 2; nRow <= lastRow_SET; nRow++)
+                for (int nRow = nTotRowOfHeader + 1; nRow <= lastRow_SET; nRow++)
                 {
                     // T needs a public parameterless constructor, because each data row creates a
                     // fresh instance.
@@ -130,7 +139,7 @@ namespace peldeTec
                                     else if (propType.Equals(typeof(bool)))
                                         typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, cText.toBoolean());
                                     else if (propType.Equals(typeof(decimal)) || propType.Equals(typeof(double)) || propType.Equals(typeof(float)))
-                                        typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, cText.toDecimal());
+                                        typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, Convert.ChangeType(cText.toDecimal(), propType));
                                     else
                                         typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, cText.toString());
                                 }
@@ -254,7 +263,7 @@ namespace peldeTec
                                     else if (propType.Equals(typeof(bool)))
                                         typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, cText.toBoolean());
                                     else if (propType.Equals(typeof(decimal)) || propType.Equals(typeof(double)) || propType.Equals(typeof(float)))
-                                        typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, cText.toDecimal());
+                                        typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, Convert.ChangeType(cText.toDecimal(), propType));
                                     else
                                         typeof(T).GetProperty(convCell.COL_NAME).SetValue(aRow, cText.toString());
                                 }
@@ -302,7 +311,6 @@ namespace peldeTec
             string cHeaders = "";
             foreach (var prop in properties)
             {
-                // Values are not quoted, so a comma inside a value shifts the columns after it.
                 cHeaders += $"{prop.Name}{","}";
             }
             csv.AppendLine(cHeaders.TrimEnd(','));
@@ -313,7 +321,8 @@ namespace peldeTec
                 cHeaders = "";
                 foreach (var prop in properties)
                 {
-                    cHeaders += $"{typeof(T).GetProperty(prop.Name).GetValue(row).toString()}{","}";
+                    // Each value is quoted and an inner quote doubled, so a comma stays in its field.
+                    cHeaders += $"\"{typeof(T).GetProperty(prop.Name).GetValue(row).toString().Replace("\"", "\"\"")}\"{","}";
                 }
                 csv.AppendLine(cHeaders.TrimEnd(','));
             }

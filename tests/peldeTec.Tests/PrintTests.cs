@@ -62,6 +62,36 @@ namespace peldeTec.Tests
                 new object[] { "Saw", 3, 2.5, "2026-05-01", "true", "x" },
                 new object[] { "Nail", 40, 0.1, "2026-05-02", "0", "y" }), rows);
             AssertImported(rows);
+
+            string xlsx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx"), csv = Path.ChangeExtension(xlsx, ".csv");
+            File.WriteAllBytes(xlsx, Workbook(new object[] { "Name", "Qty", "Price", "Day", "Paid" }, new object[] { "Saw", 3, 2.5, "2026-05-01", "1" }, new object[] { "Nail", 40, 0.1, "2026-05-02", "0" }).ToArray());
+            File.WriteAllText(csv, "Name,Qty,Price,Day,Paid\r\nSaw,3,2.5,2026-05-01,1\r\nNail,40,0.1,2026-05-02,0");
+            foreach (var file in new[] { xlsx, csv })
+            {
+                rows.Clear();
+                await new swfExcel(Db, "Stock").ImportData(file, rows);
+                AssertImported(rows);
+                File.Delete(file);
+            }
+        }
+
+        public class Measure
+        {
+            public string NAME { get; set; }
+            public double LENGTH { get; set; }
+            public float WEIGHT { get; set; }
+        }
+
+        [Fact]
+        public async Task DoubleAndFloatColumnsAreFilledAfterTheHeaderRows()
+        {
+            var mapping = new List<M_XL_SETTING_DET> { new() { COL_NAME = "NAME", XL_COL_NAME = "Name" }, new() { COL_NAME = "LENGTH", XL_COL_NAME = "Length" }, new() { COL_NAME = "WEIGHT", XL_COL_NAME = "Weight" } };
+            var rows = new List<Measure>();
+            await new swfExcel(Db, "").ImportData_xlsx(Workbook(new object[] { "Name", "Length", "Weight" }, new object[] { "", "m", "kg" }, new object[] { "Rod", 2.5, 1.5 }), rows, 2, mapping);
+            Assert.Equal(new[] { "Rod 2.5 1.5" }, rows.Select(r => $"{r.NAME} {r.LENGTH} {r.WEIGHT}"));
+            rows.Clear();
+            await new swfExcel(Db, "").ImportData_csv(new MemoryStream(Encoding.UTF8.GetBytes("Name,Length,Weight\r\nRod,2.5,1.5")), rows, 1, mapping);
+            Assert.Equal(new[] { "Rod 2.5 1.5" }, rows.Select(r => $"{r.NAME} {r.LENGTH} {r.WEIGHT}"));
         }
 
         [Fact]
@@ -91,14 +121,14 @@ namespace peldeTec.Tests
         [Fact]
         public void ExportDataDownloadsTheListAsCsv()
         {
-            var rows = new List<Row> { new() { ID = 1, NAME = "Saw", QTY = 3, PRICE = 2.5m, PAID = true } };
+            var rows = new List<Row> { new() { ID = 1, NAME = "Nail, \"small\"", QTY = 3, PRICE = 2.5m, PAID = true } };
             new swfExcel(Db, "").ExportData(rows, "stock.csv", JSInterop.JSRuntime);
             var call = JSInterop.Invocations["DownloadPDF"].Single();
             Assert.Equal("stock.csv", call.Arguments[0]);
             var lines = Encoding.UTF8.GetString(Convert.FromBase64String((string)call.Arguments[1])).Split(Environment.NewLine);
             Assert.Equal("ID,NAME,QTY,PRICE,DAY,PAID", lines[0]);
-            Assert.StartsWith("1,Saw,3,2.5,", lines[1]);
-            Assert.EndsWith(",True", lines[1]);
+            Assert.StartsWith("\"1\",\"Nail, \"\"small\"\"\",\"3\",\"2.5\",", lines[1]);
+            Assert.EndsWith(",\"True\"", lines[1]);
         }
     }
 
@@ -192,8 +222,18 @@ namespace peldeTec.Tests
 
     public class PdfPrintTests : AppContext
     {
+        /// <summary>
+        /// The texts that a PDF page draws, each with the x and y of its text matrix.
+        /// </summary>
+        private static List<(string Text, float X, float Y)> Texts(byte[] pdf, int page) =>
+            System.Text.RegularExpressions.Regex.Matches(Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(pdf).GetPageContent(page)),
+                @"1 0 0 1 (\S+) (\S+) Tm\s*/\S+ \S+ Tf\s*\(((?:\\.|[^\\)])*)\)Tj")
+            .Select(m => (m.Groups[3].Value, float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture))).ToList();
+
+        private byte[] Downloaded(int call = 0) => Convert.FromBase64String((string)JSInterop.Invocations["DownloadPDF"][call].Arguments[1]);
+
         [Fact]
-        public void PrintSourceDrawsItsRowsAndCellsWithoutAFontTakeTheSourceFont()
+        public void PrintSourceDrawsItsCaptionsAndRowsAndCellsWithoutAFontTakeTheSourceFont()
         {
             var source = new PrintSource { PrintPageNo = true };
             source.SetPage(iTextSharp.text.PageSize.A5, 10, 10, 30, 30);
@@ -201,16 +241,41 @@ namespace peldeTec.Tests
             source.AddColumn("Qty", 100, hAlignment.Right);
             source.AddRow(new List<pCell> { new() { Value = "Saw" }, new() { Value = "2", HAlignment = hAlignment.Right } });
             source.AddRow(new List<pCell> { new() { Value = "Both", ColSpan = 2, FontStyle = iTextSharp.text.FontFactory.GetFont("Courier", 12) } });
+            source.AddRow(new List<pCell> { new() { ValueType = pValueType.Image, Value = "" }, new() { Value = "Nail" } });
             source.GeneratePDF(JSInterop.JSRuntime, "stock.pdf");
-            var call = JSInterop.Invocations["DownloadPDF"].Single();
-            Assert.Equal("stock.pdf", call.Arguments[0]);
-            byte[] pdf = Convert.FromBase64String((string)call.Arguments[1]);
-            var reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            Assert.Equal("stock.pdf", JSInterop.Invocations["DownloadPDF"].Single().Arguments[0]);
+            var reader = new iTextSharp.text.pdf.PdfReader(Downloaded());
             Assert.Equal(iTextSharp.text.PageSize.A5.Width, reader.GetPageSize(1).Width);
-            string content = Encoding.Latin1.GetString(reader.GetPageContent(1));
-            Assert.Contains("(Saw)", content);
-            Assert.Contains("(Both)", content);
-            Assert.Contains("(Page no : 1)", content);
+            var texts = Texts(Downloaded(), 1).GroupBy(t => t.Text).ToDictionary(g => g.Key, g => g.First());
+            Assert.Contains("Both", texts.Keys);
+            Assert.Contains("Page no : 1", texts.Keys);
+            Assert.True(texts["Item"].Y > texts["Saw"].Y);
+            Assert.Equal(texts["Item"].X, texts["Saw"].X);
+            Assert.Equal(texts["Qty"].Y, texts["Item"].Y);
+            Assert.True(texts["Nail"].X > texts["Saw"].X + 100);
+
+            source.GeneratePDF(JSInterop.JSRuntime, "stock.pdf");
+            Assert.Equal(Texts(Downloaded(), 1).Select(t => t.Text).Where(t => !t.StartsWith("Generate")), Texts(Downloaded(1), 1).Select(t => t.Text).Where(t => !t.StartsWith("Generate")));
+        }
+
+        [Fact]
+        public void PageNumberBlocksSitInTheMarginsAndLandscapeTurnsThePage()
+        {
+            var source = new PrintSource { PrintPageNo = true };
+            source.SetPage(iTextSharp.text.PageSize.A4, Landscape: true);
+            source.AddColumn("Item", 200);
+            for (int i = 1; i <= 80; i++) source.AddRow(new List<pCell> { new() { Value = "Widget " + i } });
+            source.GeneratePDF(JSInterop.JSRuntime);
+            var reader = new iTextSharp.text.pdf.PdfReader(Downloaded());
+            Assert.Equal(iTextSharp.text.PageSize.A4.Height, reader.GetPageSizeWithRotation(1).Width);
+            for (int page = 1; page <= reader.NumberOfPages; page++)
+            {
+                var texts = Texts(Downloaded(), page);
+                var blocks = texts.Where(t => t.Text.StartsWith("Page no") || t.Text.StartsWith("Generate")).Select(t => t.Y).ToList();
+                var body = texts.Where(t => t.Text.StartsWith("Widget") || t.Text == "Item").Select(t => t.Y).ToList();
+                Assert.True(blocks.Where(y => y > 300).Min() - body.Max() > 11, "header block over the table on page " + page);
+                Assert.True(body.Min() - blocks.Where(y => y < 300).Max() > 10, "footer block over the table on page " + page);
+            }
         }
 
         [Fact]
@@ -225,12 +290,20 @@ namespace peldeTec.Tests
             print.CompleteTable();
             print.AddCellValue(inner, ValueType: pValueType.pdfTable, Colspn: 2);
             print.AddPage(print.GetTable(0));
+            print.AddTable(new[] { 1, 1 });
+            print.AddCellValue("Left");
+            print.AddCellValue("Right");
+            print.AddCellValue("", ValueType: pValueType.Image);
+            print.AddCellValue("Under");
+            print.AddPage(print.GetTable(0));
             print.Start(JSInterop.JSRuntime);
             var call = JSInterop.Invocations["PrintPDF"].Single();
             Assert.Equal("swift.pdf", call.Arguments[0]);
-            string content = Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(Convert.FromBase64String((string)call.Arguments[1])).GetPageContent(1));
-            Assert.Contains("(Outer)", content);
-            Assert.Contains("(Inner)", content);
+            byte[] pdf = Convert.FromBase64String((string)call.Arguments[1]);
+            Assert.Equal(2, new iTextSharp.text.pdf.PdfReader(pdf).NumberOfPages);
+            Assert.Equal(new[] { "Outer", "Inner" }, Texts(pdf, 1).Select(t => t.Text));
+            var second = Texts(pdf, 2).ToDictionary(t => t.Text);
+            Assert.Equal(second["Right"].X, second["Under"].X);
         }
     }
 

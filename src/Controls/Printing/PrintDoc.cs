@@ -7,8 +7,8 @@ using Image = iTextSharp.text.Image;
 namespace peldeTec.Controls.Printing
 {
 /// <summary>
-/// Renders a PrintSource into one PDF table; holds its stream and row cursor as fields, so each
-/// instance is meant for a single Report call.
+/// Renders a PrintSource into one PDF table; each Report call starts its stream and row cursor
+/// afresh.
 /// </summary>
 public class PrintDoc
     {
@@ -33,8 +33,12 @@ public class PrintDoc
         public byte[] Report(PrintSource Source)
         {
             _pSrc = Source;
+            _ms = new();
+            _rowNo = 0;
+            // docFooter's blocks (two rows of 12pt) take room in the top and bottom margins.
+            float blockRoom = _pSrc.PrintPageNo || _pSrc.PrintGenerateDate ? 25 : 0;
 
-            _doc = new Document(PrintPageSize, MarginLeft, MarginRight, MarginTop, MarginBottom);
+            _doc = new Document(PrintPageSize, MarginLeft, MarginRight, MarginTop + blockRoom, MarginBottom + blockRoom);
             // Set on the one-column table that gets replaced a few lines below, so the table that
             // is finally drawn never has this value.
             _pdfTable.HorizontalAlignment = 00;
@@ -94,22 +98,24 @@ public class PrintDoc
             // source's Font.
             _fontStyle = FontFactory.GetFont("Tahoma", 14, Font.BOLD);
 
-            // Starts at _rowNo, so a second call on the same instance skips rows already written.
-            for (int i = _rowNo; i < _pSrc.Rows.Count; i++)
+            // The captions from AddColumn come first, as a header row repeated on each page.
+            var rows = new List<PrintRow>(_pSrc.Rows);
+            if (_pSrc._headerRow.pCells != null)
             {
-                foreach (pCell c in _pSrc.Rows[i].pCells)
+                rows.Insert(0, _pSrc._headerRow);
+                _pdfTable.HeaderRows = 1;
+            }
+            for (int i = _rowNo; i < rows.Count; i++)
+            {
+                foreach (pCell c in rows[i].pCells)
                 {
                     if (c.ValueType==pValueType.Image)
                     {
-                        // Empty image values add no cell, so the row is shorter and CompleteRow
-                        // fills the gap.
-                        if (c.Value.Length>0)
-                        {
-                            _pdfCell = new PdfPCell(AddLogo(c.Value)){
+                        // An empty image value takes its place as an empty cell of its span.
+                        _pdfCell = new PdfPCell(c.Value.Length > 0 ? new PdfPCell(AddLogo(c.Value)) : new PdfPCell(new Phrase(""))){
                                                       Colspan = c.ColSpan,
                                                          Border = c.Border};
-                            _pdfTable.AddCell(_pdfCell);
-                        }
+                        _pdfTable.AddCell(_pdfCell);
                         
                     } else
                     {

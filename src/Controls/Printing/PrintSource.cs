@@ -12,11 +12,11 @@ namespace peldeTec.Controls.Printing
     {
         private PrintDoc print = new ();
         /// <summary>
-        /// Landscape is accepted but not applied; pass a rotated Rectangle for landscape pages.
+        /// Landscape turns the page size.
         /// </summary>
         public void SetPage(Rectangle PrintPageSize, float MarginLeft = 5, float MarginRight =5, float MarginTop=5, float MarginBottom=5, bool Landscape=false)
         {
-            print.PrintPageSize = PrintPageSize;
+            print.PrintPageSize = Landscape ? PrintPageSize.Rotate() : PrintPageSize;
             print.MarginLeft = MarginLeft;
             print.MarginRight = MarginRight;
             print.MarginTop = MarginTop;
@@ -39,11 +39,10 @@ namespace peldeTec.Controls.Printing
             js.InvokeAsync<PrintSource>("DownloadPDF",fileName, System.Convert.ToBase64String(print.Report(this)));
         }
 
-        private PrintRow _headerRow= new PrintRow();
+        internal PrintRow _headerRow= new PrintRow();
 
         /// <summary>
-        /// Keeps a grey header cell for each column, but Report only draws Rows, so header cells
-        /// show only if added as a row.
+        /// Keeps a grey header cell for each column, which Report draws above the rows.
         /// </summary>
         public void AddColumn(string value = "", int width = 100, hAlignment HAlign = hAlignment.Left, vAlignment VAlign = vAlignment.Middle, int colSpan = 1, int border = 0)
         {

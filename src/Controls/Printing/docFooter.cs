@@ -18,8 +18,8 @@ namespace peldeTec.Controls.Printing
         }
 
         /// <summary>
-        /// Runs after the page content is laid out, so the block sits over whatever the body drew
-        /// near the bottom margin.
+        /// Runs after the page content is laid out; the block sits in the bottom margin, below the
+        /// body.
         /// </summary>
         public override void OnEndPage(PdfWriter writer, Document doc)
         {
@@ -58,8 +58,8 @@ namespace peldeTec.Controls.Printing
             // at Left + 530, which fits inside A4 width 595 with small margins.
             tbl.TotalWidth = 450;
             // Rows 0 to -1 means all rows; y is the top edge of the table, so the block hangs down
-            // from 10pt above the bottom margin.
-            tbl.WriteSelectedRows(0, -1, doc.Left + 80, doc.Bottom + 10, writer.DirectContent);
+            // from the bottom margin's edge into the margin.
+            tbl.WriteSelectedRows(0, -1, doc.Left + 80, doc.Bottom, writer.DirectContent);
 
         }
         public void AddPageHeader(PdfWriter writer, Document doc)
@@ -88,9 +88,8 @@ namespace peldeTec.Controls.Printing
                       
             tbl.TotalWidth = 450;
 
-            // Top edge sits 20pt above the top margin, so with the 5pt default margin the block
-            // reaches up past the page edge on A4.
-            tbl.WriteSelectedRows(0, -1, doc.Left + 80, doc.Top + 20, writer.DirectContent);
+            // The block's bottom edge sits on the top margin's edge, so it stays in the margin.
+            tbl.WriteSelectedRows(0, -1, doc.Left + 80, doc.Top + tbl.TotalHeight, writer.DirectContent);
 
         }
 

@@ -29,6 +29,7 @@ namespace peldeTec.Controls.Printing
             foreach (var tbl in _Pages)
             {
                 doc.Add(tbl);
+                doc.NewPage();
             }
             doc.Close();
 
@@ -131,10 +132,9 @@ namespace peldeTec.Controls.Printing
             }
             else if (ValueType == pValueType.Image)
             {
-                // Empty image strings add no cell, leaving the row short by Colspn.
-                if (AllExtension.toString(Value).Length > 0)
+                // An empty image string takes its place as an empty cell of its span.
                 {
-                    var pdfCell = new PdfPCell(AddImage(AllExtension.toString(Value)))
+                    var pdfCell = new PdfPCell(AllExtension.toString(Value).Length > 0 ? new PdfPCell(AddImage(AllExtension.toString(Value))) : new PdfPCell(new Phrase("")))
                     {
                         Colspan = Colspn,
                         Rowspan = Rowspn,
