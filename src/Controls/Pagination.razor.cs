@@ -515,6 +515,8 @@ public class Pagination<TItem> : ComponentBase
         private void PageSizeSelect(string size)
         {
             Paging.PageSize = size == "All" ? DataItems.Count : size.toInteger();
+            // Cleared first, so that the move to the last page is handed on even when its number
+            // stays the same.
             currPageNo = 0;
             GoToLastPage();
         }

@@ -133,18 +133,16 @@ namespace peldeTec.Controls.Printing
             else if (ValueType == pValueType.Image)
             {
                 // An empty image string takes its place as an empty cell of its span.
+                var pdfCell = new PdfPCell(AllExtension.toString(Value).Length > 0 ? new PdfPCell(AddImage(AllExtension.toString(Value))) : new PdfPCell(new Phrase("")))
                 {
-                    var pdfCell = new PdfPCell(AllExtension.toString(Value).Length > 0 ? new PdfPCell(AddImage(AllExtension.toString(Value))) : new PdfPCell(new Phrase("")))
-                    {
-                        Colspan = Colspn,
-                        Rowspan = Rowspn,
-                        BorderWidthTop = ((Border & enmBorder.Top) == enmBorder.Top) ? 0.3f : 0,
-                        BorderWidthLeft = ((Border & enmBorder.Left) == enmBorder.Left) ? 0.3f : 0,
-                        BorderWidthRight = ((Border & enmBorder.Right) == enmBorder.Right) ? 0.3f : 0,
-                        BorderWidthBottom = ((Border & enmBorder.Bottom) == enmBorder.Bottom) ? 0.3f : 0,
-                    };
-                    pTbls[this.PrintTableNo].AddCell(pdfCell);
-                }
+                    Colspan = Colspn,
+                    Rowspan = Rowspn,
+                    BorderWidthTop = ((Border & enmBorder.Top) == enmBorder.Top) ? 0.3f : 0,
+                    BorderWidthLeft = ((Border & enmBorder.Left) == enmBorder.Left) ? 0.3f : 0,
+                    BorderWidthRight = ((Border & enmBorder.Right) == enmBorder.Right) ? 0.3f : 0,
+                    BorderWidthBottom = ((Border & enmBorder.Bottom) == enmBorder.Bottom) ? 0.3f : 0,
+                };
+                pTbls[this.PrintTableNo].AddCell(pdfCell);
             }
         }
         /// <summary>
