@@ -187,8 +187,14 @@ namespace peldeTec.Tests
         public void PagedInputsAreReadOnlyUntilEditAndSaveKeepsTheRecord()
         {
             var pager = page.FindComponents<Pagination<Person>>().Single();
+            // The pager reads the browser storage and moves to its last record after its first
+            // render; the steps below start once it shows that record.
+            page.WaitForAssertion(() => Assert.Equal("Bob", page.Find("#pgName").GetAttribute("value")));
             Assert.True(page.Find("#pgName").HasAttribute("disabled"));
             pager.Find("#pbtnEdit").Click();
+            // Edit focuses the first input from a worker thread after 100 ms; waiting for that call
+            // keeps it from racing the key moves below.
+            Assert.True(SpinWait.SpinUntil(() => JSInterop.Invocations["setFocus"].Any(i => (string)i.Arguments[0] == "pgName"), 5000));
             Assert.False(page.Find("#pgName").HasAttribute("disabled"));
             Assert.False(page.Find("#pgBirth").HasAttribute("disabled"));
             Assert.False(page.Find("#pgMember").HasAttribute("disabled"));
