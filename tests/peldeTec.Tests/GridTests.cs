@@ -1,4 +1,5 @@
 using AngleSharp.Dom;
+using AngleSharp.Html.Dom;
 using Blazored.Toast.Services;
 using Blazored.Toast.Configuration;
 using Microsoft.AspNetCore.Components;
@@ -115,6 +116,23 @@ namespace peldeTec.Tests
             RenderExample();
             page.Find("#btnFreeze").Click();
             Assert.Equal(new object[] { "grdSales", (short)2 }, JSInterop.Invocations["setFreezeColumn"].Single().Arguments);
+
+            // peldeTec.js's setFreezeColumn in node over the grid's drawn rows (section, cell spans); after a
+            // sideways scroll it prints, per row, the cells moved back by the scroll.
+            var rows = ((IHtmlTableElement)Grid).Rows.Select(r => new object[] { r.ParentElement.TagName,
+                r.Cells.Select(c => new[] { c.ColumnSpan, c.RowSpan }) });
+            var script = "global.window = {}; const box = { scrollLeft: 0, addEventListener: (e, f) => box.scroll = f }, sections = {};"
+                + "const table = { parentElement: box, rows: " + System.Text.Json.JsonSerializer.Serialize(rows) + ".map(([tag, cells]) => ({"
+                + " parentNode: sections[tag] = sections[tag] || {}, cells: cells.map(([colSpan, rowSpan]) => ({ colSpan, rowSpan, style: {} })) })) };"
+                + "global.document = { getElementById: id => id == 'grdSales' ? table : null };"
+                + "global.getComputedStyle = () => ({ backgroundColor: 'white' }); global.MutationObserver = class { observe() {} };"
+                + "eval(require('fs').readFileSync('peldeTec.js', 'utf8')); setFreezeColumn('grdSales', 2); box.scrollLeft = 265; box.scroll();"
+                + "console.log(table.rows.map(r => r.cells.map((c, i) => c.style.left == '265px' ? i : '').join('')).join(';'));";
+            var node = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("node") { RedirectStandardInput = true, RedirectStandardOutput = true });
+            node.StandardInput.Write(script);
+            node.StandardInput.Close();
+            // Header (selection, No | Price, Date under Sale), group heading, two data rows, group total, footer.
+            Assert.Equal("01;;;01;01;01;01", node.StandardOutput.ReadToEnd().Trim());
         }
 
         [Fact]

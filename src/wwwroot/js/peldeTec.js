@@ -56,20 +56,37 @@ function closeCombo(name) {
     if (el) el.classList.remove("show");
 }
 
-// The first n columns of the grid's table stay in place while it scrolls sideways.
+// The first n columns of the grid's table stay in place while it scrolls sideways. The grid's body
+// (.tgbody) scrolls on its own, so sticky cells there never follow the outer box: on each scroll the
+// cells that lie wholly over the first n columns, found through the row and column spans of their
+// section, are moved back by the outer box's scroll, over their section's background; rows drawn
+// later (another page) are moved as they come.
 function setFreezeColumn(gridName, n) {
     var table = document.getElementById(gridName);
     if (!table) return;
-    Array.from(table.rows).forEach(function (row) {
-        var left = 0;
-        Array.from(row.cells).slice(0, n).forEach(function (cell) {
-            cell.style.position = "sticky";
-            cell.style.left = left + "px";
-            cell.style.zIndex = 2;
-            cell.style.backgroundColor = cell.style.backgroundColor || "white";
-            left += cell.offsetWidth;
+    var box = table.parentElement;
+    function freeze() {
+        var section = null, taken = [];
+        Array.from(table.rows).forEach(function (row) {
+            if (row.parentNode !== section) { section = row.parentNode; taken = []; }
+            var c = 0;
+            Array.from(row.cells).forEach(function (cell) {
+                while (taken[c] > 0) c++;
+                for (var i = 0; i < cell.colSpan; i++) taken[c + i] = cell.rowSpan;
+                if (c + cell.colSpan <= n) {
+                    cell.style.position = "relative";
+                    cell.style.left = box.scrollLeft + "px";
+                    cell.style.zIndex = 2;
+                    if (getComputedStyle(cell).backgroundColor == "rgba(0, 0, 0, 0)") cell.style.background = getComputedStyle(section).background;
+                }
+                c += cell.colSpan;
+            });
+            taken = taken.map(function (t) { return t - 1; });
         });
-    });
+    }
+    box.addEventListener("scroll", freeze);
+    new MutationObserver(freeze).observe(table, { childList: true, subtree: true });
+    freeze();
 }
 
 function getBrowserDimension() {
