@@ -150,6 +150,7 @@ public class SqlDB : ISqlDB
     public void Beging()
     {
         m_sbSqlQry.Clear();
+        m_lstSqlQry.Clear();
     }
     /// <summary>
     /// Add new Sql to Generated Sql
@@ -159,6 +160,7 @@ public class SqlDB : ISqlDB
     {
         if (m_sbSqlQry != null && cSql.isEmpty() == false) {
             m_sbSqlQry.AppendLine("  " + cSql);
+            m_lstSqlQry.Add("  " + cSql);
         }
     }
     /// <summary>
@@ -166,6 +168,7 @@ public class SqlDB : ISqlDB
     /// </summary>
     /// <returns>Err MSG</returns>
     private StringBuilder m_sbSqlQry = new StringBuilder();
+    private List<string> m_lstSqlQry = new List<string>();
 
     public async Task<string> End()
     {
@@ -176,7 +179,7 @@ public class SqlDB : ISqlDB
         string errMsg = "";
         try {
             string cSql = m_sbSqlQry.ToString().Trim();
-            if (Reverse) cSql = string.Join(Environment.NewLine, cSql.Split(Environment.NewLine).Reverse());
+            if (Reverse) cSql = string.Join(Environment.NewLine, m_lstSqlQry.AsEnumerable().Reverse()).Trim();
             if (cSql.isEmpty() == false) {
                 _db.BeginTransaction();
                 await Task.Delay(100);
@@ -196,6 +199,7 @@ public class SqlDB : ISqlDB
             errMsg = ex.Message;
         }
         m_sbSqlQry.Clear();
+        m_lstSqlQry.Clear();
         return errMsg;
     }
 

@@ -115,7 +115,7 @@ namespace peldeTec.Tests
             Assert.Equal("SqlService.End", Db.ExecScaler<string>("SELECT PAGE_INFO FROM @YEAR.Z_ERROR_INFO WHERE ID = IDENT_CURRENT('@YEAR.Z_ERROR_INFO')"));
 
             Db.Beging();
-            Db.AddSql("INSERT INTO M_MENU(MENU_NAME) VALUES('Parts');");
+            Db.AddSql("INSERT INTO M_MENU(MENU_NAME)" + Environment.NewLine + "  VALUES('Parts');");
             Db.AddSql("DELETE FROM M_MENU;");
             Assert.Equal("", await Db.End(true));
             Assert.Equal("Parts", Db.ExecScaler<string>("SELECT MENU_NAME FROM M_MENU"));
