@@ -275,6 +275,8 @@ namespace peldeTec.Tests
                 var body = texts.Where(t => t.Text.StartsWith("Widget") || t.Text == "Item").Select(t => t.Y).ToList();
                 Assert.True(blocks.Where(y => y > 300).Min() - body.Max() > 11, "header block over the table on page " + page);
                 Assert.True(body.Min() - blocks.Where(y => y < 300).Max() > 10, "footer block over the table on page " + page);
+                // Drawn before the table, the footer's white background leaves the table's bottom border whole.
+                Assert.True(texts.FindIndex(t => t.Y < 300) < texts.FindIndex(t => t.Text.StartsWith("Widget")), "footer block drawn over the table on page " + page);
             }
         }
 

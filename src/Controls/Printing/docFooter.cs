@@ -58,8 +58,9 @@ namespace peldeTec.Controls.Printing
             // at Left + 530, which fits inside A4 width 595 with small margins.
             tbl.TotalWidth = 450;
             // Rows 0 to -1 means all rows; y is the top edge of the table, so the block hangs down
-            // from the bottom margin's edge into the margin.
-            tbl.WriteSelectedRows(0, -1, doc.Left + 80, doc.Bottom, writer.DirectContent);
+            // from the bottom margin's edge into the margin. It is drawn under the page's content, so
+            // its white background leaves the table's bottom border on that edge whole.
+            tbl.WriteSelectedRows(0, -1, doc.Left + 80, doc.Bottom, writer.DirectContentUnder);
 
         }
         public void AddPageHeader(PdfWriter writer, Document doc)
