@@ -149,7 +149,6 @@ public class SqlDB : ISqlDB
     /// </summary>
     public void Beging()
     {
-        m_sbSqlQry.Clear();
         m_lstSqlQry.Clear();
     }
     /// <summary>
@@ -158,8 +157,7 @@ public class SqlDB : ISqlDB
     /// <param name="cSql"></param>
     public void AddSql(string cSql)
     {
-        if (m_sbSqlQry != null && cSql.isEmpty() == false) {
-            m_sbSqlQry.AppendLine("  " + cSql);
+        if (m_lstSqlQry != null && cSql.isEmpty() == false) {
             m_lstSqlQry.Add("  " + cSql);
         }
     }
@@ -167,7 +165,6 @@ public class SqlDB : ISqlDB
     /// Validate and execute generated Sql
     /// </summary>
     /// <returns>Err MSG</returns>
-    private StringBuilder m_sbSqlQry = new StringBuilder();
     private List<string> m_lstSqlQry = new List<string>();
 
     public async Task<string> End()
@@ -178,8 +175,7 @@ public class SqlDB : ISqlDB
     {
         string errMsg = "";
         try {
-            string cSql = m_sbSqlQry.ToString().Trim();
-            if (Reverse) cSql = string.Join(Environment.NewLine, m_lstSqlQry.AsEnumerable().Reverse()).Trim();
+            string cSql = string.Join(Environment.NewLine, Reverse ? m_lstSqlQry.AsEnumerable().Reverse() : m_lstSqlQry).Trim();
             if (cSql.isEmpty() == false) {
                 _db.BeginTransaction();
                 await Task.Delay(100);
@@ -198,7 +194,6 @@ public class SqlDB : ISqlDB
             await _db.UpdateDataAsync("INSERT INTO @YEAR.Z_ERROR_INFO(PAGE_INFO, ERR_INFO, USER_ID) VALUES('SqlService.End', " + ex.Message.toSql("C", true) + ", 0)", new { }, CommandType.Text, yearDB, companyDB);
             errMsg = ex.Message;
         }
-        m_sbSqlQry.Clear();
         m_lstSqlQry.Clear();
         return errMsg;
     }
