@@ -316,9 +316,18 @@ namespace peldeTec.Controls
                 }
                 List<TItem> xls_Data = new List<TItem>();
                 await using MemoryStream ms = new MemoryStream();
-                // Passing File.Size as the limit lifts the default maximum read size, so a file of
-                // any size is buffered in memory.
-                await e.File.OpenReadStream(e.File.Size).CopyToAsync(ms);
+                // The browser file keeps the default maximum read size, so a larger file is refused
+                // with a message instead of being buffered in memory.
+                try
+                {
+                    await using Stream fs = e.File.OpenReadStream();
+                    await fs.CopyToAsync(ms);
+                }
+                catch (IOException ex)
+                {
+                    tSrv.ShowError(ex.Message);
+                    return;
+                }
                 swfExcel _valbemexX2 = new swfExcel(_db, "");
                 // The third argument is passed as 1 to the importer.
                 await _valbemexX2.ImportData_xlsx(ms, xls_Data, 1, colSettings);
@@ -405,8 +414,8 @@ namespace peldeTec.Controls
 
         /// <summary>
         /// Writes the changed columns into the saved layout rows, then saves the header and its
-        /// detail rows. Nothing runs unless a saved layout already exists, and the dialog always
-        /// closes.
+        /// detail rows, added when the grid has no saved layout yet. Nothing runs unless the
+        /// settings table exists, and the dialog always closes.
         /// </summary>
         private async void OkColSetupModel()
         {
@@ -469,7 +478,7 @@ namespace peldeTec.Controls
                     }
                 }
                 AEDVStatus nEntSts = AEDVStatus.Add;
-                if (dgColSetExist) nEntSts = AEDVStatus.Edit;
+                if (dgColSet.ID > 0) nEntSts = AEDVStatus.Edit;
                 await _db.UpdateAutoAsync("@YEAR.[DG_COL_SET]", nEntSts, dgColSet, dgColSetOld);
                 if (dgColSet.ID < 1)
                 {

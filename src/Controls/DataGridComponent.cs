@@ -688,12 +688,12 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         mTotCols = nCols;
         return _totWidth;
     }
-    public void SelecteAllRows(ChangeEventArgs e)
+    public async Task SelecteAllRows(ChangeEventArgs e)
     {
         var cea = new sColumnEventArg();
         cea.Value = e.Value;
         // The handler can veto select-all through Cancel; the checkbox is then reset.
-        beforeRowChecked.InvokeAsync(cea);
+        await beforeRowChecked.InvokeAsync(cea);
         if (cea.Cancel)
         { e.Value = false; return; }
         // Selection is cleared first, so unchecking the header leaves nothing selected and
@@ -713,12 +713,12 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
     private void SelecteInverseRows(EventArgs e)
     {
     }
-    public void GetSelectedRows(object Value,TItem row)
+    public async Task GetSelectedRows(object Value,TItem row)
     {  
         string rowVal = AllExtension.toString(aPropInfo[PrimaryField].GetValue(row));
         var cea = new sColumnEventArg();
         cea.Value = Value;
-        beforeRowChecked.InvokeAsync(cea);
+        await beforeRowChecked.InvokeAsync(cea);
         // A vetoed check also removes the row from the selection.
         if (cea.Cancel)
         {

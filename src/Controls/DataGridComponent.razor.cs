@@ -213,19 +213,19 @@ namespace peldeTec.Controls
                         if (col.DefaultValue == "@PREVIOUS")
                             aPropInfo[col.Name].SetValue(editingRow, aPropInfo[col.Name].GetValue(lastRow));
                     }
-                    else aPropInfo[col.Name].SetValue(editingRow, col.DefaultValue);
+                    else UpdatebindRow(col.Name, col.DefaultValue);
                 }
                 // Active column filter values seed the new row so it stays visible under the
                 // filter. A non-empty value from the last row takes precedence.
                 foreach (var col in Columns)
                 {
                     if (!col.Visible || col.ColumnFilterVal.isEmpty()) continue;
-                    if (lastRow == null) aPropInfo[col.Name].SetValue(editingRow, col.ColumnFilterVal);
+                    if (lastRow == null) UpdatebindRow(col.Name, col.ColumnFilterVal);
                     else
                     {
                         object val = aPropInfo[col.Name].GetValue(lastRow);
-                        if (val.isEmpty()) val = col.ColumnFilterVal;
-                        aPropInfo[col.Name].SetValue(editingRow, val);
+                        if (val.isEmpty()) UpdatebindRow(col.Name, col.ColumnFilterVal);
+                        else aPropInfo[col.Name].SetValue(editingRow, val);
                     }
                 }
                 _dataItems.Add(editingRow);
@@ -312,7 +312,7 @@ namespace peldeTec.Controls
             await onDeleteClick.InvokeAsync(eRow);
             if (eRow.Cancel) { deleteMode = editMode = false; }
         }
-        public void OkClick(object row)
+        public async void OkClick(object row)
         {
             if (EditAt == rowEditAt.None) return;
             // Rows are removed only while in delete mode.
@@ -329,7 +329,7 @@ namespace peldeTec.Controls
                 }
             }
             sRowEventArg eRow = new sRowEventArg() { Row = row, IsEdit = editMode, Cancel = false };
-            onOkClick.InvokeAsync(eRow);
+            await onOkClick.InvokeAsync(eRow);
             // If the handler cancels, edit and delete modes stay as they were.
             if (!eRow.Cancel)
             {
@@ -366,6 +366,7 @@ namespace peldeTec.Controls
         {
             // Sorting is skipped when ordering is disabled or there are no rows.
             if (!Ordering || _dataItems == null || _dataItems.Count < 1) return;
+            bool lReapply = sortbycol == null;
             if (sortbycol == null)
             {
                 // Without an explicit column, the sort is reapplied from the first column that
@@ -378,9 +379,10 @@ namespace peldeTec.Controls
                 // Only one visible column keeps a sort direction at a time.
                 if (col.Visible && col.Name != sortbycol.Name) col.SortDirection = SortDirection.NotSet;
             }
-            // Each call toggles the direction; a column with no direction becomes Desc.
-            sortbycol.SortDirection = sortbycol.SortDirection == SortDirection.Desc ? SortDirection.Asc : SortDirection.Desc;
-            if (sortbycol.SortDirection == SortDirection.Asc)
+            // A click toggles the direction, and a column with no direction becomes Desc; a
+            // reapplied sort keeps its direction.
+            if (!lReapply) sortbycol.SortDirection = sortbycol.SortDirection == SortDirection.Desc ? SortDirection.Asc : SortDirection.Desc;
+            if (sortbycol.SortDirection == SortDirection.Desc)
             {
                 // Number and date columns compare converted values, so 10 sorts after 9 rather
                 // than by text.
@@ -390,7 +392,7 @@ namespace peldeTec.Controls
                     _dataItems.Sort((a, z) => aPropInfo[sortbycol.Name].GetValue(z).toDateTime().CompareTo(aPropInfo[sortbycol.Name].GetValue(a).toDateTime()));
                 else _dataItems.Sort((a, z) => aPropInfo[sortbycol.Name].GetValue(z).toString().CompareTo(aPropInfo[sortbycol.Name].GetValue(a).toString()));
             }
-            else // descending
+            else // ascending
             {
                 if (sortbycol.InputType == inputType.number)
                     _dataItems.Sort((a, z) => aPropInfo[sortbycol.Name].GetValue(a).toDecimal().CompareTo(aPropInfo[sortbycol.Name].GetValue(z).toDecimal()));
@@ -467,7 +469,7 @@ namespace peldeTec.Controls
                     // Shift.
                     int nIdx = FormControls.IndexOf(Name) + (e.ShiftKey ? -1 : 1);
 
-                    if (FormControls.Count > nIdx) Focus(FormControls[nIdx], true);
+                    if (nIdx > -1 && FormControls.Count > nIdx) Focus(FormControls[nIdx], true);
                 }
                 _js.InvokeVoidAsync("closeCombo", CurrentColumn.Name);
             }
@@ -558,7 +560,7 @@ namespace peldeTec.Controls
                 if (FormControls != null && FormControls.Count > 0)
                 {
                     int nIdx = FormControls.IndexOf(Name) + (e.ShiftKey ? -1 : 1);
-                    if (FormControls.Count > nIdx) Focus(FormControls[nIdx], true);
+                    if (nIdx > -1 && FormControls.Count > nIdx) Focus(FormControls[nIdx], true);
                 }
             }
             else if (lockEditColumn.Length > 0 && e.Key.Equals("Enter")) // Up Lock on Enter Key
@@ -665,7 +667,7 @@ namespace peldeTec.Controls
             if (!e.CtrlKey || e.Key.ToUpper() != "F9") return;
 
             // The next row's index is taken before the commit, which can change the list.
-            int nIdx = DataItems.IndexOf(editingRow) + 1;
+            int nIdx = _dataItems.IndexOf(editingRow) + 1;
             PropertyInfo pInfo = aPropInfo[CurrentColumn.Name];
             object val = pInfo.GetValue(editingRow);
             sColumnEventArg eRow = new sColumnEventArg() { RealEventArg = e, Column = CurrentColumn, Row = editingRow };

@@ -445,6 +445,7 @@ public class Pagination<TItem> : ComponentBase
             {
                 Paging.PageStatus = AEDVStatus.View;
                 entryMode = false;
+                this.StateHasChanged();
                 return;
             }
             if (Paging.FormControls != null && Paging.FormControls.Count > 0)
@@ -462,6 +463,7 @@ public class Pagination<TItem> : ComponentBase
             {
                 Paging.PageStatus = AEDVStatus.View;
                 entryMode = false;
+                this.StateHasChanged();
                 return;
             }
         }
@@ -482,7 +484,7 @@ public class Pagination<TItem> : ComponentBase
             await onPrintClick.InvokeAsync(ea);
             Paging.PageStatus = AEDVStatus.View;
         }
-        private void SaveClick()
+        private async void SaveClick()
         {
             try
             {
@@ -490,11 +492,12 @@ public class Pagination<TItem> : ComponentBase
                 Paging.PageStatus = AEDVStatus.Save;
                 sEventArgs ea = new sEventArgs();
                 ea.Cancel = false;
-                onSaveClick.InvokeAsync(ea);
+                await onSaveClick.InvokeAsync(ea);
                 if(ea.Cancel)
                 {
                     Paging.PageStatus = prePageStatus;
                 }
+                this.StateHasChanged();
             }
             catch (Exception e)
             {

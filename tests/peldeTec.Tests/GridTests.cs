@@ -139,12 +139,15 @@ namespace peldeTec.Tests
         public void HeaderClickSortsBothWays()
         {
             RenderExample();
-            GridCut.Find("#pbtnFirst").Click();
-            page.FindAll("th.sort-th").First(th => th.TextContent.Contains("Price")).Click();
-            Assert.Equal("Item 1", Names()[0]);
-            page.FindAll("th.sort-th").First(th => th.TextContent.Contains("Price")).Click();
+            IElement Price() => page.FindAll("th.sort-th").First(th => th.TextContent.Contains("Price"));
+            Price().Click();
             GridCut.Find("#pbtnFirst").Click();
             Assert.Equal("Item 12", Names()[0]);
+            Assert.Contains("bi-arrow-down-short", Price().InnerHtml);
+            Price().Click();
+            GridCut.Find("#pbtnFirst").Click();
+            Assert.Equal("Item 1", Names()[0]);
+            Assert.Contains("bi-arrow-up-short", Price().InnerHtml);
         }
 
         [Fact]
@@ -167,7 +170,7 @@ namespace peldeTec.Tests
             var events = new List<string>();
             var grid = Render<ValbemexDataGrid<Sale>>(p => p
                 .Add(x => x.Name, "grd").Add(x => x.DataItems, items)
-                .Add(x => x.Columns, new List<DGColumn> { new() { Name = "ID", AllowEdit = false }, new() { Name = "NAME", Caption = "Item", Required = true }, new() { Name = "PRICE", InputType = inputType.number } })
+                .Add(x => x.Columns, new List<DGColumn> { new() { Name = "ID", AllowEdit = false }, new() { Name = "NAME", Caption = "Item", Required = true }, new() { Name = "PRICE", InputType = inputType.number, DefaultValue = "5" } })
                 .Add(x => x.GVStatus, GridViewStatus.AllowAddEditDeleteView).Add(x => x.EditAt, rowEditAt.InLine)
                 .Add(x => x.onAddClick, (sRowEventArg e) => events.Add("add"))
                 .Add(x => x.onEditClick, (sRowEventArg e) => events.Add("edit"))
@@ -181,6 +184,7 @@ namespace peldeTec.Tests
             grid.Find("button[title='Save Row']").Click();
             Assert.Equal(2, items.Count);
             Assert.Equal("Drill", items[1].NAME);
+            Assert.Equal(5m, items[1].PRICE);
             Assert.True(items[1].ID < 0);
 
             grid.FindAll("button[title='Edit Row']")[0].Click();
@@ -194,6 +198,33 @@ namespace peldeTec.Tests
             grid.FindAll("button").First(b => b.QuerySelector(".bi-check-square-fill") != null).Click();
             Assert.Single(items);
             Assert.Equal(new[] { "add", "cell NAME", "ok", "edit", "cell PRICE", "ok", "delete", "ok" }, events);
+
+            bool vetoed = false;
+            var held = Render<ValbemexDataGrid<Sale>>(p => p
+                .Add(x => x.DataItems, new List<Sale> { new Sale { ID = 1, NAME = "Saw" } }).Add(x => x.Columns, new List<DGColumn> { new() { Name = "NAME" } })
+                .Add(x => x.GVStatus, GridViewStatus.AllowAddEditDeleteView).Add(x => x.EditAt, rowEditAt.InLine)
+                .Add(x => x.onOkClick, async (sRowEventArg e) => { await Task.Delay(10); e.Cancel = vetoed = true; }));
+            held.Find("button[title='Edit Row']").Click();
+            held.Find("button[title='Save Row']").Click();
+            held.WaitForAssertion(() => Assert.True(vetoed));
+            Assert.True(held.Instance.editMode);
+        }
+
+        [Fact]
+        public void KeysWorkOnTheVisibleRowsAndStayInTheFormsOrder()
+        {
+            var items = new List<Sale> { new Sale { ID = 2, NAME = "b" }, new Sale { ID = 1, NAME = "xa" }, new Sale { ID = 3, NAME = "xc" } };
+            var grid = Render<ValbemexDataGrid<Sale>>(p => p
+                .Add(x => x.Name, "grd").Add(x => x.FormControls, new List<string>()).Add(x => x.DataItems, items)
+                .Add(x => x.Columns, new List<DGColumn> { new() { Name = "NAME" } })
+                .Add(x => x.GVStatus, GridViewStatus.AllowAddEditDeleteView).Add(x => x.EditAt, rowEditAt.InLine));
+            grid.Find("input.search-input").Input("x");
+            grid.FindAll("button[title='Edit Row']")[0].Click();
+            grid.Find("tbody input#NAME").Focus();
+            grid.Find("tbody input#NAME").KeyUp(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Escape", Code = "Escape", ShiftKey = true });
+            grid.Find("div.table-responsive").KeyDown(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "F9", CtrlKey = true });
+            grid.WaitForAssertion(() => Assert.Equal("xa", items[2].NAME));
+            Assert.Equal("b", items[0].NAME);
         }
 
         public class Measure
@@ -270,12 +301,25 @@ namespace peldeTec.Tests
             single.FindAll("input[type=radio]")[0].Change("on");
             single.FindAll("input[type=radio]")[1].Change("on");
             Assert.Equal(new[] { "2" }, selected);
+
+            var vetoed = new List<string>();
+            int asked = 0;
+            var guarded = Render<ValbemexDataGrid<Sale>>(p => p
+                .Add(x => x.DataItems, new List<Sale> { new Sale { ID = 1 }, new Sale { ID = 2 } }).Add(x => x.RowSelection, rowSelection.Multiple)
+                .Add(x => x.ListOfValues, vetoed).Add(x => x.Columns, new List<DGColumn> { new() { Name = "NAME" } })
+                .Add(x => x.beforeRowChecked, async (sColumnEventArg e) => { await Task.Delay(10); e.Cancel = true; asked++; }));
+            guarded.FindAll("tbody input[type=checkbox]")[0].Change(true);
+            guarded.Find("thead input[type=checkbox]").Change(true);
+            guarded.WaitForAssertion(() => Assert.Equal(2, asked));
+            Assert.Empty(vetoed);
         }
 
         [Fact]
         public void ColumnSettingsAreSavedReadBackAndReset()
         {
             JSInterop.Setup<bool>("confirm", _ => true).SetResult(true);
+            var shown = new List<RenderFragment>();
+            ((ToastService)Services.GetRequiredService<IToastService>()).OnShow += (level, message, settings) => shown.Add(message);
             RenderExample();
             page.WaitForAssertion(() => Assert.Equal(1, Db.ExecScaler<int>("SELECT ISNULL(OBJECT_ID('DG_COL_SET'),0)")));
             OpenColumnSettings();
@@ -286,10 +330,14 @@ namespace peldeTec.Tests
             page.Find("button[aria-label='Ok']").Click();
             page.WaitForAssertion(() => Assert.Equal("Product", Db.ExecScaler<string>("SELECT CAPTION FROM DG_COL_SET_DET WHERE COL_NAME = 'NAME'")));
             Assert.Equal(".grdSales", Db.ExecScaler<string>("SELECT GRID_NAME FROM DG_COL_SET"));
+            page.WaitForAssertion(() => Assert.Single(shown));
+            Assert.Equal("Columns Add Successfully.", Render(shown[0]).Markup);
             OpenColumnSettings();
             page.Find("#txtCSCAPTNAME").Change("Stock");
             page.Find("button[aria-label='Ok']").Click();
             page.WaitForAssertion(() => Assert.Equal("Stock", Db.ExecScaler<string>("SELECT GROUP_CONCAT(CAPTION) FROM DG_COL_SET_DET WHERE COL_NAME = 'NAME'")));
+            page.WaitForAssertion(() => Assert.Equal(2, shown.Count));
+            Assert.Equal("Columns Edit Successfully.", Render(shown[1]).Markup);
 
             RenderExample();
             page.WaitForAssertion(() => Assert.Contains("Stock", page.Find("#grdSales thead").TextContent));
@@ -383,6 +431,13 @@ namespace peldeTec.Tests
             pager.Find("#pbtnSave").Click();
             Assert.Equal(AEDVStatus.Save, paging.PageStatus);
             Assert.Equal(AEDVStatus.Edit, paging.PageLastStatus);
+
+            var vetoing = new DGPaging { PageSize = 1 };
+            var vetoed = Render<Pagination<Sale>>(p => p.Add(x => x.DataItems, Sales()).Add(x => x.Paging, vetoing)
+                .Add(x => x.onSaveClick, async (sEventArgs e) => { await Task.Delay(10); e.Cancel = true; }));
+            vetoed.Find("#pbtnEdit").Click();
+            vetoed.Find("#pbtnSave").Click();
+            vetoed.WaitForAssertion(() => Assert.Equal(AEDVStatus.Edit, vetoing.PageStatus));
         }
 
         [Fact]

@@ -1,4 +1,7 @@
 using System.Text;
+using Blazored.Toast.Configuration;
+using Blazored.Toast.Services;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Components.Forms;
 using OfficeOpenXml;
 using peldeTec.Controls;
@@ -343,6 +346,12 @@ namespace peldeTec.Tests
             page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(package.GetAsByteArray(), "sales.xlsx"));
             page.WaitForAssertion(() => Assert.Contains("Imported", page.Find("#grdSales").TextContent));
             Assert.Contains("11.50", page.Find("#grdSales").TextContent);
+
+            var shown = new List<ToastLevel>();
+            ((ToastService)Services.GetRequiredService<IToastService>()).OnShow += (level, message, settings) => shown.Add(level);
+            page.Find("#grdSales i.bi-three-dots-vertical").Click();
+            page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[600000], "big.xlsx"));
+            page.WaitForAssertion(() => Assert.Equal(new[] { ToastLevel.Error }, shown));
         }
     }
 }
