@@ -167,6 +167,10 @@ namespace peldeTec.Controls
                     }
                 }
             }
+            else
+            {
+                PageNotFound = "Invalid User : No rights found.";
+            }
             StateHasChanged();
             base.OnInitialized();
         }

@@ -119,6 +119,8 @@ namespace peldeTec.Controls
             {
                 ActiveTab = _tabs.FirstOrDefault();
             }
+            // The strip was drawn with the removed tab, so it is drawn again.
+            StateHasChanged();
         }
 
         /// <summary>
@@ -141,8 +143,8 @@ namespace peldeTec.Controls
 
         private void OnKeyDown(KeyboardEventArgs e, TabItem current)
         {
-            // Indexes cover every registered tab, hidden ones included. The arrow keys wrap
-            // around: with 3 tabs, Left from 0 goes to 2.
+            // Indexes cover every registered tab, and FocusTab passes over hidden ones. The arrow
+            // keys wrap around: with 3 tabs, Left from 0 goes to 2.
             int index = _tabs.IndexOf(current);
             if (index < 0) return;
 
@@ -171,13 +173,13 @@ namespace peldeTec.Controls
         }
 
         /// <summary>
-        /// A disabled tab is skipped by moving forward, wrapping to 0. Focus is set through the
-        /// page script function valbemexTabs.focusTabById.
+        /// A disabled or hidden tab is skipped by moving forward, wrapping to 0. Focus is set
+        /// through the page script function valbemexTabs.focusTabById.
         /// </summary>
         private void FocusTab(int index)
         {
             var tab = _tabs[index];
-            if (tab.Disabled)
+            if (tab.Disabled || !tab.Visible)
             {
                 FocusTab(index == _tabs.Count - 1 ? 0 : index + 1);
                 return;

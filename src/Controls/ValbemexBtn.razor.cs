@@ -45,9 +45,9 @@ namespace peldeTec.Controls
             {
                 __builder.OpenElement(8, "i");
                 // Icon is added after the Bootstrap Icons base class, for example "bi-save" gives
-                // "bi bi-save".
-                __builder.AddAttribute(9, "class", "bi " + Icon);
-                __builder.AddAttribute(10, "style", "font-size: 1.8rem; padding:3px; border:none;");
+                // "bi bi-save"; iClass and iStyle follow the icon's own class and style.
+                __builder.AddAttribute(9, "class", "bi " + Icon + " " + iClass);
+                __builder.AddAttribute(10, "style", "font-size: 1.8rem; padding:3px; border:none;" + iStyle);
                 __builder.CloseElement();
             }
 

@@ -36,7 +36,16 @@ namespace peldeTec.Controls
         {
             if (firstRender)
             {
-                int[]? iBorderDim = await js.InvokeAsync<int[]>("getBrowserDimension");
+                int[]? iBorderDim;
+                try
+                {
+                    iBorderDim = await js.InvokeAsync<int[]>("getBrowserDimension");
+                }
+                catch
+                {
+                    // A failed script call leaves the dialog where it was placed.
+                    return;
+                }
                 // Index 0 of the JS result is taken as the window height; if the dialog's bottom
                 // edge (Top + Height) passes it, the dialog is shifted up by its own height, e.g.
                 // Top 700, Height 150, window 800 gives Top 550.
@@ -58,18 +67,18 @@ namespace peldeTec.Controls
                 // Escape only cancels when the focused element's id starts with "SwfModel", the
                 // prefix the markup gives the dialog's id.
                 if((await js.InvokeAsync<string>("getActiveElement")).StartsWith("SwfModel")){
-                    ModelClose(true); //cancel
+                    await ModelClose(true); //cancel
                 }
             }    
         }
-        public void ModelClose(bool isCancel)
+        public async Task ModelClose(bool isCancel)
         {
             sEventArgs eventArgs = new sEventArgs();
             eventArgs.Cancel = false;
             if (isCancel == false)
             {
                 eventArgs.Value = ListOfValues;
-                onOkClicked.InvokeAsync(eventArgs);
+                await onOkClicked.InvokeAsync(eventArgs);
 
                 // A handler of onOkClicked can set Cancel to keep the dialog open; then
                 // onModelClosed is not raised.
@@ -83,7 +92,7 @@ namespace peldeTec.Controls
                 // Cancel drops the values entered in the content so the host gets an empty list.
                 ListOfValues.Clear();
             }
-            onModelClosed.InvokeAsync(eventArgs); 
+            await onModelClosed.InvokeAsync(eventArgs);
             return;
         }
 

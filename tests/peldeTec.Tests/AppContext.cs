@@ -32,6 +32,20 @@ namespace peldeTec.Tests
 
         protected ISqlDB Db => Services.GetRequiredService<ISqlDB>();
 
+        /// <summary>
+        /// Browser storage as the sign-in stand-in leaves it: what Common.SetValue wrote, read back
+        /// by localStorage.getItem.
+        /// </summary>
+        protected void SignedIn(string userId, string pages)
+        {
+            var signIn = Render<peldeTec.Pages.SignIn>();
+            signIn.Find("#siUser").Change(userId);
+            signIn.Find("#siPages").Change(pages);
+            signIn.Find("#siSignIn").Click();
+            foreach (var call in JSInterop.Invocations["localStorage.setItem"])
+                JSInterop.Setup<string>("localStorage.getItem", (string)call.Arguments[0]).SetResult((string)call.Arguments[1]);
+        }
+
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);

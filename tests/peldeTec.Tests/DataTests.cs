@@ -1,4 +1,6 @@
 using System.Data;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using peldeTec.Controls;
 using peldeTec.Model;
 
@@ -16,7 +18,17 @@ namespace peldeTec.Tests
         [Fact]
         public void ExecuteShowsValuesRowCountsAndErrors()
         {
+            Services.GetRequiredService<NavigationManager>().NavigateTo("/SqlPage");
             var page = Render<SwfSQLPage>();
+            page.WaitForAssertion(() => Assert.Contains("Invalid User : No rights found.", page.Markup));
+            Assert.Empty(page.FindAll("#btnExec"));
+            SignedIn("5", "/");
+            page = Render<SwfSQLPage>();
+            page.WaitForAssertion(() => Assert.Contains("Swift : Sorry, there's nothing at this address.", page.Markup));
+
+            SignedIn("5", "/SqlPage");
+            page = Render<SwfSQLPage>();
+            page.WaitForAssertion(() => Assert.NotNull(page.Find("#btnExec")));
             Assert.Equal("Value is : (2)", Execute(page, "SELECT 1+1"));
             Assert.Equal("(1 row(s) affected)", Execute(page, "INSERT INTO M_MENU(MENU_NAME) VALUES('Sales')"));
             Assert.Equal("(1 row(s) affected)", Execute(page, "UPDATE M_MENU SET MENU_NAME = 'Stock' WHERE ID = 2"));

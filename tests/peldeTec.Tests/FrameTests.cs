@@ -11,20 +11,6 @@ namespace peldeTec.Tests
 {
     public class FrameTests : AppContext
     {
-        /// <summary>
-        /// Browser storage as the sign-in stand-in leaves it: what Common.SetValue wrote, read back
-        /// by localStorage.getItem.
-        /// </summary>
-        private void SignedIn(string userId, string pages)
-        {
-            var signIn = Render<SignIn>();
-            signIn.Find("#siUser").Change(userId);
-            signIn.Find("#siPages").Change(pages);
-            signIn.Find("#siSignIn").Click();
-            foreach (var call in JSInterop.Invocations["localStorage.setItem"])
-                JSInterop.Setup<string>("localStorage.getItem", (string)call.Arguments[0]).SetResult((string)call.Arguments[1]);
-        }
-
         [Fact]
         public void SignInStoresWhatTheAccessChecksRead()
         {
@@ -41,6 +27,8 @@ namespace peldeTec.Tests
         {
             var form = Render<SwfForm>(p => p.Add(x => x.Title, "T").Add(x => x.ChildContent, "<p id='body'>body</p>"));
             form.WaitForAssertion(() => Assert.Contains("Invalid User : No rights found.", form.Markup));
+            var unlisted = Render<SwfReport>(p => p.Add(x => x.ReportArea, "<p id='rpt'>report</p>"));
+            unlisted.WaitForAssertion(() => Assert.Contains("Invalid User : No rights found.", unlisted.Markup));
 
             SignedIn("5", "/swfAbout");
             form = Render<SwfForm>(p => p.Add(x => x.ChildContent, "<p id='body'>body</p>"));
@@ -126,6 +114,22 @@ namespace peldeTec.Tests
             Assert.Equal(new[] { "tabThree", "tabOne", "tabThree", "tabThree", "tabOne" }, JSInterop.Invocations["valbemexTabs.focusTabById"].Select(i => i.Arguments[0]));
             page.Find("#tabThree").KeyDown(new KeyboardEventArgs { Key = "Enter" });
             Assert.Contains("Third tab", page.Find(".tab-pane-wrapper").TextContent);
+
+            bool withB = true;
+            var tabs = Render<TabContainer>(p => p.AddChildContent(b =>
+            {
+                foreach (var id in withB ? new[] { "A", "B" } : new[] { "A" })
+                {
+                    b.OpenComponent<TabItem>(0);
+                    b.SetKey(id);
+                    b.AddAttribute(1, "Id", id);
+                    b.AddAttribute(2, "Title", id);
+                    b.CloseComponent();
+                }
+            }));
+            withB = false;
+            tabs.Render();
+            Assert.Equal(new[] { "A" }, tabs.FindAll("button").Select(b => b.TextContent.Trim()));
         }
 
         [Fact]
@@ -174,6 +178,13 @@ namespace peldeTec.Tests
             dialog.Find("button[aria-label=Ok]").Click();
             dialog.Find("button[aria-label=Close]").Click();
             Assert.Equal(new[] { "ok", "closed", "closed" }, events);
+
+            events.Clear();
+            var held = Render<SwfModelDialog>(p => p
+                .Add(x => x.onOkClicked, async (sEventArgs e) => { await Task.Delay(10); e.Cancel = true; events.Add("vetoed"); })
+                .Add(x => x.onModelClosed, (sEventArgs e) => events.Add("closed")));
+            held.Find("button[aria-label=Ok]").Click();
+            held.WaitForAssertion(() => Assert.Equal(new[] { "vetoed" }, events));
         }
 
         [Fact]
