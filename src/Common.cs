@@ -38,7 +38,7 @@ namespace peldeTec
         public static async Task<string> GetValue(string key, IJSRuntime js, string defaultValue = "")
         {
             LocalStorage localStorage = new LocalStorage(js);
-            string ret = "";
+            string ret = null;
             try
             {
                 ret = await localStorage.GetAsync<string>(key);

@@ -16,7 +16,7 @@ public class ExportInExcel
 
         using (var package = new ExcelPackage()) {
             string srcFile = "wwwroot/excel_prints/" + excelFileName;
-            string tempFile = "wwwroot/excel_prints/temp_" + excelFileName;
+            string tempFile = "wwwroot/excel_prints/temp_" + Guid.NewGuid().ToString("N") + "_" + excelFileName;
             if (File.Exists(tempFile)) {
                 File.Delete(tempFile);
             }
@@ -25,6 +25,7 @@ public class ExportInExcel
             using (var fileStream = File.OpenRead(tempFile)) {
                 package.Load(fileStream);
             }
+            File.Delete(tempFile);
 
             var worksheet = package.Workbook.Worksheets[sheetName];
 

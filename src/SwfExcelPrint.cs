@@ -34,7 +34,8 @@ namespace peldeTec
             {
                 _runningPer = 0;
                 string cPth = "wwwroot/excel_prints/" + templateName;
-                string cTempPth = "wwwroot/excel_prints/temp_" + templateName;
+                // Each print copies the template to a temp file of its own.
+                string cTempPth = "wwwroot/excel_prints/temp_" + Guid.NewGuid().ToString("N") + "_" + templateName;
                 // Copy Files for Temp Sheet
                 if (File.Exists(cTempPth))
                 {
@@ -49,6 +50,7 @@ namespace peldeTec
                 {
                     cXL.Load(stream);
                 }
+                File.Delete(cTempPth);
 
 
                 var sheet = cXL.Workbook.Worksheets[0];
@@ -319,9 +321,10 @@ namespace peldeTec
 
                 catch (Exception ex)
                 {
-                    // Errors are shown in a browser alert and not rethrown. An empty byte array is
-                    // still sent afterwards.
+                    // Errors are shown in a browser alert and not rethrown; nothing is sent, and the
+                    // progress stays short of 100.
                     _ = js.InvokeVoidAsync("alert", "PrintExcel:" + ex.Message);
+                    return;
                 }
                 _runningPer = 90;
 

@@ -196,6 +196,7 @@ namespace peldeTec
                 // so the letters stay aligned with the column positions.
                 char chrCol = 'A';
                 List<string> xColumns = new List<string>();
+                List<char> xLetters = new List<char>();
                 for (int nCol = 1; nCol <= lastColumn_SET; nCol++)
                 {
                     if (nTotRowOfHeader < 1)
@@ -207,6 +208,7 @@ namespace peldeTec
                             xColumns.Add(worksheet_SET.Cells[1, nCol].Value.toString());
                         }
                     }
+                    if (xColumns.Count > xLetters.Count) xLetters.Add(chrCol);
                     chrCol++;
 
                 }
@@ -215,6 +217,8 @@ namespace peldeTec
                 chrCol = 'A';
                 foreach (var item in xColumns)
                 {
+                    // The letter is the one of the column that the header stands in.
+                    chrCol = xLetters[xColumns.IndexOf(item)];
                     // Search using XL_COL_NAME or XL_COL_INDEX
                     var setting = _xlSettingsDET.Where(x =>
                             x.XL_COL_NAME.Trim() == item.Trim() || x.XL_COL_INDEX.toString() == chrCol.ToString()).FirstOrDefault();
@@ -289,9 +293,9 @@ namespace peldeTec
         }
         /// <summary>
         /// Writes every public property of T as one CSV row per record and sends it to the browser
-        /// as base64. Being async void, any exception is not seen by the caller.
+        /// as base64. The caller awaits it and sees any exception.
         /// </summary>
-        public async void ExportData<T>(List<T> aList, string fileName, IJSRuntime JS)
+        public async Task ExportData<T>(List<T> aList, string fileName, IJSRuntime JS)
         {
             // The mapping is loaded here but the CSV is built from all properties regardless of
             // it.

@@ -220,6 +220,8 @@ namespace peldeTec.Tests
             JSInterop.Setup<string>("localStorage.getItem", "K").SetResult(JsonSerializer.Serialize(written[1]));
             Assert.Equal("v1", await new SwfWebJS(JSInterop.JSRuntime).GetValue("K"));
             Assert.Equal("dflt", await new SwfWebJS(JSInterop.JSRuntime).GetValue("missing", "dflt"));
+            JSInterop.Setup<string>("localStorage.getItem", "broken").SetException(new JSException("storage"));
+            Assert.Equal("dflt", await Common.GetValue("broken", JSInterop.JSRuntime, "dflt"));
             Common.ClearStorage(JSInterop.JSRuntime);
             Assert.Single(JSInterop.Invocations["localStorage.clear"]);
         }

@@ -294,21 +294,36 @@ namespace peldeTec.Tests
             var inner = print.GetTable();
             print.CompleteTable();
             print.AddCellValue(inner, ValueType: pValueType.pdfTable, Colspn: 2);
+            print.AddTable(new[] { 1 }, 50);
+            print.AddCellValue("Second");
+            var second = print.GetTable();
+            print.CompleteTable();
+            print.AddCellValue(second, ValueType: pValueType.pdfTable, Colspn: 2);
+            print.AddCellValue("After");
+            print.AddCellValue("Beside");
             print.AddPage(print.GetTable(0));
             print.AddTable(new[] { 1, 1 });
             print.AddCellValue("Left");
             print.AddCellValue("Right");
             print.AddCellValue("", ValueType: pValueType.Image);
             print.AddCellValue("Under");
+            print.AddCellValue(5, ValueType: pValueType.Number);
+            print.AddCellValue(null, ValueType: pValueType.DateTime);
+            print.AddCellValue("Last");
+            print.AddCellValue("End");
             print.AddPage(print.GetTable(0));
             print.Start(JSInterop.JSRuntime);
             var call = JSInterop.Invocations["PrintPDF"].Single();
             Assert.Equal("swift.pdf", call.Arguments[0]);
             byte[] pdf = Convert.FromBase64String((string)call.Arguments[1]);
             Assert.Equal(2, new iTextSharp.text.pdf.PdfReader(pdf).NumberOfPages);
-            Assert.Equal(new[] { "Outer", "Inner" }, Texts(pdf, 1).Select(t => t.Text));
-            var second = Texts(pdf, 2).ToDictionary(t => t.Text);
-            Assert.Equal(second["Right"].X, second["Under"].X);
+            var first = Texts(pdf, 1).ToDictionary(t => t.Text);
+            Assert.Equal(new[] { "Outer", "Inner", "Second", "After", "Beside" }, first.Keys);
+            Assert.Equal(first["After"].Y, first["Beside"].Y);
+            var cells = Texts(pdf, 2).ToDictionary(t => t.Text);
+            Assert.Equal(cells["Right"].X, cells["Under"].X);
+            Assert.Equal(cells["Left"].X, cells["5"].X);
+            Assert.Equal(cells["Left"].X, cells["Last"].X);
         }
     }
 

@@ -50,6 +50,7 @@ namespace peldeTec.Controls.Printing
 
         private List<PdfPTable> _Pages { get; set; } = new();
         private List<PdfPTable> pTbls = new();
+        private Stack<int> _parentTbls = new();
         public PdfPTable GetTable(int tblNo = -1)
         {
             // Any negative value means the last table, e.g. three tables gives index 2; with no
@@ -58,9 +59,8 @@ namespace peldeTec.Controls.Printing
             {
                 tblNo = pTbls.Count - 1;
             }
-            // With no tables, index -1 passes this check and the indexer throws, so call AddTable
-            // first.
-            if (pTbls.Count <= tblNo)
+            // With no tables there is nothing to return.
+            if (tblNo < 0 || pTbls.Count <= tblNo)
             {
                 return null;
             }
@@ -73,6 +73,7 @@ namespace peldeTec.Controls.Printing
         }
         public void AddTable(int[] Cols, int TblWidthPercentage)
         {
+            _parentTbls.Push(this.PrintTableNo);
             pTbls.Add(new PdfPTable(Cols.Length));
 
             this.PrintTableNo = pTbls.Count - 1;
@@ -83,9 +84,9 @@ namespace peldeTec.Controls.Printing
 
         public void CompleteTable()
         {
-            // Steps back to the previous table in the list, so nested tables can be filled one
-            // after another in a stack-like order.
-            PrintTableNo--;
+            // Steps back to the table that was being filled when this one was added, so nested
+            // tables can be filled one after another in a stack-like order.
+            PrintTableNo = _parentTbls.Count > 0 ? _parentTbls.Pop() : 0;
             if (PrintTableNo<0) PrintTableNo = 0;
         }
 
@@ -101,7 +102,8 @@ namespace peldeTec.Controls.Printing
             // Adding a cell needs at least one table from AddTable, or the indexer throws.
             if (PrintTableNo < 0) PrintTableNo = 0;
 
-            if (ValueType == pValueType.Text)
+            // Number, Boolean and DateTime values are drawn as their text.
+            if (ValueType == pValueType.Text || ValueType == pValueType.Number || ValueType == pValueType.Boolean || ValueType == pValueType.DateTime)
             {
                 if (FontFamily == null) FontFamily = DefFontStyle;
                 // FixedHeight clips text that needs more room than Height, or DefRowHeight when
@@ -121,7 +123,7 @@ namespace peldeTec.Controls.Printing
                 };
                 pTbls[this.PrintTableNo].AddCell(pdfCell);
             }
-            else if (ValueType == pValueType.pdfTable || Value.GetType().Name.Equals("PdfPTable"))
+            else if (ValueType == pValueType.pdfTable || Value is PdfPTable)
             {
                 var pdfCell = new PdfPCell((PdfPTable)Value)
                 {
@@ -153,6 +155,7 @@ namespace peldeTec.Controls.Printing
         {
             _Pages.Add(tbl);
             pTbls.Clear();
+            _parentTbls.Clear();
         }
 
         /// <summary>
