@@ -149,14 +149,14 @@ namespace peldeTec.Controls
 
         public bool CheckValidation()
         {
-            // The check never blocks; it only sets ErrorMessage, which is cleared when the rows
-            // pass.
+            // The check sets ErrorMessage, which is cleared when the rows pass, and returns false
+            // while it is set.
             if (MinRowRequire > _dataItems.Count || (_dataItems.Count > 0 && IsEmptyRow(_dataItems[0])))
             {
                 ErrorMessage = $"{localizer["Min. {0} Row(s) required in Details!", MinRowRequire]}";
             }
             else ErrorMessage = string.Empty;
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
 
         public async void AddClick()

@@ -59,7 +59,7 @@ namespace peldeTec.Controls
                     builder.CloseElement();
                 }
 
-                if (!string.IsNullOrWhiteSpace(SearchText) && !FilteredItems.Any(i => ItemTextSelector(i).Equals(SearchText, StringComparison.OrdinalIgnoreCase)))
+                if (AllowCreate && CreateItem != null && !string.IsNullOrWhiteSpace(SearchText) && !FilteredItems.Any(i => ItemTextSelector(i).Equals(SearchText, StringComparison.OrdinalIgnoreCase)))
                 {
                     builder.OpenElement(18, "li");
                     builder.AddAttribute(19, "class", "list-group-item list-group-item-action text-muted fst-italic");

@@ -104,7 +104,8 @@ namespace peldeTec.Controls
                     // Plain mode takes the value's string form as the item, so TItem must be
                     // string here.
                     TItem oitm = (TItem)(object)AllExtension.toString(_value);
-                    SelectedItems.Add(oitm);
+                    // A value cleared to its default shows no entry.
+                    if (!EqualityComparer<TValue>.Default.Equals(_value, default)) SelectedItems.Add(oitm);
                     ItemChanged.InvokeAsync(_value);
                 }
                 else
@@ -827,7 +828,7 @@ namespace peldeTec.Controls
             if (chkValue.Trim() == "0") { chkValue = ""; }
             if (Required && AllExtension.isEmpty(chkValue)) { ErrorMessage = $"{localizer["{0} is required!", Caption]}"; }
             else { ErrorMessage = string.Empty; }
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
         /// <summary>
         /// async void because it is a DOM event handler. The browser reports the focused element's

@@ -16,6 +16,8 @@ namespace peldeTec.Controls;
 public class SwfNum<TValue> : ValbemexBase, iValbemexControl
 {
     private TValue _value;
+    // A nullable number type is parsed as the type it wraps.
+    private static readonly string _typeName = (Nullable.GetUnderlyingType(typeof(TValue)) ?? typeof(TValue)).Name;
     /// <summary>
     /// Set by a key release while the field is in number mode; OnChange uses it to tell a typed
     /// edit from a change event raised without typing.
@@ -178,17 +180,17 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
     }
 
     /// <summary>
-    /// Sets the required message when the value is empty but always returns true, so callers must
-    /// read ErrorMessage to see whether validation failed.
+    /// Sets the required message when the value is empty and Required is set, and then returns
+    /// false.
     /// </summary>
     public bool CheckValidation()
     {
         ErrorMessage = string.Empty;
         // Check Required
-        if (AllExtension.isEmpty(_value))
+        if (Required && AllExtension.isEmpty(_value))
             ErrorMessage = $"{localizer["{0} is required!", Caption]}";
 
-        return true;
+        return AllExtension.isEmpty(ErrorMessage);
     }
     private async void onLblClick(EventArgs e)
     {
@@ -221,13 +223,13 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
         //Value
         try
         {
-        if (typeof(TValue).Name.ToString().Equals("Decimal"))
+        if (_typeName.Equals("Decimal"))
             Value = (TValue)(object)decimal.Parse(AllExtension.toString(bindValue.Replace(",", "")));
-        else if (typeof(TValue).Name.ToString().Equals("Int32"))
+        else if (_typeName.Equals("Int32"))
             Value = (TValue)(object)int.Parse(AllExtension.toString(bindValue.Replace(",", "")));
-        else if (typeof(TValue).Name.ToString().Equals("Int16"))
+        else if (_typeName.Equals("Int16"))
             Value = (TValue)(object)short.Parse(AllExtension.toString(bindValue.Replace(",", "")));
-        else if (typeof(TValue).Name.ToString().Equals("Byte"))
+        else if (_typeName.Equals("Byte"))
             Value = (TValue)(object)byte.Parse(AllExtension.toString(bindValue.Replace(",", "")));
         else
             Value = (TValue)(object)AllExtension.toString(bindValue);
@@ -272,13 +274,13 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
 
             if (evalue == null || evalue == "")
                 evalue = "0";
-            if (typeof(TValue).Name.ToString().Equals("Decimal"))
+            if (_typeName.Equals("Decimal"))
                 Value = (TValue)(object)decimal.Parse(evalue.ToString());
-            else if (typeof(TValue).Name.ToString().Equals("Int32"))
+            else if (_typeName.Equals("Int32"))
                 Value = (TValue)(object)int.Parse(evalue.ToString());
-            else if (typeof(TValue).Name.ToString().Equals("Int16"))
+            else if (_typeName.Equals("Int16"))
                 Value = (TValue)(object)short.Parse(evalue.ToString());
-            else if (typeof(TValue).Name.ToString().Equals("Byte"))
+            else if (_typeName.Equals("Byte"))
                 Value = (TValue)(object)byte.Parse(evalue.ToString());
             else if (evalue != null)
                 Value = (TValue)(object)AllExtension.toString(evalue);

@@ -201,12 +201,12 @@ namespace peldeTec.Controls
             }
         }
         /// <summary>
-        /// The message is set or cleared from _nmbr alone, whatever Required is. The method returns
-        /// true in both cases.
+        /// The message is set from an empty _nmbr when Required is set, and the method then returns
+        /// false.
         /// </summary>
         public bool CheckValidation()
         {
-            if (_nmbr.isEmpty())
+            if (Required && _nmbr.isEmpty())
             {
                 ErrorMessage = $"{localizer["{0} is required!", Caption]}";
             }
@@ -214,7 +214,7 @@ namespace peldeTec.Controls
             {
                 ErrorMessage = String.Empty;
             }
-            return true;
+            return ErrorMessage.isEmpty();
         }
 
         void OnChangeText(ChangeEventArgs args)

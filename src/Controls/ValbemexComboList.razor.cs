@@ -318,12 +318,12 @@ namespace peldeTec.Controls
         }
 
         /// <summary>
-        /// Unlike onLeave, this sets the message whenever the value is empty, whether or not
-        /// Required is set.
+        /// Like onLeave, this sets the message when the value is empty and Required is set, and
+        /// then returns false.
         /// </summary>
         public bool CheckValidation()
         {
-            if (AllExtension.isEmpty(_value))
+            if (Required && AllExtension.isEmpty(_value))
             {
                 // Caption fills the {0} placeholder of the localized text.
                 ErrorMessage = $"{localizer["{0} is required!", Caption]}";
@@ -333,7 +333,7 @@ namespace peldeTec.Controls
                 ErrorMessage = String.Empty;
             }
 
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
 
         private void OnCmbClick()

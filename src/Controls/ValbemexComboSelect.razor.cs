@@ -171,11 +171,11 @@ namespace peldeTec.Controls
         }
 
         /// <summary>
-        /// Sets the message whenever the value is empty, regardless of Required.
+        /// Sets the message when the value is empty and Required is set, and then returns false.
         /// </summary>
         public bool CheckValidation()
         {
-            if (AllExtension.isEmpty(_value))
+            if (Required && AllExtension.isEmpty(_value))
             {
                 ErrorMessage = $"{localizer["{0} is required!", Caption]}";
             }
@@ -184,7 +184,7 @@ namespace peldeTec.Controls
                 ErrorMessage = string.Empty;
             }
 
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
 
         protected override Task OnInitializedAsync()

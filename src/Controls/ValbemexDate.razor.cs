@@ -156,12 +156,12 @@ namespace peldeTec.Controls
         }
 
         /// <summary>
-        /// The validation result lands in ErrorMessage. The return value is always true.
+        /// The validation result lands in ErrorMessage, and the method returns false when it is set.
         /// </summary>
         public bool CheckValidation()
         {
             ValidateDate();
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
         private void PageStatusChange(object obj, EventArgs args)
         {

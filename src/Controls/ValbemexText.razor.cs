@@ -142,8 +142,9 @@ namespace peldeTec.Controls
         protected override Task OnAfterRenderAsync(bool firstRender)
         {
             // This runs after every render, not just the first, so a Value emptied later gets
-            // DefaultValue back. Setting Value also writes to the model.
-            if (AllExtension.isEmpty(Value) && !AllExtension.isEmpty(DefaultValue))
+            // DefaultValue back. Setting Value also writes to the model, so a bound control waits
+            // until the model's value is loaded below.
+            if (AllExtension.isEmpty(Value) && !AllExtension.isEmpty(DefaultValue) && !(firstRender && Field.Length > 0 && _model != null))
             {
                 Value = AllExtension.toString(DefaultValue);
             }
@@ -233,12 +234,12 @@ namespace peldeTec.Controls
         }
 
         /// <summary>
-        /// This flags an empty value whether or not Required is set. It always returns true; the
-        /// result is in ErrorMessage.
+        /// This flags an empty value when Required is set. It returns false when it sets the
+        /// message in ErrorMessage.
         /// </summary>
         public bool CheckValidation()
         {
-            if (AllExtension.isEmpty(_value))
+            if (Required && AllExtension.isEmpty(_value))
             {
                 ErrorMessage = $"{localizer["{0} is required!", Caption]}";
             }
@@ -246,7 +247,7 @@ namespace peldeTec.Controls
             {
                 ErrorMessage = String.Empty;
             }
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
 
         private void PageStatusChange(Object obj, EventArgs args)

@@ -53,9 +53,8 @@ namespace peldeTec.Controls
                     foreach (var item in DataSource)
                     {
                         string itemValue = AllExtension.toString(aPropInfo[FieldValue].GetValue(item));
-                        // FieldText must also be a property of the item type, or the lookup
-                        // throws.
-                        string itemText = AllExtension.toString(aPropInfo[FieldText].GetValue(item));
+                        // Without FieldText the value is also the option's text.
+                        string itemText = AllExtension.isEmpty(FieldText) ? itemValue : AllExtension.toString(aPropInfo[FieldText].GetValue(item));
                         builder.OpenElement(17, "option");
                         builder.AddAttribute(18, "value", itemValue);
                         builder.AddContent(19, itemText);
@@ -143,7 +142,8 @@ namespace peldeTec.Controls
                 Value = AllExtension.toString(DefaultValue);
             }
 
-            if (firstRender)
+            // Until the property cache is filled, a DataSource that arrives later fills it.
+            if (firstRender || (aPropInfo.Count < 1 && !AllExtension.isEmpty(FieldValue)))
             {
 
                 if (Paging != null && !Paging.FormControlsObjs.ContainsKey(Name))
@@ -208,13 +208,13 @@ namespace peldeTec.Controls
 
                 // Without FieldValue, the selected value itself is passed. With FieldValue, items
                 // are matched by string form, since the browser returns strings. The result is the
-                // first match, or null if none.
+                // first match, or null if none; before the items are known no item is raised.
                 if (AllExtension.isEmpty(FieldValue))
                 {
                     CmbItemChanged.InvokeAsync(_cmbvalue);
 
                 }
-                else
+                else if (DataSource != null && aPropInfo.ContainsKey(FieldValue))
                 {
                     var val = DataSource.Where(m => AllExtension.toString(aPropInfo[this.FieldValue].GetValue(m)) == AllExtension.toString(_cmbvalue)).FirstOrDefault();
                     CmbItemChanged.InvokeAsync(val);
@@ -227,11 +227,12 @@ namespace peldeTec.Controls
             }
         }
         /// <summary>
-        /// Like ValbemexText, this checks the text Value, not CmbValue, and always returns true.
+        /// Like ValbemexText, this checks the text Value, not CmbValue, and returns false when it
+        /// sets the required message.
         /// </summary>
         public bool CheckValidation()
         {
-            if (AllExtension.isEmpty(_value))
+            if (Required && AllExtension.isEmpty(_value))
             {
                 ErrorMessage = $"{localizer["{0} is required!", Caption]}";
             }
@@ -239,7 +240,7 @@ namespace peldeTec.Controls
             {
                 ErrorMessage = String.Empty;
             }
-            return true;
+            return AllExtension.isEmpty(ErrorMessage);
         }
 
         private void PageStatusChange(Object obj, EventArgs args)

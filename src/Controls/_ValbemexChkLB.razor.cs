@@ -32,7 +32,7 @@ namespace peldeTec.Controls
                 {
                     string text = TextField?.Invoke(item);
                     // The value is compared as text. Without ValueField the value is null.
-                    string value = ValueField?.Invoke(item).ToString();
+                    string value = ValueField?.Invoke(item)?.ToString();
                     bool isChecked = false;
                     // SelectedValues must be set before rendering, because Contains is called on
                     // it for every item.

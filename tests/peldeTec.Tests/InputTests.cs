@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using peldeTec.Controls;
 using peldeTec.Pages;
@@ -37,10 +38,41 @@ namespace peldeTec.Tests
             Assert.Equal("TEXTAREA", page.Find("#txtNote").TagName);
             page.Find("#txtNote").Change("a note");
             Assert.Contains("a note", page.Find("p:contains('Person:')").TextContent);
+
+            var kept = new Person { NAME = "Ann" };
+            var blank = new Person();
+            RenderFragment<Microsoft.AspNetCore.Components.Forms.EditContext> withDefault = context => b =>
+            {
+                b.OpenComponent<ValbemexText>(0);
+                b.AddAttribute(1, "Field", "NAME");
+                b.AddAttribute(2, "DefaultValue", "Bob");
+                b.CloseComponent();
+            };
+            Render<Microsoft.AspNetCore.Components.Forms.EditForm>(p => p.Add(x => x.Model, kept).Add(x => x.ChildContent, withDefault));
+            var filled = Render<Microsoft.AspNetCore.Components.Forms.EditForm>(p => p.Add(x => x.Model, blank).Add(x => x.ChildContent, withDefault));
+            filled.WaitForAssertion(() => Assert.Equal("Bob", blank.NAME));
+            Assert.Equal("Ann", kept.NAME);
+        }
+
+        [Fact]
+        public async Task CheckValidationFailsOnlyWhileARequiredControlIsEmpty()
+        {
+            var title = page.FindComponent<ValbemexTextLbl>();
+            Assert.False(await title.InvokeAsync(() => title.Instance.CheckValidation()));
+            Assert.Equal("Title is required!", title.Instance.ErrorMessage);
             var note = page.FindComponents<ValbemexText>().First(t => t.Instance.Name == "txtNote");
-            note.Find("textarea").Change("");
-            note.InvokeAsync(() => note.Instance.CheckValidation());
-            Assert.Equal("Note is required!", note.Instance.ErrorMessage);
+            Assert.True(await note.InvokeAsync(() => note.Instance.CheckValidation()));
+            Assert.Equal("", note.Instance.ErrorMessage);
+            var city = page.FindComponents<ValbemexComboList>().First(c => c.Instance.Name == "cmbCity");
+            Assert.True(await city.InvokeAsync(() => city.Instance.CheckValidation()));
+
+            var town = Render<ValbemexComboList>(p => p.Add(x => x.Name, "cmbTown").Add(x => x.Caption, "Town").Add(x => x.Required, true)
+                .Add(x => x.ComboSettings, new ComboListData { DataSource = new List<Choice>(), ValueMember = "ID", TextMember = "NAME" }));
+            Assert.False(await town.InvokeAsync(() => town.Instance.CheckValidation()));
+            var kind = Render<ValbemexComboSelect<string, Choice>>(p => p.Add(x => x.Caption, "Kind").Add(x => x.Required, true)
+                .Add(x => x.FieldValue, "ID").Add(x => x.FieldText, "NAME").Add(x => x.DataSource, new List<Choice>()));
+            Assert.False(await kind.InvokeAsync(() => kind.Instance.CheckValidation()));
+            Assert.Equal("Kind is required!", kind.Instance.ErrorMessage);
         }
 
         [Fact]
@@ -51,6 +83,10 @@ namespace peldeTec.Tests
             page.Find("#txtTitle").Change("PhD");
             Assert.Equal("Dr", Person.TITLE);
             Assert.Equal("PhD", Person.TITLE_TEXT);
+
+            var late = Render<ValbemexTextLbl>(p => p.Add(x => x.Name, "lblCity").Add(x => x.FieldValue, "ID").Add(x => x.CmbValue, 2));
+            late.Render(p => p.Add(x => x.DataSource, new List<object> { new Example.City { ID = 1 }, new Example.City { ID = 2 } }));
+            late.WaitForAssertion(() => Assert.Equal(new[] { "1", "2" }, late.FindAll("option").Select(o => o.TextContent)));
         }
 
         [Fact]

@@ -54,6 +54,12 @@ namespace peldeTec.Tests
             Assert.Equal(4, combo.Instance.Values.Count);
             combo.Find("#chkSelectAllCmbItem").Change(false);
             Assert.Empty(combo.Instance.Values);
+
+            var plain = Render<SwfCombo<string, string>>(p => p.Add(x => x.Name, "pln").Add(x => x.DataSource, new List<string> { "a", "b" })
+                .Add(x => x.DisplayText, "Pick").Add(x => x.Value, "a"));
+            plain.Find("#pln_dd tr.cmbDiv").Click();
+            Assert.Empty(plain.Instance.SelectedItems);
+            Assert.Equal("Pick", plain.Find("#pln").TextContent.Trim());
         }
 
         [Fact]
@@ -96,6 +102,14 @@ namespace peldeTec.Tests
             count.Find("input").Change("0");
             count.Find("input").Blur();
             Assert.Equal("text", count.Find("input").GetAttribute("type"));
+
+            decimal? optional = null;
+            var nullable = Render<SwfNum<decimal?>>(p => p.Add(x => x.ValueChanged, (decimal? d) => optional = d));
+            nullable.Find("input").Focus();
+            nullable.Find("input").KeyUp(new KeyboardEventArgs { Key = "7" });
+            nullable.Find("input").Change("7.5");
+            nullable.Find("input").Blur();
+            Assert.Equal(7.5m, optional);
         }
 
         [Fact]
