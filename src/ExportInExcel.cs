@@ -17,9 +17,6 @@ public class ExportInExcel
         using (var package = new ExcelPackage()) {
             string srcFile = "wwwroot/excel_prints/" + excelFileName;
             string tempFile = "wwwroot/excel_prints/temp_" + Guid.NewGuid().ToString("N") + "_" + excelFileName;
-            if (File.Exists(tempFile)) {
-                File.Delete(tempFile);
-            }
             File.Copy(srcFile, tempFile);
 
             using (var fileStream = File.OpenRead(tempFile)) {

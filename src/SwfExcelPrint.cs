@@ -37,10 +37,6 @@ namespace peldeTec
                 // Each print copies the template to a temp file of its own.
                 string cTempPth = "wwwroot/excel_prints/temp_" + Guid.NewGuid().ToString("N") + "_" + templateName;
                 // Copy Files for Temp Sheet
-                if (File.Exists(cTempPth))
-                {
-                    File.Delete(cTempPth);
-                }
                 // The template is copied to a temp file first and the copy is loaded, so the
                 // original template is not modified.
                 File.Copy(cPth, cTempPth);

@@ -214,7 +214,6 @@ namespace peldeTec
                 }
                 //Get col details
                 Dictionary<string, M_XL_SETTING_DET> colConversion = new Dictionary<string, M_XL_SETTING_DET>();
-                chrCol = 'A';
                 foreach (var item in xColumns)
                 {
                     // The letter is the one of the column that the header stands in.
@@ -227,7 +226,6 @@ namespace peldeTec
                     {
                         colConversion.Add(item, setting);
                     }
-                    chrCol++;
 
                 }
 
