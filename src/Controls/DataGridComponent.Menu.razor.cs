@@ -49,7 +49,7 @@ namespace peldeTec.Controls
 
         public string Filter { get; set; } = string.Empty;
         private string _format { get; set; } = "yyyy-MM-dd";
-        private int mAuctionColWidth = 70;
+        private int mActionColWidth = 70;
         private System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.InvariantCulture;
         private int nRowId = -1;
         private int mRowsOfTitle = 1;
@@ -72,7 +72,7 @@ namespace peldeTec.Controls
         private Dictionary<string, PropertyInfo> aPropInfo = new Dictionary<string, PropertyInfo>();
         private bool lShowMenu = false;
         private bool lExl_Prnt = false;
-        private bool lColumSetup = false;
+        private bool lColumnSetup = false;
         private bool lfocFlag = false;
         private List<CellAlignment> alignList = new List<CellAlignment>();
         private int listLeft;
@@ -219,7 +219,7 @@ namespace peldeTec.Controls
         /// Returns the name of the first visible editable column after curCol. It returns "" when
         /// curCol is unknown or is the last editable column.
         /// </summary>
-        private string GetNextFocuableCol(string curCol)
+        private string GetNextFocusableCol(string curCol)
         {
             string rtnValue = "";
             DGColumn col = Columns.Find(x => x.Name.Equals(curCol))!;
@@ -328,9 +328,9 @@ namespace peldeTec.Controls
                     tSrv.ShowError(ex.Message);
                     return;
                 }
-                swfExcel _valbemexX2 = new swfExcel(_db, "");
+                swfExcel excel = new swfExcel(_db, "");
                 // The third argument is passed as 1 to the importer.
-                await _valbemexX2.ImportData_xlsx(ms, xls_Data, 1, colSettings);
+                await excel.ImportData_xlsx(ms, xls_Data, 1, colSettings);
                 if (lHasCombo)
                 {
                     foreach (TItem row in xls_Data)
@@ -346,7 +346,7 @@ namespace peldeTec.Controls
         private void ColumnSettingClick()
         {
             CloseModel();
-            lColumSetup = true;
+            lColumnSetup = true;
         }
 
         private void ShowModel(MouseEventArgs e)
@@ -498,7 +498,7 @@ namespace peldeTec.Controls
                 tSrv.ShowSuccess(localizer["Columns {0} Successfully.", nEntSts.ToString()]);
                 GetColumnSettings();
             }
-            lColumSetup = false;
+            lColumnSetup = false;
         }
 
         private async void ResetColSetupModel()
@@ -523,7 +523,7 @@ namespace peldeTec.Controls
 
         private void CloseColSetupModel()
         {
-            lColumSetup = false;
+            lColumnSetup = false;
         }
 
         private class clsGroup
@@ -536,7 +536,7 @@ namespace peldeTec.Controls
             public string Fields { get; set; }
             public string FieldValues { get; set; }
             public string CurrentValue { get; set; }
-            public string PrevoiusValue { get; set; }
+            public string PreviousValue { get; set; }
             public string FooterValue { get; set; }
             public int PadLeft { get; set; }
             public int GrpRowNo { get; set; }

@@ -279,34 +279,34 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
                 // empty.
                 if (colCaptions.Length == 1 && AllExtension.isEmpty(colCaptions[0]))
                     colCaptions[0] = col.Name;
-                // Columns sharing a top caption merge into one cell. Each repeat widens SPAM_COLS
+                // Columns sharing a top caption merge into one cell. Each repeat widens SPAN_COLS
                 // by one, and MAIN_COLUMN stays the first column seen.
                 if (aMainCaption.ContainsKey(colCaptions[0]))
                 {
-                    aMainCaption[colCaptions[0]].SPAM_COLS++;
+                    aMainCaption[colCaptions[0]].SPAN_COLS++;
                 }
                 else
-                    aMainCaption.Add(colCaptions[0], new MargeCols() { CAPTION=colCaptions[0], SPAM_ROWS = colCaptions.Length == 1 ? mRowsOfTitle : 1, MAIN_COLUMN=col });
+                    aMainCaption.Add(colCaptions[0], new MargeCols() { CAPTION=colCaptions[0], SPAN_ROWS = colCaptions.Length == 1 ? mRowsOfTitle : 1, MAIN_COLUMN=col });
 
                 if (colCaptions.Length > 1)
                 {
                     aSub1Caption = aMainCaption[colCaptions[0]].SUB_COLS;
                     if (aSub1Caption.ContainsKey(colCaptions[1]))
                     {
-                        aSub1Caption[colCaptions[1]].SPAM_COLS++;
+                        aSub1Caption[colCaptions[1]].SPAN_COLS++;
                     }
                     else
-                        aSub1Caption.Add(colCaptions[1], new MargeCols() { CAPTION = colCaptions[1], SPAM_ROWS = mRowsOfTitle == colCaptions.Length ? 1 : 2, MAIN_COLUMN = col });
+                        aSub1Caption.Add(colCaptions[1], new MargeCols() { CAPTION = colCaptions[1], SPAN_ROWS = mRowsOfTitle == colCaptions.Length ? 1 : 2, MAIN_COLUMN = col });
 
                     if (colCaptions.Length > 2)
                     {
                         aSub2Caption = aSub1Caption[colCaptions[1]].SUB_COLS;
                         if (aSub2Caption.ContainsKey(colCaptions[2]))
                         {
-                            aSub2Caption[colCaptions[2]].SPAM_COLS++;
+                            aSub2Caption[colCaptions[2]].SPAN_COLS++;
                         }
                         else
-                            aSub2Caption.Add(colCaptions[2], new MargeCols() { CAPTION = colCaptions[2], SPAM_ROWS = 1, MAIN_COLUMN = col });
+                            aSub2Caption.Add(colCaptions[2], new MargeCols() { CAPTION = colCaptions[2], SPAN_ROWS = 1, MAIN_COLUMN = col });
                     }
                 }
             }     
@@ -342,7 +342,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         {
             if (EditAt == rowEditAt.TopLine || EditAt == rowEditAt.InLine)
             {
-                RemoveRowEmptry();
+                RemoveEmptyRow();
                 // On save, a trailing blank row is dropped first, so it does not count toward
                 // MinRowRequire.
                 if (_dataItems.Count < MinRowRequire)
@@ -364,7 +364,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
     /// <summary>
     /// Only the last row is checked, because that is where a new blank line is added for editing.
     /// </summary>
-    private void RemoveRowEmptry()
+    private void RemoveEmptyRow()
     {
         if (_dataItems.Count < 1) return;
         var lRow = _dataItems[_dataItems.Count - 1];
@@ -668,7 +668,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         if ((GVStatus & GridViewStatus.AllowEdit) == GridViewStatus.AllowEdit 
             || (GVStatus & GridViewStatus.AllowDelete) == GridViewStatus.AllowDelete)
         {
-            _totWidth = mAuctionColWidth;
+            _totWidth = mActionColWidth;
         }
         for (int i = 0; i < Columns.Count; i++)
         {
@@ -688,7 +688,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         mTotCols = nCols;
         return _totWidth;
     }
-    public async Task SelecteAllRows(ChangeEventArgs e)
+    public async Task SelectAllRows(ChangeEventArgs e)
     {
         var cea = new sColumnEventArg();
         cea.Value = e.Value;
@@ -710,7 +710,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         afterRowChecked.InvokeAsync(ListOfValues);
         StateHasChanged();
     }
-    private void SelecteInverseRows(EventArgs e)
+    private void SelectInverseRows(EventArgs e)
     {
     }
     public async Task GetSelectedRows(object Value,TItem row)

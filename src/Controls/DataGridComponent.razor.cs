@@ -592,13 +592,13 @@ namespace peldeTec.Controls
             {
                 int nRow = _dataItems.IndexOf(editingRow), cRow = nRow;
                 // An empty result means focus was on the last editable column.
-                string cNextCol = GetNextFocuableCol(this.currCtrl);
+                string cNextCol = GetNextFocusableCol(this.currCtrl);
                 // if focused on last column, get first column and next row
                 if (cNextCol.isEmpty())
                 {
                     // After the last column, focus wraps to the first column of the next row, or
                     // the previous row with Shift.
-                    cNextCol = GetNextFocuableCol(Columns[0].Name);
+                    cNextCol = GetNextFocusableCol(Columns[0].Name);
                     nRow += e.ShiftKey ? -1 : 1;
                 }
                 if (_dataItems.Count <= nRow && (GVStatus & GridViewStatus.AllowAdd) != GridViewStatus.AllowAdd)
