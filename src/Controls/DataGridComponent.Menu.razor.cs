@@ -1,15 +1,11 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Localization;
 using Blazored.Toast.Services;
-using Blazored.Toast.Configuration;
 using Microsoft.JSInterop;
 using System.Reflection;
 using peldeTec.Model;
-using Document = QuestPDF.Fluent.Document;
 
 namespace peldeTec.Controls
 {
@@ -54,19 +50,14 @@ namespace peldeTec.Controls
         private int nRowId = -1;
         private int mRowsOfTitle = 1;
         private string urlPage = "";
-        private string mWidht = string.Empty;
-        private string gridFormat = string.Empty;
         private string currCtrl = string.Empty;
         private string rowStyle = string.Empty;
         private string[] cellStyle = new string[0];
         private string[] valueStyle = new string[0];
         private List<string> updateColumns { get; set; } = new List<string>();
-        private AEDVStatus colSetStatus = AEDVStatus.Add;
         private List<string> gridControls { get; set; } = new List<string>();
 
         private Dictionary<string, DGColumn> _columns = new Dictionary<string, DGColumn>();
-        private string[] GroupKeys = new string[0];
-        private Dictionary<string, string> GroupColumnsValue = new Dictionary<string, string>();
         private Dictionary<string, clsGroup> GroupVals = new Dictionary<string, clsGroup>();
         private Dictionary<string, MargeCols> aMainCols = new Dictionary<string, MargeCols>();
         private Dictionary<string, PropertyInfo> aPropInfo = new Dictionary<string, PropertyInfo>();
@@ -278,10 +269,6 @@ namespace peldeTec.Controls
             string cTitle = Title;
             if (AllExtension.isEmpty(cTitle)) cTitle = Caption;
             if (AllExtension.isEmpty(cTitle)) cTitle = Name;
-            // The untyped result is not used. The typed call below fetches the table again for the
-            // PDF.
-            var tableDataResult = await _js.InvokeAsync<object>("getTableData", Name);
-
             var tableData = await _js.InvokeAsync<ExportImportService.TableData>("getTableData", Name);
             // The title falls back Title → Caption → Name. It also names the download, with spaces
             // turned into underscores, for example "Sales Report" becomes "Sales_Report.pdf".
@@ -526,12 +513,12 @@ namespace peldeTec.Controls
             lColumnSetup = false;
         }
 
+        /// <summary>
+        /// Running state for one group level while rows are rendered: the current and previous
+        /// key values and the footer text, with indent and row counter.
+        /// </summary>
         private class clsGroup
         {
-            /// <summary>
-            /// Running state for one group level while rows are rendered: the current and previous
-            /// key values and the footer text, with indent and row counter.
-            /// </summary>
             public string Keys { get; set; }
             public string Fields { get; set; }
             public string FieldValues { get; set; }

@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using peldeTec.Model;
 
@@ -422,14 +420,12 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         if (AllExtension.toString(GroupVals[gKey].CurrentValue) != sGroupVal)
         {
             GroupVals[gKey].CurrentValue = sGroupVal;
-            GroupVals[gKey].Fields.Split(' ', ',', '-', '@', '(', ')', '[', ']');
-            Dictionary<string, System.Reflection.PropertyInfo>.KeyCollection coll = aPropInfo.Keys;
             GroupVals[gKey].FieldValues = GroupVals[gKey].Fields;
             GroupVals[gKey].PadLeft = nPadLeft;
             // Fills the group text template. A property that is not a grid column is replaced by
             // its raw value. A grid column is replaced by its formatted value, with "Caption : "
             // in front unless the template uses '@' placeholders.
-            foreach (string fld in coll)
+            foreach (string fld in aPropInfo.Keys)
             {
                 var col = Columns.Find(x => x.Name == fld);
                 if (col == null)
@@ -545,13 +541,6 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
             this.editMode = false;
         }
     }
-    private async void ColumnFilterValuesChanged(ChangeEventArgs args)
-    {
-        if (_dataItems != null && _dataItems.Count > 0 && CurrentColumn != null)
-        {
-			StateHasChanged();
-        }
-    }
     private async void ValueChanged(ChangeEventArgs args)
     {
         // If the row being edited is not in the list, the first row becomes the target, so a stale
@@ -568,11 +557,6 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
                 // Combo columns write to RowValueField when it is set, so the stored value can go
                 // to a different property than the displayed column.
                 this.UpdatebindRow(col.RowValueField ?? col.Name, AllExtension.toString(args.Value));
-                string vlsVal = String.Empty;
-                if (col.DataSource != null)
-                {
-                    vlsVal = col.GetTextValue(args.Value);
-                }
             }
             else
                 this.UpdatebindRow(currField, AllExtension.toString(args.Value));

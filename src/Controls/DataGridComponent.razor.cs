@@ -1,15 +1,9 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Metadata.Ecma335;
-using System.Runtime.CompilerServices;
-using Microsoft.Extensions.Localization;
-using peldeTec.Resources;
-using Blazored.Toast.Services;
 
 namespace peldeTec.Controls
 {
@@ -409,7 +403,6 @@ namespace peldeTec.Controls
             // cleared.
             string selValue = CurrentColumn.GetValueOf(CurrentColumn.ValueMember, item);
             ValueChanged(new ChangeEventArgs { Value = selValue });
-            var param = new MouseEventArgs() { PageX = 1 };
             CurrentColumn.filter = "";
             // Focus is set on another task so it runs after the value change has been handled.
             Task.Run(() => {
@@ -603,7 +596,7 @@ namespace peldeTec.Controls
                 }
                 if (_dataItems.Count <= nRow && (GVStatus & GridViewStatus.AllowAdd) != GridViewStatus.AllowAdd)
                 {
-                    OkClick((object)editingRow);
+                    OkClick(editingRow);
                     // The delays give the commit and render time to finish before the next row is
                     // opened.
                     await Task.Delay(300);
@@ -615,7 +608,7 @@ namespace peldeTec.Controls
                     // adds a row past either end.
                     if (cRow != nRow)
                     {
-                        OkClick((object)editingRow);
+                        OkClick(editingRow);
                         await Task.Delay(300);
                         if (nRow > -1 && _dataItems.Count > nRow) EditClick(_dataItems[nRow]);
                         else AddClick();

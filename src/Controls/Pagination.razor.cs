@@ -228,7 +228,7 @@ public class Pagination<TItem> : ComponentBase
                     if (Paging.PageSize == 1)
                     {
                         builder.OpenElement(74, "ul");
-                        builder.AddAttribute(75, "style", "height: 35px;margin-bottom: 0px;display:flex;list-style:none;");
+                        builder.AddAttribute(75, "style", ListStyle);
                         if ((Paging.UserCan & GridViewStatus.AllowAdd) == GridViewStatus.AllowAdd && !OnLineView)
                             AddToolButton(builder, 76, "pbtnAdd", "btn my-0 mx-1 ValbemexFrmBtn", null, AddClick, "bi bi-plus-lg", WhiteIcon);
                         if ((Paging.UserCan & GridViewStatus.AllowPaging) == GridViewStatus.AllowPaging && !OnLineView)
@@ -262,7 +262,7 @@ public class Pagination<TItem> : ComponentBase
                     || (Paging.UserCan & GridViewStatus.AllowEdit) == GridViewStatus.AllowEdit
                     || (Paging.UserCan & GridViewStatus.AllowDelete) == GridViewStatus.AllowDelete)
                 {
-                    builder.AddMarkupContent(91, "<ul class=\"mx-auto\" style=\"height: 35px;margin-bottom: 0px;display:flex;list-style:none;\"><li class=\"nav-item\"></li></ul>");
+                    builder.AddMarkupContent(91, "<ul class=\"mx-auto\" style=\"" + ListStyle + "\"><li class=\"nav-item\"></li></ul>");
                     builder.OpenElement(92, "ul");
                     builder.AddAttribute(93, "style", ListStyle);
                     if (Paging.PageStatus == AEDVStatus.Delete)
@@ -355,8 +355,8 @@ public class Pagination<TItem> : ComponentBase
                     Paging.UserCan = this.GVStatus;
                     var nId = await Common.GetValue("USER_ID", js);
 
-                    Paging.UpdatePageNo -= new EventHandler(UpdatePageNo);
-                    Paging.UpdatePageNo += new EventHandler(UpdatePageNo);
+                    Paging.UpdatePageNo -= UpdatePageNo;
+                    Paging.UpdatePageNo += UpdatePageNo;
 
                     // Get Menu ID
                     if(!Paging.PageName.isEmpty())
@@ -413,19 +413,15 @@ public class Pagination<TItem> : ComponentBase
                 currPageNo = pageNo;
         }
        
-        private bool entryMode = false;
-
         private async void AddClick()
         {
             Paging.PageStatus = AEDVStatus.Add;
-            entryMode = true;
             sEventArgs ea = new sEventArgs();
             ea.Cancel = false;
             await onAddClick.InvokeAsync(ea);
             if (ea.Cancel)
             {
                 Paging.PageStatus = AEDVStatus.View;
-                entryMode = false;
                 this.StateHasChanged();
                 return;
             }
@@ -438,13 +434,11 @@ public class Pagination<TItem> : ComponentBase
         {
             Paging.PageStatus = AEDVStatus.Edit;
             sEventArgs ea = new sEventArgs();
-            entryMode = true;
             ea.Cancel = false;
             await onEditClick.InvokeAsync(ea);
             if (ea.Cancel)
             {
                 Paging.PageStatus = AEDVStatus.View;
-                entryMode = false;
                 this.StateHasChanged();
                 return;
             }
@@ -455,14 +449,12 @@ public class Pagination<TItem> : ComponentBase
         private async void DeleteClick()
         {
             Paging.PageStatus = AEDVStatus.Delete;
-            entryMode = true;
             sEventArgs ea = new sEventArgs();
             ea.Cancel = false;
             await onDeleteClick.InvokeAsync(ea);
             if (ea.Cancel)
             {
                 Paging.PageStatus = AEDVStatus.View;
-                entryMode = false;
                 this.StateHasChanged();
                 return;
             }
@@ -553,10 +545,8 @@ public class Pagination<TItem> : ComponentBase
                 System.Threading.Thread.Sleep(100);
                 await js.InvokeVoidAsync("setFocus", control);
             }
-            catch (Exception e)
+            catch
             {
-
-                var rtn = e.Message;
             }
         }
 }
