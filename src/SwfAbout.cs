@@ -1,6 +1,3 @@
-using Microsoft.AspNetCore.Http;
-using peldeTec.Controls;
-using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Components;
 
 namespace peldeTec

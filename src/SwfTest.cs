@@ -1,11 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Http;
-using Microsoft.JSInterop;
-using peldeTec.Controls;
-using peldeTec.Model;
-using Microsoft.Extensions.Logging;
-using OfficeOpenXml;
 using RenderTreeBuilder = Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder;
 
 
@@ -17,7 +10,7 @@ namespace peldeTec
     [Route("/swfTest")]
     public class SwfTest : ComponentBase
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             // The markup is fixed text, with no parameters or state.
             __builder.AddMarkupContent(0, "<h2>Test Page</h2>");

@@ -21,7 +21,7 @@ namespace peldeTec.Controls
         private IJSRuntime js { get; set; }
 
         [Inject]
-        private NavigationManager MyNavigationMngr { get; set; }
+        private NavigationManager navManager { get; set; }
 
         [Parameter]
         public string Title { get; set; } = "";
@@ -177,7 +177,7 @@ namespace peldeTec.Controls
 
                     if (forms.Length > 0)
                     {
-                        string[] s = (MyNavigationMngr.Uri.Split('/'));
+                        string[] s = (navManager.Uri.Split('/'));
                         string currentpage = (s[s.Length - 1].Split('#', '?')[0]);
 
                         if (!forms.Contains(currentpage))

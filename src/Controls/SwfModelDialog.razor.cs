@@ -30,16 +30,16 @@ namespace peldeTec.Controls
         public EventCallback<sEventArgs> onModelClosed { get; set; }
         [Parameter]
         public EventCallback<sEventArgs> onOkClicked { get; set; }
-        public List<string> ListOfValues { get; set; } = []; //Currently the modol dialog is passing a list of string to the detail section, the value that are input from the model dialog
+        public List<string> ListOfValues { get; set; } = []; //Currently the model dialog is passing a list of string to the detail section, the value that are input from the model dialog
 
         protected override async void OnAfterRender(bool firstRender)
         {
             if (firstRender)
             {
-                int[]? iBorderDim;
+                int[]? iBrowserDim;
                 try
                 {
-                    iBorderDim = await js.InvokeAsync<int[]>("getBrowserDimension");
+                    iBrowserDim = await js.InvokeAsync<int[]>("getBrowserDimension");
                 }
                 catch
                 {
@@ -49,7 +49,7 @@ namespace peldeTec.Controls
                 // Index 0 of the JS result is taken as the window height; if the dialog's bottom
                 // edge (Top + Height) passes it, the dialog is shifted up by its own height, e.g.
                 // Top 700, Height 150, window 800 gives Top 550.
-                if ((iBorderDim[0] - (Top + Height)) < 0)
+                if ((iBrowserDim[0] - (Top + Height)) < 0)
                 {
                     Top = Top - Height;
                     // Top changed after render, so a second render is needed for the new position
@@ -62,7 +62,7 @@ namespace peldeTec.Controls
       
         async void onKeyPress(KeyboardEventArgs e)
         {
-            if(e.Key.ToString().Equals("Escape"))
+            if(e.Key.Equals("Escape"))
             {
                 // Escape only cancels when the focused element's id starts with "SwfModel", the
                 // prefix the markup gives the dialog's id.

@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
-using System.Linq.Expressions;
 
 namespace peldeTec.Controls;
 

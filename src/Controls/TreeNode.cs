@@ -27,13 +27,13 @@ public class TreeNode
     {
         // The key is the value, or the text when the value is empty; the new node's Value is set
         // to this key, so Value always equals its dictionary key.
-        string a = (value.isEmpty() ? text : value);
-        if (aTree.ContainsKey(a)) { return null; }
+        string key = (value.isEmpty() ? text : value);
+        if (aTree.ContainsKey(key)) { return null; }
 
         // Index is one-based: the first child gets 1. It is not renumbered after Clear.
-        TreeNode aTreeNode = new TreeNode() { Text = text, Value = a, Index = aTree.Count + 1 };
+        TreeNode aTreeNode = new TreeNode() { Text = text, Value = key, Index = aTree.Count + 1 };
         aTreeNode.ParentNode = this;
-        aTree.Add(a, aTreeNode);
+        aTree.Add(key, aTreeNode);
 
         return aTreeNode;
     }

@@ -80,7 +80,7 @@ namespace peldeTec.Controls
 
                     StateHasChanged();
                 }
-                catch (Exception ex)
+                catch
                 {
 
                 }
@@ -120,7 +120,7 @@ namespace peldeTec.Controls
                     await this._js.InvokeVoidAsync("valbemexViewChart", Name + "Zoom", ChartType, Title, zoomChart, ShowLegend, TableHeight < 1);
                 }
             }
-            catch (Exception ex)
+            catch
             {
 
             }
@@ -150,7 +150,7 @@ namespace peldeTec.Controls
                     await this._js.InvokeVoidAsync("valbemexViewChart", Name, ChartType, Title, DataSource, ShowLegend, TableHeight < 1);
                 }
             }
-            catch (Exception ex)
+            catch
             {
 
             }

@@ -24,7 +24,7 @@ namespace peldeTec.Controls
         /// </summary>
         private bool deleteMode;
 
-        #region Paramaters
+        #region Parameters
         [Parameter] public RenderFragment? ChildContent { get; set; }
         [Parameter] public RenderFragment? Pagination { get; set; }
         [Parameter] public RenderFragment? SearchContent { get; set; }

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
-using System.Threading.Tasks;
 
 namespace peldeTec.Controls
 {
@@ -62,11 +61,6 @@ namespace peldeTec.Controls
             // This style block is emitted again at every rendered level. Its hover rule affects
             // every label on the page.
             builder.AddMarkupContent(15, "<style>\r\n/*     ul {\r\n        --icon-space: 1.4em;\r\n        list-style: none;\r\n        align-items: start;\r\n        padding: 0;\r\n    }\r\n\r\n    li {\r\n        padding-left: var(--icon-space);\r\n        align-items: start;\r\n    }\r\n */\r\n    label:hover {\r\n        color: blue;\r\n        font-weight: bold;\r\n        cursor: pointer;\r\n    }\r\n</style>");
-        }
-
-        protected override Task OnAfterRenderAsync(bool firstRender)
-        {
-            return base.OnAfterRenderAsync(firstRender);
         }
 
         /// <summary>

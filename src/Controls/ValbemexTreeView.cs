@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.JSInterop;
 using System;
-using System.Threading.Tasks;
 
 namespace peldeTec.Controls
 {
@@ -32,11 +30,6 @@ namespace peldeTec.Controls
             builder.AddComponentParameter(5, "AfterSelect", EventCallback.Factory.Create(this, new Action<object>(AfterSelect)));
             builder.CloseComponent();
             builder.CloseElement();
-        }
-
-        protected override Task OnAfterRenderAsync(bool firstRender)
-        {
-            return base.OnAfterRenderAsync(firstRender);
         }
 
         /// <summary>
