@@ -672,7 +672,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         mTotCols = nCols;
         return _totWidth;
     }
-    public async Task SelectAllRows(ChangeEventArgs e)
+    public async Task SelecteAllRows(ChangeEventArgs e)
     {
         var cea = new sColumnEventArg();
         cea.Value = e.Value;
@@ -694,7 +694,7 @@ public partial class DataGridComponent<TItem> : ValbemexBase, iValbemexControl
         afterRowChecked.InvokeAsync(ListOfValues);
         StateHasChanged();
     }
-    private void SelectInverseRows(EventArgs e)
+    private void SelecteInverseRows(EventArgs e)
     {
     }
     public async Task GetSelectedRows(object Value,TItem row)
