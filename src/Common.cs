@@ -1,7 +1,4 @@
-using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
-using peldeTec.Controls;
-using System.Text.Json.Nodes;
 
 namespace peldeTec
 {
@@ -108,7 +105,6 @@ namespace peldeTec
             string YearResult = years > 0 ? $"{years} Year{(years > 1 ? "s" : "")}, " : "";
             string MonthResult = months > 0 ? $"{months} Month{(months > 1 ? "s" : "")}, " : "";
             string DayResult = days > 0 ? $"{days} Day{(days > 1 ? "s" : "")}" : "";
-            DayResult = DayResult == null ? "" : DayResult;
             return $"{YearResult}{MonthResult}{DayResult}".Trim().TrimEnd(',');
         }
 

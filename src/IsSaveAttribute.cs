@@ -1,7 +1,6 @@
 // Ignore Spelling: Sav
 
 using System;
-using System.Reflection.Metadata;
 
 namespace peldeTec
 {

@@ -161,12 +161,12 @@ public class SqlDB : ISqlDB
             m_lstSqlQry.Add("  " + cSql);
         }
     }
+    private List<string> m_lstSqlQry = new List<string>();
+
     /// <summary>
     /// Validate and execute generated Sql
     /// </summary>
     /// <returns>Err MSG</returns>
-    private List<string> m_lstSqlQry = new List<string>();
-
     public async Task<string> End()
     {
         return await End(false);
@@ -223,7 +223,7 @@ public class SqlDB : ISqlDB
     }
 
     /// <summary>
-    /// Generatr update Sql
+    /// Generate update Sql
     /// </summary>
     /// <typeparam name="T"></typeparam>
     /// <param name="TableName"></param>

@@ -92,8 +92,6 @@ namespace peldeTec
                 aColSize[aColSize.Count - 1][1] = aColSize.Count > 1 ? (aColSize[0][1] * (aColSize.Count) - 1) : maxColumn;
                 aRowSize[aRowSize.Count - 1][1] = aRowSize.Count > 1 ? (aRowSize[0][1] * (aRowSize.Count) - 1) : maxRow;
 
-                var s23db = SheetCOPY.Cells[2, 2, aRowSize[0][1], aColSize[0][1]];
-
                 bool bNextRecord = false;
                 bool IsLastRecord = false;
                 bool isLastPageConsumed = false;

@@ -1,5 +1,4 @@
 using Microsoft.JSInterop;
-using System.Reflection.Metadata;
 
 namespace peldeTec
 {

@@ -178,9 +178,7 @@ namespace peldeTec
             if (aList == null) { aList = new List<T>(); }
                     using (var excelPackage = new ExcelPackage())
                 {
-                    ExcelWorksheet worksheet_SET = null;
-
-                    worksheet_SET = excelPackage.Workbook.Worksheets.Add("Sheet1");
+                    ExcelWorksheet worksheet_SET = excelPackage.Workbook.Worksheets.Add("Sheet1");
                     ExcelTextFormat format = new ExcelTextFormat();
                     format.Delimiter = csvDelimiter;
                     // Load text into the worksheet
@@ -313,7 +311,7 @@ namespace peldeTec
             string cHeaders = "";
             foreach (var prop in properties)
             {
-                cHeaders += $"{prop.Name}{","}";
+                cHeaders += $"{prop.Name},";
             }
             csv.AppendLine(cHeaders.TrimEnd(','));
 
@@ -324,7 +322,7 @@ namespace peldeTec
                 foreach (var prop in properties)
                 {
                     // Each value is quoted and an inner quote doubled, so a comma stays in its field.
-                    cHeaders += $"\"{typeof(T).GetProperty(prop.Name).GetValue(row).toString().Replace("\"", "\"\"")}\"{","}";
+                    cHeaders += $"\"{typeof(T).GetProperty(prop.Name).GetValue(row).toString().Replace("\"", "\"\"")}\",";
                 }
                 csv.AppendLine(cHeaders.TrimEnd(','));
             }
@@ -332,7 +330,7 @@ namespace peldeTec
             string base64String = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(csv.ToString()));
             // The base64 data is handed to the page's DownloadPDF function, which must exist in
             // the loaded script.
-            await JS.InvokeVoidAsync("DownloadPDF", fileName, base64String); // ✅ Call JavaScript function
+            await JS.InvokeVoidAsync("DownloadPDF", fileName, base64String);
 
         }
 

@@ -39,9 +39,6 @@ public class PrintDoc
             float blockRoom = _pSrc.PrintPageNo || _pSrc.PrintGenerateDate ? 25 : 0;
 
             _doc = new Document(PrintPageSize, MarginLeft, MarginRight, MarginTop + blockRoom, MarginBottom + blockRoom);
-            // Set on the one-column table that gets replaced a few lines below, so the table that
-            // is finally drawn never has this value.
-            _pdfTable.HorizontalAlignment = 00;
             _opdfWriter = PdfWriter.GetInstance(_doc, _ms);
             if (_pSrc.PrintPageNo || _pSrc.PrintGenerateDate) _opdfWriter.PageEvent = new docFooter();
             _doc.Open();
@@ -81,7 +78,7 @@ public class PrintDoc
 
             _pdfCell = new PdfPCell(img) {
                              Colspan = colspan,
-                             HorizontalAlignment = 0,
+                             HorizontalAlignment = Element.ALIGN_LEFT,
                              Border = 0,
                              ExtraParagraphSpace =0
                            };

@@ -21,7 +21,6 @@ namespace peldeTec.Controls.Printing
             print.MarginRight = MarginRight;
             print.MarginTop = MarginTop;
             print.MarginBottom = MarginBottom;
-            print.MarginTop = MarginTop;
         }
         public bool PrintGenerateDate { get; set; }
         public bool PrintPageNo { get; set; }

@@ -195,7 +195,7 @@ namespace peldeTec.Controls.Printing
             PdfPCell pdfCell = new (img)
             {
                 Colspan = colspan,
-                HorizontalAlignment = 0,
+                HorizontalAlignment = Element.ALIGN_LEFT,
                 Border = 0,
                 ExtraParagraphSpace = 0
             };
