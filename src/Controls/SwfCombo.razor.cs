@@ -704,10 +704,6 @@ namespace peldeTec.Controls
                 }
             }
         }
-        private void viewListItems()
-        {
-            
-        }
         /// <summary>
         /// A save runs the required check unless the previous page status was Delete. A cancel
         /// removes any message.

@@ -192,15 +192,15 @@ namespace peldeTec.Controls
         {
             try
             {
-                string get = AllExtension.toString(args.Value);
+                string text = AllExtension.toString(args.Value);
 
-                if (get != null && !AllExtension.isEmpty(Format))
+                if (text != null && !AllExtension.isEmpty(Format))
                 {
-                    Value = DateTime.ParseExact(get, _format, provider);
+                    Value = DateTime.ParseExact(text, _format, provider);
                 }
                 else
                 {
-                    Value = AllExtension.toDateTime(get);
+                    Value = AllExtension.toDateTime(text);
                 }
 
                 if (Required == true && !AllExtension.isEmpty(ErrorMessage))
@@ -218,15 +218,15 @@ namespace peldeTec.Controls
         {
             try
             {
-                string get = AllExtension.toString(args.Value);
+                string text = AllExtension.toString(args.Value);
 
-                if (get != null && !AllExtension.isEmpty(Format))
+                if (text != null && !AllExtension.isEmpty(Format))
                 {
-                    ToValue = DateTime.ParseExact(get, _format, provider);
+                    ToValue = DateTime.ParseExact(text, _format, provider);
                 }
                 else
                 {
-                    ToValue = AllExtension.toDateTime(get);
+                    ToValue = AllExtension.toDateTime(text);
                 }
 
                 if (Required == true && !AllExtension.isEmpty(ErrorMessage))

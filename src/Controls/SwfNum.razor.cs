@@ -3,8 +3,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using peldeTec.Resources;
-using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
 
 namespace peldeTec.Controls;
 
@@ -65,7 +63,7 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
         // Required fields that are enabled get a salmon border so they stand out before validation
         // runs.
         __builder.AddAttribute(17, "style", _Style[1] + (";text-align:right;" + (Required && !Disabled ? "border-color:lightsalmon;" : "")));
-        __builder.AddAttribute(18, "class", "form-control swf-control " + (AllExtension.isEmpty((object)ErrorMessage) ? "" : "border-danger"));
+        __builder.AddAttribute(18, "class", "form-control swf-control " + (AllExtension.isEmpty(ErrorMessage) ? "" : "border-danger"));
         __builder.AddAttribute(19, "type", bindType);
         __builder.AddAttribute(20, "autocomplete", "off");
         __builder.AddAttribute(21, "disabled", Disabled);
@@ -89,7 +87,7 @@ public class SwfNum<TValue> : ValbemexBase, iValbemexControl
         });
         __builder.CloseElement();
         __builder.CloseElement();
-        if (!AllExtension.isEmpty((object)ErrorMessage))
+        if (!AllExtension.isEmpty(ErrorMessage))
         {
             __builder.OpenElement(35, "div");
             __builder.AddAttribute(36, "class", "row align-content-md-start");

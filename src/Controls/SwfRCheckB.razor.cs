@@ -120,18 +120,18 @@ namespace peldeTec.Controls
 
         private void SetValue(byte index)
         {
-            List<byte> tVa = new List<byte>();
+            List<byte> selected = new List<byte>();
             // The stored number is the box's own value: "7|Seven" toggles 7, a plain "Seven" its
             // position plus one.
-            byte tVt = GetValue(index);
-            tVa.AddRange(Value);
-            if (tVa.Contains(tVt)) { tVa.Remove(tVt); } else { tVa.Add(tVt); }
-            Value = tVa.ToArray();
-            List<string> tTa = new List<string>();
-            tTa.AddRange(Text);
+            byte itemValue = GetValue(index);
+            selected.AddRange(Value);
+            if (selected.Contains(itemValue)) { selected.Remove(itemValue); } else { selected.Add(itemValue); }
+            Value = selected.ToArray();
+            List<string> selectedTexts = new List<string>();
+            selectedTexts.AddRange(Text);
             // Labels are matched by their text, and Remove drops only the first matching entry.
-            if (tTa.Contains(GetText(index))) { tTa.Remove(GetText(index)); } else { tTa.Add(GetText(index)); }
-            Text = tTa.ToArray();
+            if (selectedTexts.Contains(GetText(index))) { selectedTexts.Remove(GetText(index)); } else { selectedTexts.Add(GetText(index)); }
+            Text = selectedTexts.ToArray();
             // Any change of selection clears a shown validation error.
             if (ErrorMessage.Length > 0) ErrorMessage = "";
         }

@@ -246,9 +246,8 @@ public partial class SwfRadioB : ValbemexBase
         get { return _value; }
         set
         {
-            // Compared as nullable bytes, which for two plain bytes is ordinary equality;
-            // unchanged values return early so the callbacks do not fire.
-            if (EqualityComparer<byte?>.Default.Equals(_value, value)) { return; }
+            // Unchanged values return early so the callbacks do not fire.
+            if (_value == value) { return; }
             _value = value;
             
             ValueChanged.InvokeAsync(value);
@@ -268,9 +267,6 @@ public partial class SwfRadioB : ValbemexBase
         }
         else if (vObj.PageStatus == AEDVStatus.Cancel)
             ErrorMessage = "";
-    }
-    void OnChange(object obj)
-    {
     }
 
     internal void onLeave(EventArgs args)

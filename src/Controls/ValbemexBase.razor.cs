@@ -73,11 +73,6 @@ namespace peldeTec.Controls
         {
         }
 
-        protected override Task OnAfterRenderAsync(bool firstRender)
-        {
-            return base.OnAfterRenderAsync(firstRender);
-        }
-
         protected override Task OnParametersSetAsync()
         {
             // FormControls is taken from Paging only when none was passed in. The page-status

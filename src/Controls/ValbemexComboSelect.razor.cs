@@ -77,13 +77,13 @@ namespace peldeTec.Controls
                     // When FieldValue is set, FieldText must also name a property of TItem. A
                     // missing name makes GetProperty return null, and the GetValue call then
                     // throws.
-                    var P = typeof(TItem).GetProperty(FieldValue);
-                    var D = typeof(TItem).GetProperty(FieldText);
+                    var valueProp = typeof(TItem).GetProperty(FieldValue);
+                    var textProp = typeof(TItem).GetProperty(FieldText);
 
                     foreach (var item in DataSource)
                     {
-                        string itemValue = AllExtension.toString(P.GetValue(item));
-                        string itemDesc = AllExtension.toString(D.GetValue(item));
+                        string itemValue = AllExtension.toString(valueProp.GetValue(item));
+                        string itemDesc = AllExtension.toString(textProp.GetValue(item));
 
                         // An optional IS_ACTIVE property decides whether an option can be picked,
                         // and without it every option is enabled. Inactive rows still appear, but
@@ -204,11 +204,6 @@ namespace peldeTec.Controls
             Type = inputType.search;
 
             return base.OnInitializedAsync();
-        }
-
-        protected override Task OnAfterRenderAsync(bool firstRender)
-        {
-            return base.OnAfterRenderAsync(firstRender);
         }
 
         private void PageStatusChange(object obj, EventArgs args)

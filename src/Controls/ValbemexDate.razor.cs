@@ -14,11 +14,7 @@ namespace peldeTec.Controls
     public partial class ValbemexDate:ValbemexBase,iValbemexControl
     {
         [Inject] private IStringLocalizer<Resource> localizer { get; set; }
-        private ElementReference HiddenDateInput;
-        private ElementReference DateInputRef;
         private ElementReference eDay;
-        private ElementReference eMnth;
-        private ElementReference eYear;
         [Inject] private ILogger<ValbemexDate> Logger { get; set; }
         [Parameter] public EventCallback<DateTime> ValueChanged { get; set; }
         [Parameter] public EventCallback<DateTime> DateChanged { get; set; }

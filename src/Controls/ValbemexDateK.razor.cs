@@ -21,8 +21,6 @@ namespace peldeTec.Controls
         private string DateText { get; set; }
         private string ErrorMessage { get; set; }
 
-        private bool ShowMenu;
-        private string MenuXpx, MenuYpx;
         private string day, month, year;
         private DateTime? _shownValue;
         private ElementReference HiddenDateInput;
@@ -233,8 +231,8 @@ namespace peldeTec.Controls
                 else if(year.toString().Length < 4)
                 {
                     // A short year takes the current century: 26 becomes 2026.
-                    string CY = DateTime.Now.Year.ToString();
-                    year = CY.Substring(0, CY.Length - year.Length) + year;
+                    string currentYear = DateTime.Now.Year.ToString();
+                    year = currentYear.Substring(0, currentYear.Length - year.Length) + year;
                 }
 
                 await ValidateDate();
